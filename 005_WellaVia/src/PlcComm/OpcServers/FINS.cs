@@ -1,0 +1,6 @@
+namespace PlcComm.OpcServers
+{
+    internal class FINS
+    {
+    }
+}

@@ -1,0 +1,72 @@
+using System.Net;
+using System.Security.Cryptography.X509Certificates;
+using Opc.Ua;
+using Opc.Ua.Configuration;
+
+namespace PlcComm.OpcServers
+{
+    public class OpcServerBase
+    {
+        public void Execute()
+        {
+            ApplicationInstance application = new ApplicationInstance();
+
+            //初始化服务配置
+            ApplicationConfiguration config = new ApplicationConfiguration
+            {
+                ApplicationName = "PrirelinOpcServer",
+                ApplicationType = ApplicationType.Server,
+                ApplicationUri = Utils.Format("urn:" + Dns.GetHostName() + ":PrirelinOpcServer"),
+                ServerConfiguration = new ServerConfiguration()
+                {
+                    BaseAddresses = new StringCollection() { "opc.tcp://localhost:9876" },
+                    UserTokenPolicies = new UserTokenPolicyCollection() {
+                        new UserTokenPolicy(UserTokenType.Anonymous),
+                        new UserTokenPolicy(UserTokenType.UserName),
+                        new UserTokenPolicy(UserTokenType.Certificate)
+                    }
+
+                }
+            };
+
+            // 添加安全策略
+            config.ServerConfiguration.SecurityPolicies.Add(new ServerSecurityPolicy() { SecurityMode = MessageSecurityMode.SignAndEncrypt, SecurityPolicyUri = SecurityPolicies.Basic128Rsa15 });
+
+            config.SecurityConfiguration = new SecurityConfiguration()
+            {
+                RejectSHA1SignedCertificates = false,
+                // SecurityPolicy选项Basic128Rsa15    Sign 和 SignAndEncrypt 的安全证书
+                ApplicationCertificate = new CertificateIdentifier()
+                {
+                    StoreType = @"Directory",
+                    StorePath = @"%CommonApplicationData%/PrirelinOPC/CertificateStores/MachineDefault",
+                    SubjectName = "CN=" + config.ApplicationName + ",DC=" + Utils.GetHostName()
+                },
+                TrustedUserCertificates = new CertificateTrustList
+                {
+                    StoreType = @"Directory",
+                    StorePath = @"%CommonApplicationData%\PrirelinOPC\CertificateStores\TrustedUser"
+                },
+                TrustedPeerCertificates = new CertificateTrustList(),
+                TrustedIssuerCertificates = new CertificateTrustList(),
+                RejectedCertificateStore = new CertificateTrustList(),
+                MinimumCertificateKeySize = 1024,
+                AutoAcceptUntrustedCertificates = true,
+            };
+
+            config.TransportQuotas = new TransportQuotas
+            {
+                OperationTimeout = 15000
+            };
+
+            config.Validate(ApplicationType.Server).Wait();
+            application.ApplicationConfiguration = config;
+
+            // 检查应用证书，用于OPC安全通道
+            application.CheckApplicationInstanceCertificate(false, 1024).ConfigureAwait(false);
+
+            //运行服务
+            application.Start(new PrirelinOpcServer()).Wait();
+        }
+    }
+}
