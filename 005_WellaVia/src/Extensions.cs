@@ -190,7 +190,7 @@ internal static class Extensions
     /// <para>这是对 <see cref="System.Threading.Thread.Sleep(Int32)"/> 方法的包装，可以跳过毫秒小于等于 0 的参数。</para>
     /// </summary>
     /// <param name="milliseconds">等待时间。单位：毫秒。</param>
-    public static void Sleep(int milliseconds)
+    public static void Sleep(this int milliseconds)
     {
         if (milliseconds > 0)
             System.Threading.Thread.Sleep(milliseconds);

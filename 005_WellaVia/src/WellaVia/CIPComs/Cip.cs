@@ -11,7 +11,7 @@ using WellaVia.CIPComs.CipUtils;
 using WellaVia.Cores;
 using WellaVia.FinsComs;
 using WellaVia.Utilities.Results;
-using WellaVia.Utilities.Tools.StringResources;
+using static WellaVia.Utilities.Tools.StringResources;
 using System;
 using System.Collections.Generic;
 using System.IO;

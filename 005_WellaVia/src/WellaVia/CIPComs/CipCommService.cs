@@ -4,13 +4,11 @@
  * Dispose ends the session. The device instance is the only connection state and is replaced on
  * each new connect.
  */
-using WellaVia.Common;
 using WellaVia.CIPComs;
 using WellaVia.Cores;
 using WellaVia.Utilities.Attributes;
 using WellaVia.Utilities.ComTypes;
 using WellaVia.Utilities.Results;
-using WellaVia.Utilities.Tools.DataTransform;
 using System;
 using System.Buffers.Binary;
 

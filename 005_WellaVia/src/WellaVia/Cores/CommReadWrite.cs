@@ -1,5 +1,4 @@
 using WellaVia.CommBase.Interfaces;
-using WellaVia.Commbase;
 using WellaVia.Nodes;
 using WellaVia.Utilities.Attributes;
 using WellaVia.Utilities.ComTypes;
@@ -967,7 +966,7 @@ namespace WellaVia.Cores
         /// <inheritdoc cref="Write(string, byte[])"/>
         public virtual PrirelinResult Write(string address, string value)
         {
-            throw new NotImplementedException();
+            return WriteString(address, value);
         }
 
         /// <inheritdoc cref="Write(string, byte[])"/>

@@ -16,7 +16,6 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using static WellaVia.Extensions;
 
 namespace WellaVia.FinsComs;
 

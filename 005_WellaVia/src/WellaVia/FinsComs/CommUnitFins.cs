@@ -15,7 +15,6 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using static WellaVia.Extensions;
 
 namespace WellaVia.FinsComs;
 

@@ -1,5 +1,4 @@
 using WellaVia.Utilities.ComTypes;
-using Opc.Ua;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -287,7 +286,17 @@ namespace WellaVia.ModbusComs
             }), false);
             Console.WriteLine("发送完成");
         }
-        
+
+        public Utilities.Results.PrirelinResult SendMsgc(byte[] bytes, int timeout = 1500)
+        {
+            return new Utilities.Results.PrirelinResult { IsSuccess = false, Message = "不支持该操作" };
+        }
+
+        public Utilities.Results.PrirelinResult<byte> ReceiveMsg(int timeout = 2000, int bytesLen = 1024)
+        {
+            return new Utilities.Results.PrirelinResult<byte> { IsSuccess = false, Message = "不支持该操作" };
+        }
+
         #endregion
     }
 }

@@ -2,7 +2,6 @@ using WellaVia.Cores;
 using WellaVia.ModbusComs.ModbusUtil;
 using WellaVia.Utilities.Enums;
 using WellaVia.Utilities.Results;
-using WellaVia.Utilities.Services;
 using System.Net.Sockets;
 using System.Net;
 using System.Runtime.InteropServices;

@@ -3,7 +3,6 @@ using WellaVia.ModbusComs.ModbusUtil;
 using WellaVia.Utilities.Attributes;
 using WellaVia.Utilities.ComTypes;
 using WellaVia.Utilities.Results;
-using WellaVia.Utilities.Services;
 
 namespace WellaVia.ModbusComs
 {
@@ -63,6 +62,7 @@ namespace WellaVia.ModbusComs
                 result.Message = "PLC实例为空";
                 return result;
             }
+            _byteTransform.AnalysyseAddresType(ref address, out _);
             PrirelinResult<byte>  rel = Plc.Read(address, length);
 
             if (rel.IsSuccess)
@@ -128,6 +128,7 @@ namespace WellaVia.ModbusComs
         public override PrirelinResult Write(string address, byte[] value)
         {
             if (Plc == null) { return new PrirelinResult<short>(false, "PLC 实例为空"); }
+            _byteTransform.AnalysyseAddresType(ref address, out _);
             return Plc.Write(address, value);
         }
         public override PrirelinResult Write(string address, short value)

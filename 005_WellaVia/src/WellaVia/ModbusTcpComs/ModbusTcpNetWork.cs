@@ -107,7 +107,7 @@ namespace WellaVia.ModbusTcpComs
 
                 #region 基于Json对象初始化设备中'标识了JsonPropertyAttribute的属性值'
 
-                var originalValue = jObjectInit.GetValueFromJsonObject(property.Name, defaultValue) ?? defaultAttribute;
+                var originalValue = jObjectInit.GetValueFromJsonObject(property.Name, defaultValue) ?? defaultValue;
                 // Convert.ChangeType coerces the looked-up value to the property's type and throws
                 // when it can't, which stops the loop with earlier properties already assigned.
                 var settingPropertyValue = Convert.ChangeType(originalValue, propertyType);

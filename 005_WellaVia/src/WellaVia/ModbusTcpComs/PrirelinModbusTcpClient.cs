@@ -281,7 +281,7 @@ namespace WellaVia.ModbusTcpComs
                 this._ip = ip;
                 this._port = myiPort;
                 // 创建TCP套接字
-                this.tcpclient = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                this.tcpclient = new Socket(AddressFamily.InterNetwork, SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
                 // 设置接收数据和发送数据的超时时间
                 this.tcpclient.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, ReceiveTimeOut);
                 this.tcpclient.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.SendTimeout, SendTimeOut);

@@ -1,5 +1,3 @@
-using WellaVia.Modbus;
-using WellaVia.Modbus.ModbusCP;
 using WellaVia.Nodes;
 using WellaVia.Utilities.ComTypes;
 using WellaVia.Utilities.DataLibs;

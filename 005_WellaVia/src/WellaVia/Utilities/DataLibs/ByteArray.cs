@@ -29,7 +29,7 @@ class ByteArray
         list.Add(item);
     }
 
-    public void Add(byte[] items)
+    public void Add(params byte[] items)
     {
         list.AddRange(items);
     }
