@@ -1,0 +1,168 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using PlcComm;
+using PlcStandIn;
+using WellaVia.Cores;
+using WellaVia.ModbusTcpComs;
+using WellaVia.TcpComs;
+using WellaVia.Utilities.ComTypes;
+using Xunit;
+using ProtocolType = WellaVia.Utilities.ComTypes.ProtocolType;
+
+namespace Tests.Modbus;
+
+public class ModbusTests : IDisposable
+{
+    private readonly ModbusServer _plc = new ModbusServer();
+
+    public void Dispose() => _plc.Dispose();
+
+    private ConnectionOptions Options(EndianType endian = EndianType.ABCD) =>
+        new ConnectionOptions("127.0.0.1", _plc.Port, "ModbusTcp") { EndianType = endian, ConnectTimeout = 1000 };
+
+    private ICommService Connect(ProtocolType protocol, ConnectionOptions options)
+    {
+        var created = CommServiceFactory.CreateService(protocol);
+        Assert.True(created.IsSuccess, created.Message);
+        var connected = created.Content.Connect(options);
+        Assert.True(connected.IsSuccess, connected.Message);
+        return created.Content;
+    }
+
+    [Fact]
+    public void FactoryServiceWritesAndReadsBackEveryType()
+    {
+        using var service = Connect(ProtocolType.ModbusTcp, Options());
+        Assert.True(service.Write("00003", true).IsSuccess);
+        Assert.True(_plc.Coils[3]);
+        Assert.True(service.ReadBool("00003").Content);
+        Assert.True(service.Write("40001", (short)-1234).IsSuccess);
+        Assert.Equal((short)-1234, service.ReadInt16("40001").Content);
+        Assert.True(service.Write("40010", 123456789).IsSuccess);
+        Assert.Equal(123456789, service.ReadInt32("40010").Content);
+        Assert.True(service.Write("40020", 3.5f).IsSuccess);
+        Assert.Equal(3.5f, service.ReadFloat("40020").Content);
+        Assert.True(service.Write("40030", -2.25).IsSuccess);
+        Assert.Equal(-2.25, service.ReadDouble("40030").Content);
+        Assert.True(service.Write("40040", "ABCD").IsSuccess);
+        Assert.Equal("ABCD", service.ReadString("40040", 4).Content);
+
+        _plc.HoldingRegisters[50] = 77;
+        var byAddress = service.ReadByAddress("40050");
+        Assert.True(byAddress.IsSuccess, byAddress.Message);
+        Assert.Equal((short)77, byAddress.Result);
+        _plc.DiscreteInputs[7] = true;
+        Assert.Equal(true, service.ReadByAddress("10007").Result);
+    }
+
+    [Fact]
+    public void EndianTypeAndStringReverseOrderTheRegisters()
+    {
+        var options = Options(EndianType.CDAB);
+        options.StringReverse = true;
+        using var service = Connect(ProtocolType.ModbusTcp, options);
+        Assert.True(service.Write("40001", 0x12345678).IsSuccess);
+        Assert.Equal(new ushort[] { 0x5678, 0x1234 }, _plc.HoldingRegisters[1..3]);
+        Assert.Equal(0x12345678, service.ReadInt32("40001").Content);
+        Assert.True(service.Write("40005", "AB").IsSuccess);
+        Assert.Equal(0x4241, _plc.HoldingRegisters[5]);
+        Assert.Equal("AB", service.ReadString("40005", 2).Content);
+    }
+
+    [Fact]
+    public void ConnectionWritesWithValidationAndUseReads()
+    {
+        using (var connection = new Connection(ProtocolType.ModbusTcp, Options()))
+        {
+            connection.Write("40002", (short)42, validate: true);
+            Assert.Equal(42, connection.Int16("40002"));
+            connection.Write("40003", 2.5f);
+            Assert.Equal(2.5f, connection.Single("40003"));
+            Assert.Equal((short)42, connection.Read("40002"));
+        }
+        var value = Connection.Use(ProtocolType.ModbusTcp, Options(), cs => cs.ReadInt16("40002").Content);
+        Assert.Equal(42, value);
+    }
+
+    [Fact]
+    public void HuiChuanLetterAddresses()
+    {
+        using var service = Connect(ProtocolType.HuiChuanModbusTcp, Options());
+        Assert.True(service.Write("D100", (short)321).IsSuccess);
+        Assert.Equal(321, _plc.HoldingRegisters[100]);
+        Assert.Equal((short)321, service.ReadInt16("D100").Content);
+        Assert.True(service.Write("M5", true).IsSuccess);
+        Assert.True(_plc.Coils[5]);
+        _plc.DiscreteInputs[6] = true;
+        Assert.True(service.ReadBool("M6").Content);
+        Assert.Equal((short)321, service.ReadByAddress("D100").Result);
+    }
+
+    [Fact]
+    public void NodeClientReadsAndWritesRegistersAndCoils()
+    {
+        using var network = new ModbusTcpNetWork();
+        var settings = new JObject { ["SlaveAddress"] = 1, ["AddressStartWithZero"] = true };
+        Assert.True(network.Connect("127.0.0.1", _plc.Port.ToString(), settings).IsSuccess);
+        Assert.True(network.Write("40008", (short)555).IsSuccess);
+        Assert.Equal(555, _plc.HoldingRegisters[8]);
+        Assert.Equal((short)555, network.ReadInt16("40008").Content);
+        _plc.Coils[9] = true;
+        Assert.True(network.ReadBool("00009").Content);
+
+        var client = new PrirelinModbusTcpClient();
+        Assert.True(client.Connect("127.0.0.1", _plc.Port.ToString()).IsSuccess);
+        Assert.True(client.ForceCoil(12, true).IsSuccess);
+        Assert.True(_plc.Coils[12]);
+        Assert.True(client.PreSetMultiReg(20, 1.5f).Content);
+        Assert.Equal(new byte[] { 0x3F, 0xC0, 0, 0 }, client.ReadKeepReg(20, 2).Content);
+        client.DisConnect();
+    }
+
+    [Fact]
+    public void RawTcpSendsAndReceives()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var echo = Task.Run(() =>
+        {
+            using var peer = listener.AcceptTcpClient();
+            var buffer = new byte[3];
+            peer.GetStream().ReadExactly(buffer);
+            peer.GetStream().Write(buffer.Reverse().ToArray());
+        });
+        using var service = new TcpCommService();
+        Assert.True(service.Connect(new ConnectionOptions("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, "")).IsSuccess);
+        Assert.True(service.SendMsgc(new byte[] { 1, 2, 3 }).IsSuccess);
+        echo.Wait(2000);
+        Assert.Equal(new byte[] { 3, 2, 1 }, service.ReceiveMsg(2000, 3).Datas);
+        listener.Stop();
+    }
+
+    [Fact]
+    public void ErrorPaths()
+    {
+        Assert.False(CommServiceFactory.CreateService(null).IsSuccess);
+        Assert.False(CommServiceFactory.CreateService((ProtocolType)99).IsSuccess);
+        Assert.Throws<ArgumentException>(() => Connection.ParseProtocalType("Nothing"));
+
+        using var service = Connect(ProtocolType.ModbusTcp, Options());
+        var outside = service.ReadInt32("465535");
+        Assert.False(outside.IsSuccess);
+        Assert.Contains("非法数据地址", outside.Message);
+        Assert.False(service.ReadInt16("9x").IsSuccess);
+
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        var refused = new ConnectionOptions("127.0.0.1", closedPort, "ModbusTcp") { ConnectTimeout = 300 };
+        var down = CommServiceFactory.CreateService(ProtocolType.ModbusTcp).Content.Connect(refused);
+        Assert.False(down.IsSuccess);
+        Assert.False(string.IsNullOrEmpty(down.Message));
+        var thrown = Assert.Throws<ArgumentException>(() => new Connection(ProtocolType.ModbusTcp, refused));
+        Assert.Contains("连接设备失败", thrown.Message);
+    }
+}
