@@ -74,9 +74,10 @@ public class ModbusTests : IDisposable
     [Fact]
     public void ConnectionWritesWithValidationAndUseReads()
     {
-        using (var connection = new Connection(ProtocolType.ModbusTcp, Options()))
+        using (var connection = new Connection(ProtocolType.ModbusTcp, Options(EndianType.CDAB)))
         {
             connection.Write("40002", (short)42, validate: true);
+            connection.Write("40060", 7, validate: true);
             Assert.Equal(42, connection.Int16("40002"));
             connection.Write("40003", 2.5f);
             Assert.Equal(2.5f, connection.Single("40003"));

@@ -231,21 +231,21 @@ namespace PlcComm
         /// </summary>
         public void Write(string address, Int32 value, bool validate = false)
         {
-            this.Write<Int32>(address, x => x.Write(address, value), validate, x => ((Int32)x) == value);
+            this.Write<Int32>(address, x => x.Write(address, value), validate, x => Convert.ToInt32(x) == value);
         }
         /// <summary>
         /// 向地址写入指定数据。
         /// </summary>
         public void Write(string address, Single value, bool validate = false)
         {
-            this.Write<Single>(address, x => x.Write(address, value), validate, x => ((Single)x) == value);
+            this.Write<Single>(address, x => x.Write(address, value), validate, x => Convert.ToSingle(x) == value);
         }
         /// <summary>
         /// 向地址写入指定数据。
         /// </summary>
         public void Write(string address, Double value, bool validate = false)
         {
-            this.Write<Double>(address, x => x.Write(address, value), validate, x => ((Double)x) == value);
+            this.Write<Double>(address, x => x.Write(address, value), validate, x => Convert.ToDouble(x) == value);
         }
         /// <summary>
         /// 向地址写入指定数据。
