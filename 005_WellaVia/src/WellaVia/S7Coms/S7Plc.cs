@@ -138,7 +138,7 @@ public class S7Plc : ICommDevice
         };
         req.AddRange( parameter );
         req.AddRange( data );
-        var res = _commUnit == null ? PrirelinResult.CreateFailedResult<byte>( "S7未连接" ) : _commUnit.SendAndReceive( req );
+        var res = _commUnit.SendAndReceive( req );
         if(!res.IsSuccess)
         {
             return res;
