@@ -12,7 +12,7 @@ switch (args.Length == 2 ? args[0] : "")
         break;
     case "s7": using (S7Server server = new S7Server(int.Parse(args[1]))) { Console.WriteLine($"S7 stand-in on 127.0.0.1:{server.Port}"); Thread.Sleep(Timeout.Infinite); } break;
     default:
-        Console.WriteLine("usage: PlcStandIn modbus PORT");
+        Console.WriteLine("usage: PlcStandIn modbus|s7|mc|cip PORT");
         return 1;
 }
 return 0;
