@@ -1,3 +1,4 @@
+using WellaVia.McComs;
 using WellaVia.Utilities.ComTypes;
 
 namespace WellaVia.Cores
@@ -37,6 +38,10 @@ namespace WellaVia.Cores
         public int Rack { get; set; }
         public int Slot { get; set; }
         public bool IsOptimized { get; set; }
+        /// <summary>
+        /// 三菱MC协议的PLC类型
+        /// </summary>
+        public McPLCType PlcType { get; set; }
         /// <summary>
         /// 会话名称
         /// </summary>

@@ -10,6 +10,7 @@ using System.Reflection;
 using WellaVia.CommBase;
 using WellaVia.CommBase.Interfaces;
 using WellaVia.Utilities.ComTypes;
+using WellaVia.Utilities.Extensions;
 
 
 namespace WellaVia.McComs
@@ -40,9 +41,8 @@ namespace WellaVia.McComs
             {
                 throw new Exception("无法将地址[address]转换为基恩士的数据区域名称");
             }
-            // The area is read from McAddressAttribute on the KeyenceAddressArea type, which must
-            // carry it, because GetCustomAttribute returns null when it is absent.
-            McAddressArea area = mcType.GetType().GetCustomAttribute<McAddressAttribute>().McAddressArea;
+            // The area is read from the McAddress attribute on the matched KeyenceAddressArea member.
+            McAddressArea area = ((McAddressAttribute)mcType.GetAttributeExt(typeof(McAddressAttribute))!).McAddressArea;
             string startAddress = address.Substring(prefix.Length);
             lock (_lock) {
                 if (!_dicts.Keys.Contains(address))

@@ -9,6 +9,7 @@ using System.Reflection;
 using WellaVia.CommBase;
 using WellaVia.CommBase.Interfaces;
 using WellaVia.Utilities.ComTypes;
+using WellaVia.Utilities.Extensions;
 
 
 namespace WellaVia.McComs 
@@ -42,7 +43,7 @@ namespace WellaVia.McComs
             {
                 throw new Exception("无法将地址[address]转换为基恩士的数据区域名称");
             }
-            McAddressArea area = mcType.GetType().GetCustomAttribute<McAddressAttribute>().McAddressArea;
+            McAddressArea area = ((McAddressAttribute)mcType.GetAttributeExt(typeof(McAddressAttribute))!).McAddressArea;
             string startAddress = address.Substring(prefix.Length);
 
             // The key is checked again inside the lock so that two threads converting the same

@@ -196,7 +196,7 @@ public class McQnA1E : ICommDevice
 
             // 处理软元件点数
 
-            command.AddRange(BitConverter.GetBytes(unitLen * count));
+            command.AddRange(BitConverter.GetBytes((ushort)(unitLen * count)));
 
             var readResult = _commUnit.SendAndReceive(command, 1024);
             if (!readResult.IsSuccess)
@@ -552,7 +552,7 @@ public class McQnA1E : ICommDevice
         var mcAddress = McHelper.McTranferAddress(startAddr);
         var code = mcAddress.Area;
         var address = mcAddress.Address;
-        var value = data.ToInt16();
+        var value = Extensions.BitConverter.ToInt16(data);
         return BatchWrite(code, address, new List<short>() {value});
     }
 
@@ -791,7 +791,7 @@ public class McQnA1E : ICommDevice
 
                     command.AddRange(start);
                     command.Add((byte) it.Area);
-                    var bytes = it.Datas[0].GetBytes();
+                    var bytes = Extensions.BitConverter.GetBytes(it.Datas[0]);
                     command.Add(bytes[0]);
                     command.Add(bytes[1]);
                     if (it.IsSecond)
@@ -888,8 +888,8 @@ public class McQnA1E : ICommDevice
                 command.Add(BitConverter.GetBytes(it.Datas.Count)[0]);
                 foreach (var itt in it.Datas)
                 {
-                    command.Add(itt.GetBytes()[0]);
-                    command.Add(itt.GetBytes()[1]);
+                    command.Add(Extensions.BitConverter.GetBytes(itt)[0]);
+                    command.Add(Extensions.BitConverter.GetBytes(itt)[1]);
                 }
             }
 

@@ -8,7 +8,7 @@ using System.Net;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
-using static WellaVia.McComs.McComsUtil;
+using WellaVia.McComs.McComsUtil;
 
 namespace WellaVia.McComs
 {
@@ -102,7 +102,7 @@ namespace WellaVia.McComs
                 List<byte> cmd = new List<byte>();
 
                 // 地址解析
-                var transfer = McHelper.McTranferAddress(startAddr, McPLCType.McPlc);
+                var transfer = McHelper.McTranferAddress(startAddr, McPLCType);
                 string address = transfer.Address;
                 McAddressArea memonyArea = transfer.Area;
                 if (!int.TryParse(address, out int softElementAddress))
@@ -364,7 +364,7 @@ namespace WellaVia.McComs
             PrirelinResult<T> result = new PrirelinResult<T>();
             try
             {
-                var transfer = McHelper.McTranferAddress(address, McPLCType.McPlc);
+                var transfer = McHelper.McTranferAddress(address, McPLCType);
                 result = BatchRead<T>(transfer.Area, transfer.Address, count);
             }
             catch (Exception ex)
@@ -386,7 +386,7 @@ namespace WellaVia.McComs
         /// <returns></returns>
         public PrirelinResult RandomRead(List<McDataParameter> parameters)
         {
-            PrirelinResult result = new PrirelinResult();
+            PrirelinResult result = new PrirelinResult() { IsSuccess = true };
             try
             {
                 var cmdContent = new List<byte>
@@ -522,7 +522,7 @@ namespace WellaVia.McComs
         /// <returns></returns>
         public PrirelinResult MultiRead(List<McDataParameter> parameters)
         {
-            PrirelinResult result = new PrirelinResult();
+            PrirelinResult result = new PrirelinResult() { IsSuccess = true };
             try
             {
                 ushort contentLength = (ushort)(parameters.Count * 6 + 8);  // 命令长度，不包含长度
@@ -665,7 +665,7 @@ namespace WellaVia.McComs
         public PrirelinResult Write(string startAddr, byte[] data)
         {
             // 地址解析
-            var transfer = McHelper.McTranferAddress(startAddr, McPLCType.McPlc);
+            var transfer = McHelper.McTranferAddress(startAddr, McPLCType);
             short tem = Extensions.BitConverter.ToInt16(data);
             return BatchWrite(transfer.Area, transfer.Address, new List<short>() { tem });
         }
@@ -831,7 +831,7 @@ namespace WellaVia.McComs
         /// <param name="parameters"></param>
         public PrirelinResult RandomWrite(List<McDataParameter> parameters, McSubCommands subCmd = McSubCommands.Word)
         {
-            PrirelinResult result = new PrirelinResult();
+            PrirelinResult result = new PrirelinResult() { IsSuccess = true };
             try
             {
                 var cmdContent = new List<byte>
@@ -1000,7 +1000,7 @@ namespace WellaVia.McComs
         /// <param name="parameters"></param>
         public PrirelinResult MultiWrite(List<McDataParameter> parameters)
         {
-            PrirelinResult result = new PrirelinResult();
+            PrirelinResult result = new PrirelinResult() { IsSuccess = true };
             try
             {
                 var cmdContent = new List<byte>
@@ -1107,5 +1107,15 @@ namespace WellaVia.McComs
         #endregion
 
         #endregion
+
+        public PrirelinResult SendMsgc(byte[] bytes, int timeout = 1500)
+        {
+            throw new NotSupportedException();
+        }
+
+        public PrirelinResult<byte> ReceiveMsg(int timeout = 2000, int bytesLen = 1024)
+        {
+            throw new NotSupportedException();
+        }
     }
 }
