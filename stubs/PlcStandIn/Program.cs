@@ -10,6 +10,7 @@ switch (args.Length == 2 ? args[0] : "")
             Thread.Sleep(Timeout.Infinite);
         }
         break;
+    case "mc": using (McServer server = new McServer(int.Parse(args[1]))) { Console.WriteLine($"MC (3E/1E) stand-in on 127.0.0.1:{server.Port}"); Thread.Sleep(Timeout.Infinite); } break;
     default:
         Console.WriteLine("usage: PlcStandIn modbus PORT");
         return 1;
