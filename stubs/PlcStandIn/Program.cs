@@ -10,6 +10,13 @@ switch (args.Length == 2 ? args[0] : "")
             Thread.Sleep(Timeout.Infinite);
         }
         break;
+    case "cip":
+        using (CipServer server = new CipServer(int.Parse(args[1])))
+        {
+            Console.WriteLine($"CIP (EtherNet/IP) stand-in on 127.0.0.1:{server.Port}");
+            Thread.Sleep(Timeout.Infinite);
+        }
+        break;
     default:
         Console.WriteLine("usage: PlcStandIn modbus PORT");
         return 1;

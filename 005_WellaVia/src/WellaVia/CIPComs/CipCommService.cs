@@ -20,7 +20,7 @@ namespace WellaVia.CIPComs
         #region 构造函数
         public CipCommService()
         {
-            _byteTransform = new ByteTransformBase();
+            _byteTransform = new CipUtils.CipByteTransformBase();
         }
         #endregion
         /// <summary>
@@ -86,6 +86,19 @@ namespace WellaVia.CIPComs
             Dispose(true);
             GC.SuppressFinalize(this);
         }
+        /// <summary>
+        /// CIP按元素个数读取，长度就是元素个数
+        /// </summary>
+        protected override ushort GetWordLength(string address, int length, int dataTypeLength) => (ushort)length;
+
+        /// <summary>
+        /// CIP的STRING按一个元素读取：2字节字符数后跟字符，字符串长度由PLC给出
+        /// </summary>
+        public override PrirelinResult<string> ReadString(string address, ushort length, System.Text.Encoding encoding)
+        {
+            return ByteTransformHelper.GetResultFromBytes(Read(address, 1), m => encoding.GetString(m, 2, BitConverter.ToUInt16(m, 0)));
+        }
+
         public override PrirelinResult<byte[]> Read(string address, UInt16 length)
         {
             return _commDevice.Read(address, length);
