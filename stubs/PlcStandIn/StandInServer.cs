@@ -39,8 +39,7 @@ namespace PlcStandIn
                     new Thread(() => Serve(client)) { IsBackground = true }.Start();
                 }
             }
-            catch (SocketException) { }       // listener stopped
-            catch (ObjectDisposedException) { }
+            catch (Exception) { }             // listener stopped
         }
 
         private void Serve(TcpClient client)
