@@ -77,6 +77,20 @@ namespace WellaVia.OpcComs
             }catch { }
         }
 
+        #region IO
+
+        public PrirelinResult<byte> ReceiveMsg(int timeout = 2000, int bytesLen = 1024)
+        {
+            return new PrirelinResult<byte> { IsSuccess = false, Message = "不支持该操作" };
+        }
+
+        public PrirelinResult SendMsgc(byte[] bytes, int timeout = 1500)
+        {
+            return new PrirelinResult { IsSuccess = false, Message = "不支持该操作" };
+        }
+
+        #endregion
+
         #region Dispose
         ///<Summary>Performs application-defined tasks associated with freeing, releasing,
         ///   or resetting unmanaged resources.

@@ -533,6 +533,7 @@ namespace WellaVia.OpcComs
                     Result.Message = $"OpcUa[{_session.SessionName}] => Write value result is bad";
                     return Result;
                 }
+                Result.IsSuccess = true;
                 for (int i = 0; i < _readScope.Count; i++)
                 {
                     Result.IsSuccess &= Opc.Ua.StatusCode.IsGood(results[i]);
