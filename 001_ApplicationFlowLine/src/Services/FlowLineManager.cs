@@ -33,7 +33,7 @@ public class FlowLineManager
     private ProjectConfig? _project;
     private bool _triggerFlow, _manualGrading;
     private readonly ProcessContext _context = new();
-    private static CancellationTokenSource _tokenSource = new();
+    private CancellationTokenSource _tokenSource = new();
     private ICommService? _commService;
     private List<VirInfo> _virCache = new();
     private readonly ILineStateService _lineStateService;
@@ -145,6 +145,7 @@ public class FlowLineManager
                                             $"【Feedback】【{i + 1}】Read VirtualId address【{_project.FLVirIdAddr}】OK, and same value is【{readRes.Content}】");
                                         break;
                                     }
+                                    if (i + 1 == writeCount) result = false; // 最后一次也没有读回写入的值
                                     LoggerService.LoggerInfo(
                                         $"【反馈数据读取】【{i+1}】虚拟号地址【{_project.FLVirIdAddr}】成功,值【{readRes.Content}】不相等，写入失败",
                                         processContext.Barcode, ".ctor",
@@ -153,6 +154,7 @@ public class FlowLineManager
                                 }
                                 else
                                 {
+                                    if (i + 1 == writeCount) result = false; // 最后一次也没有读回写入的值
                                     LoggerService.LoggerInfo(
                                         $"【反馈数据读取】【{i+1}】虚拟号地址【{_project.FLVirIdAddr}】失败,原因【{readRes.Message}】，等待{writeDelayMs}毫秒后，将会重新写入数据",
                                         processContext.Barcode, ".ctor",
@@ -202,6 +204,7 @@ public class FlowLineManager
                                     break;
                                 }
 
+                                if (i + 1 == writeCount) result = false; // 最后一次也没有读回写入的值
                                 LoggerService.LoggerInfo(
                                     $"【反馈数据读取】【{i+1}】档位号地址【{_project.FLTrayNoAddr}】成功,值【{readRes.Content}】不相等，写入失败",
                                     processContext.Barcode, ".ctor",
@@ -209,6 +212,7 @@ public class FlowLineManager
                                 await Task.Delay((int)writeDelayMs);
                                 continue;
                             }
+                            if (i + 1 == writeCount) result = false; // 最后一次也没有读回写入的值
                             LoggerService.LoggerInfo(
                                 $"【反馈数据读取】【{i+1}】档位号地址【{_project.FLTrayNoAddr}】失败, 原因【{readRes.Message}】，等待{writeDelayMs}毫秒后，将会重新写入数据",
                                 processContext.Barcode, ".ctor",
@@ -265,6 +269,7 @@ public class FlowLineManager
                                             break;
                                         }
 
+                                        if (i + 1 == writeCount) result = false; // 最后一次也没有读回写入的值
                                         LoggerService.LoggerInfo(
                                             $"【反馈数据读取】【{i+1}】护角地址【{_project.FLAngleAddr}】成功,值【{readRes.Content}】不相等，写入失败",
                                             processContext.Barcode, ".ctor",
@@ -272,6 +277,7 @@ public class FlowLineManager
                                         await Task.Delay((int)writeDelayMs);
                                         continue;
                                     }
+                                    if (i + 1 == writeCount) result = false; // 最后一次也没有读回写入的值
                                     LoggerService.LoggerInfo(
                                         $"【反馈数据读取】【{i+1}】护角地址【{_project.FLAngleAddr}】失败,读取的值【{readRes.Content}】不等于要求的【{processContext.IngredientAngle}】值，等待{writeDelayMs}毫秒后，将会重新写入数据",
                                         processContext.Barcode, ".ctor",
@@ -330,6 +336,7 @@ public class FlowLineManager
                                             break;
                                         }
 
+                                        if (i + 1 == writeCount) result = false; // 最后一次也没有读回写入的值
                                         LoggerService.LoggerInfo(
                                             $"【反馈数据读取】【{i+1}】翻转地址【{_project.FLFlipAddr}】成功,值【{readRes.Content}】不相等，写入失败",
                                             processContext.Barcode, ".ctor",
@@ -337,6 +344,7 @@ public class FlowLineManager
                                         await Task.Delay((int)writeDelayMs);
                                         continue;
                                     }
+                                    if (i + 1 == writeCount) result = false; // 最后一次也没有读回写入的值
                                     LoggerService.LoggerInfo(
                                         $"【反馈数据读取】【{i+1}】翻转地址【{_project.FLFlipAddr}】失败,原因【{readRes.Message}】，等待{writeDelayMs}毫秒后，将会重新写入数据",
                                         processContext.Barcode, ".ctor",
@@ -394,6 +402,7 @@ public class FlowLineManager
                                                 $"【Feedback】【{i + 1}】Read Rotate address【{_project.FLRotateAddr}】with same value 【{readRes.Content}】");
                                             break;
                                         }
+                                        if (i + 1 == writeCount) result = false; // 最后一次也没有读回写入的值
                                         LoggerService.LoggerInfo(
                                             $"【反馈数据读取】【{i+1}】旋转地址【{_project.FLRotateAddr}】成功,值【{readRes.Content}】不相等，写入失败",
                                             processContext.Barcode, ".ctor",
@@ -401,6 +410,7 @@ public class FlowLineManager
                                         await Task.Delay((int)writeDelayMs);
                                         continue;
                                     }
+                                    if (i + 1 == writeCount) result = false; // 最后一次也没有读回写入的值
                                     LoggerService.LoggerInfo(
                                         $"【反馈数据读取】【{i+1}】旋转地址【{_project.FLRotateAddr}】失败,原因【{readRes.Message}】，等待{writeDelayMs}毫秒后，将会重新写入数据",
                                         processContext.Barcode, ".ctor",
@@ -453,6 +463,7 @@ public class FlowLineManager
                                     break;
                                 }
 
+                                if (i + 1 == writeCount) result = false; // 最后一次也没有读回写入的值
                                 LoggerService.LoggerInfo(
                                     $"【反馈数据读取】【{i+1}】放行信号地址【{_project.FLFeedbackAddr}】成功,值【{readRes.Content}】不相等，写入失败",
                                     processContext.Barcode, ".ctor",
@@ -460,6 +471,7 @@ public class FlowLineManager
                                 await Task.Delay((int)writeDelayMs);
                                 continue;
                             }
+                            if (i + 1 == writeCount) result = false; // 最后一次也没有读回写入的值
                             LoggerService.LoggerInfo(
                                 $"【反馈数据读取】【{i+1}】放行信号地址【{_project.FLFeedbackAddr}】写入或读取失败,原因为【{readRes.Message}】不等于写入值:{value}，等待{writeDelayMs}毫秒后，将会重新写入数据",
                                 processContext.Barcode, ".ctor",

@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using Apewer;
+using Application.Share.Prisms;
 
 namespace Application.FlowLine.Services;
 
@@ -16,7 +17,7 @@ static class GaltaVo
         try
         {
             using Socket client = new(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            IPEndPoint ipep = new(IPAddress.Parse("172.16.105.123"), 502);
+            IPEndPoint ipep = new(IPAddress.Parse(EapConfig.GaltaVoIp ?? "172.16.105.123"), EapConfig.GaltaVoPort ?? 502);
             client.Connect(ipep);
             byte[] state_query = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x06, 0x01, 0x01, 0x05, 0x14, 0x00, 0x01 };
             client.Send(state_query);
@@ -37,7 +38,7 @@ static class GaltaVo
         try
         {
             using Socket client = new(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            IPEndPoint ipep = new(IPAddress.Parse("172.16.105.123"), 502);
+            IPEndPoint ipep = new(IPAddress.Parse(EapConfig.GaltaVoIp ?? "172.16.105.123"), EapConfig.GaltaVoPort ?? 502);
             client.Connect(ipep);
             byte[] bar_query = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x06, 0x01, 0x03, 0x09, 0x25, 0x00, 0x14 };
             client.Send(bar_query);
