@@ -20,6 +20,13 @@ public class FlowLineTests : FlowLineHarness
     [Fact]
     public void AutomaticFlowScansTheModuleInPositionAndReportsTheLine()
     {
+        Plc.HoldingRegisters[20] = 11;
+        Plc.HoldingRegisters[30] = 4;
+        Plc.HoldingRegisters[31] = 10;
+        Plc.HoldingRegisters[32] = 5;
+        Plc.HoldingRegisters[33] = 12;
+        PlcText(Barcode, "MOD-0001");
+
         Start(Project(), children: project =>
         {
             Db.Insertable(new FlowLinePosition { ProjectConfigId = project.Id, Name = "P1", VirtualAddr = "40020" }).ExecuteCommand();
@@ -28,12 +35,6 @@ public class FlowLineTests : FlowLineHarness
             Db.Insertable(new GradingTray { ProjectConfigId = project.Id, Index = 2, Name = "T2", ActualCountAddr = "40032", MaxCountAddr = "40033", DeviceIndex = 1 }).ExecuteCommand();
             Db.Insertable(new VirtualIdRecord { VirId = 11, TrayNo = 2, Layer = 3 }).ExecuteCommand();
         });
-        Plc.HoldingRegisters[20] = 11;
-        Plc.HoldingRegisters[30] = 4;
-        Plc.HoldingRegisters[31] = 10;
-        Plc.HoldingRegisters[32] = 5;
-        Plc.HoldingRegisters[33] = 12;
-        PlcText(Barcode, "MOD-0001");
 
         var heartbeats = new HashSet<ushort>();
         Assert.True(Until(() => heartbeats.Add(Plc.HoldingRegisters[Heartbeat]) && heartbeats.SetEquals(new ushort[] { 0, 1 })));
@@ -57,8 +58,8 @@ public class FlowLineTests : FlowLineHarness
     [Fact]
     public void ManualGradingWritesTheTrayAndReleasesTheModule()
     {
-        Start(Project());
         Plc.HoldingRegisters[VirId] = 99;
+        Start(Project());
         Assert.True(Until(() => Displays.Contains("在线")));
 
         Publish<ManulGradingEvent, int>(2);
@@ -96,8 +97,8 @@ public class FlowLineTests : FlowLineHarness
     [Fact]
     public void AValueThatNeverReadsBackIsWrittenAgainAndTheModuleIsNotReleased()
     {
-        Start(Project());
         Plc.HeldRegister = TrayNo;
+        Start(Project());
         Assert.True(Until(() => Displays.Contains("在线")));
 
         Publish<ManulGradingEvent, int>(2);
@@ -113,8 +114,8 @@ public class FlowLineTests : FlowLineHarness
     [Fact]
     public void ManualTriggerReadsTheBarcodeOnce()
     {
-        Start(Project());
         PlcText(Barcode, "MOD-0003");
+        Start(Project());
         Assert.True(Until(() => Displays.Contains("在线")));
 
         Publish<ProcessEvent, ProcessContext>(new ProcessContext { CurrentEvent = ProcessEventType.MANUAL });
@@ -144,8 +145,8 @@ public class FlowLineTests : FlowLineHarness
     [Fact]
     public void WorkControlStopStopsAutomaticTriggering()
     {
-        Start(Project());
         PlcText(Barcode, "MOD-0004");
+        Start(Project());
         Assert.True(Until(() => Displays.Contains("在线")));
 
         Publish<WorkControlEvent, bool>(false);
@@ -161,14 +162,15 @@ public class FlowLineTests : FlowLineHarness
     {
         var project = Project();
         project.QueueGradingEnabled = true;
-        Start(project);
         PlcText(Barcode, "MOD-0005");
+        Start(project);
         Assert.True(Until(() => Displays.Contains("在线")));
 
         Publish<ClearLineEvent, bool>(true);
-        Plc.HoldingRegisters[InPosition] = 1;
         Assert.True(Until(() => Log().Any(l => l.Contains("开始清线"))));
-        Thread.Sleep(300);
+        Plc.HoldingRegisters[InPosition] = 1;
+        var clearing = Log().Count(l => l.Contains("开始清线"));
+        Assert.True(Until(() => Log().Count(l => l.Contains("开始清线")) > clearing));
         Assert.DoesNotContain("1", InPositions);
         Assert.Null(Process(ProcessEventType.SCANED));
 
@@ -183,8 +185,8 @@ public class FlowLineTests : FlowLineHarness
     {
         var project = Project();
         project.BarcodeCheckFlag = true;
-        Start(project);
         PlcText(Barcode, "MOD-0006");
+        Start(project);
         Assert.True(Until(() => Displays.Contains("在线")));
         Assert.Null(Process(ProcessEventType.SCANED));
 
@@ -204,8 +206,8 @@ public class FlowLineTests : FlowLineHarness
     [Fact]
     public void GaltaVoArrivalIsReadFromTheAddressInTheSettings()
     {
-        Start(Project(), new { UseGaltavoArrived = true, GaltaVoIp = "127.0.0.1", GaltaVoPort = Plc.Port });
         PlcText(Barcode, "MOD-0007");
+        Start(Project(), new { UseGaltavoArrived = true, GaltaVoIp = "127.0.0.1", GaltaVoPort = Plc.Port });
         Assert.True(Until(() => InPositions.Contains("0")));
 
         Plc.Coils[0x0514] = true;
