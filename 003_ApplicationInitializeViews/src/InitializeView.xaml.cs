@@ -2,7 +2,6 @@
  * Code-behind for a user control whose constructor only builds the layout declared in its markup.
  */
 using Application.Share.Models;
-using Application.Share.ViewModelBase;
 using CommunityToolkit.Mvvm.Input;
 using Prism.Regions;
 using System.Windows.Controls;

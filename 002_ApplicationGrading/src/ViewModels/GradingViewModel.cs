@@ -1,5 +1,4 @@
 using Application.Grading.Views;
-using Application.Share;
 using Application.Share.Events;
 using Application.Share.Loggers;
 using Application.Share.Models;
@@ -10,7 +9,7 @@ using Prirelin.Net.Entities.Projects;
 using CommunityToolkit.Mvvm.ComponentModel;
 
 using Cores.Events;
-using Cores.Helpers;
+using WellaVia.Utilities.Locks;
 using Cores.Ioc;
 
 using LiveCharts;

@@ -4,6 +4,7 @@ using Application.Share.Prisms;
 using Prirelin.Net.Entities.Projects;
 using Prirelin.Net.Entities.Records;
 using Prirelin.Net.Repositories;
+using Cores.Extensions;
 using Cores.Ioc;
 using Mapster;
 using Prism.Commands;

@@ -1,0 +1,91 @@
+// Stand-in for Microsoft.Xaml.Behaviors.Wpf's TriggerBase, EventTrigger, TriggerAction and TriggerActionCollection:
+// a trigger attached to an element runs its actions when the named event of that element fires.
+using System.Reflection;
+using System.Windows;
+using System.Windows.Markup;
+
+namespace Microsoft.Xaml.Behaviors;
+
+[ContentProperty("Actions")]
+public abstract class TriggerBase : Freezable
+{
+    private static readonly DependencyPropertyKey ActionsPropertyKey = DependencyProperty.RegisterReadOnly(
+        nameof(Actions), typeof(TriggerActionCollection), typeof(TriggerBase), new PropertyMetadata(null));
+
+    public static readonly DependencyProperty ActionsProperty = ActionsPropertyKey.DependencyProperty;
+
+    protected TriggerBase()
+    {
+        SetValue(ActionsPropertyKey, new TriggerActionCollection());
+    }
+
+    public TriggerActionCollection Actions => (TriggerActionCollection)GetValue(ActionsProperty);
+
+    protected DependencyObject? AssociatedObject { get; private set; }
+
+    internal void Attach(DependencyObject obj)
+    {
+        AssociatedObject = obj;
+        OnAttached();
+    }
+
+    internal void Detach()
+    {
+        OnDetaching();
+        AssociatedObject = null;
+    }
+
+    protected virtual void OnAttached()
+    {
+    }
+
+    protected virtual void OnDetaching()
+    {
+    }
+
+    protected void InvokeActions(object? parameter)
+    {
+        foreach (var action in Actions) action.CallInvoke(parameter);
+    }
+}
+
+/// <summary>元素的 EventName 事件发生时执行动作</summary>
+public class EventTrigger : TriggerBase
+{
+    private EventInfo? _event;
+    private Delegate? _handler;
+
+    public string? EventName { get; set; }
+
+    protected override void OnAttached()
+    {
+        _event = AssociatedObject!.GetType().GetEvent(EventName!)
+                 ?? throw new ArgumentException($"{AssociatedObject.GetType().Name} has no event {EventName}");
+        var method = typeof(EventTrigger).GetMethod(nameof(OnEvent), BindingFlags.NonPublic | BindingFlags.Instance)!;
+        _handler = Delegate.CreateDelegate(_event.EventHandlerType!, this, method);
+        _event.AddEventHandler(AssociatedObject, _handler);
+    }
+
+    protected override void OnDetaching()
+    {
+        _event?.RemoveEventHandler(AssociatedObject, _handler);
+        _event = null;
+        _handler = null;
+    }
+
+    private void OnEvent(object? sender, EventArgs e) => InvokeActions(e);
+
+    protected override Freezable CreateInstanceCore() => new EventTrigger();
+}
+
+public abstract class TriggerAction : Freezable
+{
+    internal void CallInvoke(object? parameter) => Invoke(parameter);
+
+    protected abstract void Invoke(object? parameter);
+}
+
+public sealed class TriggerActionCollection : FreezableCollection<TriggerAction>
+{
+    protected override Freezable CreateInstanceCore() => new TriggerActionCollection();
+}
