@@ -46,8 +46,8 @@ public class ModbusTests : IDisposable
         Assert.Equal(3.5f, service.ReadFloat("40020").Content);
         Assert.True(service.Write("40030", -2.25).IsSuccess);
         Assert.Equal(-2.25, service.ReadDouble("40030").Content);
-        Assert.True(service.Write("40040", "ABCD").IsSuccess);
-        Assert.Equal("ABCD", service.ReadString("40040", 4).Content);
+        Assert.True(service.Write("40040", "SN-2024-7").IsSuccess);
+        Assert.Equal("SN-2024-7", service.ReadString("40040", 9).Content);
 
         _plc.HoldingRegisters[50] = 77;
         var byAddress = service.ReadByAddress("40050");
@@ -105,7 +105,7 @@ public class ModbusTests : IDisposable
     public void NodeClientReadsAndWritesRegistersAndCoils()
     {
         using var network = new ModbusTcpNetWork();
-        var settings = new JObject { ["SlaveAddress"] = 1, ["AddressStartWithZero"] = true };
+        var settings = new JObject { ["SlaveAddress"] = 1, ["AddressStartWithZero"] = true, ["DataFormat"] = "CDAB" };
         Assert.True(network.Connect("127.0.0.1", _plc.Port.ToString(), settings).IsSuccess);
         Assert.True(network.Write("40008", (short)555).IsSuccess);
         Assert.Equal(555, _plc.HoldingRegisters[8]);

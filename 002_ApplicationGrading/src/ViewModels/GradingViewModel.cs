@@ -84,10 +84,10 @@ namespace Application.Grading.ViewModels
 
             PrismProvider.EventAggregator.GetEvent<GradingEvent>().Subscribe((ctx) =>
             {
+                if (_updateChart) return;
+
                 try
                 {
-                    if (_updateChart) return;
-
                     _lock.Enter();
 
                     if (SeriesCollection == null || SeriesCollection.Count == 0)
@@ -128,10 +128,10 @@ namespace Application.Grading.ViewModels
 
             PrismProvider.EventAggregator.GetEvent<FlowLineNodeEvent>().Subscribe((ctx) =>
             {
+                if (_updateChart) return;
+
                 try
                 {
-                    if (_updateChart) return;
-
                     _lock.Enter();
 
                     if (ctx == null || ctx.Count == 0) return;

@@ -63,7 +63,7 @@ namespace WellaVia.Cores
         {
             if (WordLength == 0)
             {
-                int result = length * dataTypeLength * 2 / 4;
+                int result = (length * dataTypeLength + 1) / 2;
                 return (ushort)((result == 0) ? 1 : ((ushort)result));
             }
             return (ushort)(WordLength * length * dataTypeLength);

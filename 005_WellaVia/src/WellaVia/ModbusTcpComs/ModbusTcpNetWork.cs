@@ -108,9 +108,12 @@ namespace WellaVia.ModbusTcpComs
                 #region 基于Json对象初始化设备中'标识了JsonPropertyAttribute的属性值'
 
                 var originalValue = jObjectInit.GetValueFromJsonObject(property.Name, defaultValue) ?? defaultValue;
-                // Convert.ChangeType coerces the looked-up value to the property's type and throws
-                // when it can't, which stops the loop with earlier properties already assigned.
-                var settingPropertyValue = Convert.ChangeType(originalValue, propertyType);
+                // Enum properties take the setting's name or number; Convert.ChangeType coerces the
+                // others to the property's type and throws when it can't, which stops the loop with
+                // earlier properties already assigned.
+                var settingPropertyValue = propertyType.IsEnum
+                    ? Enum.Parse(propertyType, originalValue.ToString(), true)
+                    : Convert.ChangeType(originalValue, propertyType);
                 
                 property.SetValue(_prirelinNodeModbusTcp, settingPropertyValue);
                 #endregion
