@@ -47,11 +47,6 @@ public sealed class TriggerCollection : FreezableCollection<TriggerBase>
     {
         if (_associatedObject == null) return;
 
-        if (e.OldItems != null)
-        {
-            foreach (TriggerBase trigger in e.OldItems) trigger.Detach();
-        }
-
         if (e.NewItems != null)
         {
             foreach (TriggerBase trigger in e.NewItems) trigger.Attach(_associatedObject);

@@ -12,14 +12,12 @@ public abstract class TriggerBase : Freezable
     private static readonly DependencyPropertyKey ActionsPropertyKey = DependencyProperty.RegisterReadOnly(
         nameof(Actions), typeof(TriggerActionCollection), typeof(TriggerBase), new PropertyMetadata(null));
 
-    public static readonly DependencyProperty ActionsProperty = ActionsPropertyKey.DependencyProperty;
-
     protected TriggerBase()
     {
         SetValue(ActionsPropertyKey, new TriggerActionCollection());
     }
 
-    public TriggerActionCollection Actions => (TriggerActionCollection)GetValue(ActionsProperty);
+    public TriggerActionCollection Actions => (TriggerActionCollection)GetValue(ActionsPropertyKey.DependencyProperty);
 
     protected DependencyObject? AssociatedObject { get; private set; }
 
@@ -29,17 +27,7 @@ public abstract class TriggerBase : Freezable
         OnAttached();
     }
 
-    internal void Detach()
-    {
-        OnDetaching();
-        AssociatedObject = null;
-    }
-
     protected virtual void OnAttached()
-    {
-    }
-
-    protected virtual void OnDetaching()
     {
     }
 
@@ -52,25 +40,14 @@ public abstract class TriggerBase : Freezable
 /// <summary>元素的 EventName 事件发生时执行动作</summary>
 public class EventTrigger : TriggerBase
 {
-    private EventInfo? _event;
-    private Delegate? _handler;
-
     public string? EventName { get; set; }
 
     protected override void OnAttached()
     {
-        _event = AssociatedObject!.GetType().GetEvent(EventName!)
-                 ?? throw new ArgumentException($"{AssociatedObject.GetType().Name} has no event {EventName}");
+        var eventInfo = AssociatedObject!.GetType().GetEvent(EventName!)
+                        ?? throw new ArgumentException($"{AssociatedObject.GetType().Name} has no event {EventName}");
         var method = typeof(EventTrigger).GetMethod(nameof(OnEvent), BindingFlags.NonPublic | BindingFlags.Instance)!;
-        _handler = Delegate.CreateDelegate(_event.EventHandlerType!, this, method);
-        _event.AddEventHandler(AssociatedObject, _handler);
-    }
-
-    protected override void OnDetaching()
-    {
-        _event?.RemoveEventHandler(AssociatedObject, _handler);
-        _event = null;
-        _handler = null;
+        eventInfo.AddEventHandler(AssociatedObject, Delegate.CreateDelegate(eventInfo.EventHandlerType!, this, method));
     }
 
     private void OnEvent(object? sender, EventArgs e) => InvokeActions(e);

@@ -165,8 +165,6 @@ namespace Opc.Ua
 
     public interface IUserIdentity
     {
-        UserTokenType TokenType { get; }
-
         UserIdentityToken GetIdentityToken();
     }
 
@@ -181,8 +179,6 @@ namespace Opc.Ua
         {
             _token = new UserNameIdentityToken { UserName = userName, DecryptedPassword = password };
         }
-
-        public UserTokenType TokenType => _token is UserNameIdentityToken ? UserTokenType.UserName : UserTokenType.Anonymous;
 
         public UserIdentityToken GetIdentityToken() => _token;
     }

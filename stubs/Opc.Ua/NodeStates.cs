@@ -27,7 +27,6 @@ namespace Opc.Ua
     public abstract class NodeState
     {
         private readonly List<BaseInstanceState> _children = new List<BaseInstanceState>();
-        private readonly List<(NodeId ReferenceTypeId, bool IsInverse, ExpandedNodeId TargetId)> _references = new();
 
         public NodeId NodeId { get; set; }
         public string SymbolicName { get; set; }
@@ -37,9 +36,9 @@ namespace Opc.Ua
 
         internal IReadOnlyList<BaseInstanceState> Children => _children;
 
+        /// <summary>替身不保存反向引用：浏览走 CreateAddressSpace 填入的外部引用表</summary>
         public void AddReference(NodeId referenceTypeId, bool isInverse, ExpandedNodeId targetId)
         {
-            _references.Add((referenceTypeId, isInverse, targetId));
         }
 
         public void AddChild(BaseInstanceState child)

@@ -168,11 +168,8 @@ namespace Opc.Ua
     {
         public LocalizedText(string? locale, string text)
         {
-            Locale = locale;
             Text = text;
         }
-
-        public string? Locale { get; }
 
         public string Text { get; }
 

@@ -1,4 +1,4 @@
-// Stand-in for SqlSugar's entity attributes: table name, column options (key, identity, ignored) and one-to-many
+// Stand-in for SqlSugar's entity attributes: table name, column options (key, identity) and one-to-many
 // navigations named by the child's foreign key.
 namespace SqlSugar;
 
@@ -19,8 +19,6 @@ public class SugarColumn : Attribute
     public bool IsPrimaryKey { get; set; }
 
     public bool IsIdentity { get; set; }
-
-    public bool IsIgnore { get; set; }
 }
 
 public enum NavigateType

@@ -16,7 +16,7 @@ internal class EntityInfo
         TableName = type.GetCustomAttribute<SugarTable>()?.TableName ?? type.Name;
         Columns = type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
             .Where(p => p.CanRead && p.CanWrite && IsColumnType(p.PropertyType))
-            .Where(p => p.GetCustomAttribute<SugarColumn>()?.IsIgnore != true && !p.IsDefined(typeof(Navigate)))
+            .Where(p => !p.IsDefined(typeof(Navigate)))
             .ToList();
         PrimaryKey = Columns.FirstOrDefault(p => p.GetCustomAttribute<SugarColumn>()?.IsPrimaryKey == true);
         IsIdentity = PrimaryKey?.GetCustomAttribute<SugarColumn>()?.IsIdentity == true;

@@ -1,4 +1,4 @@
-// Stand-in for SqlSugar's ISugarQueryable<T>: Where, OrderBy(Descending), Skip, Take, ToList, Count, First and
+// Stand-in for SqlSugar's ISugarQueryable<T>: Where, OrderByDescending, Skip, Take, ToList, Count, First and
 // Includes of one-to-many navigations (optionally filtered with .Where(...).ToList()), loaded through the child's key.
 using System.Collections;
 using System.Linq.Expressions;
@@ -24,12 +24,6 @@ public class QueryableProvider<T> where T : class, new()
     public QueryableProvider<T> Where(Expression<Func<T, bool>> expression)
     {
         _wheres.Add(SqlTranslator.Where(expression, _parameters));
-        return this;
-    }
-
-    public QueryableProvider<T> OrderBy(Expression<Func<T, object>> expression)
-    {
-        _orders.Add(SqlTranslator.Column(expression) + " ASC");
         return this;
     }
 

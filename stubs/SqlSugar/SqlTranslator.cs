@@ -1,4 +1,4 @@
-// Stand-in for SqlSugar's expression-to-SQL translation: comparisons, &&, ||, !, bool members, string.IsNullOrEmpty
+// Stand-in for SqlSugar's expression-to-SQL translation: comparisons, &&, !, bool members, string.IsNullOrEmpty
 // and string.Contains over the entity's columns; every other sub-expression is evaluated and sent as a parameter.
 using System.Linq.Expressions;
 using System.Reflection;
@@ -31,8 +31,6 @@ internal class SqlTranslator
         {
             case BinaryExpression { NodeType: ExpressionType.AndAlso } and:
                 return $"({Predicate(and.Left)} AND {Predicate(and.Right)})";
-            case BinaryExpression { NodeType: ExpressionType.OrElse } or:
-                return $"({Predicate(or.Left)} OR {Predicate(or.Right)})";
             case UnaryExpression { NodeType: ExpressionType.Not } not:
                 return $"(NOT {Predicate(not.Operand)})";
             case BinaryExpression binary:

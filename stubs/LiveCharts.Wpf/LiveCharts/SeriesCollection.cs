@@ -28,9 +28,5 @@ public class SeriesCollection : ObservableCollection<ISeriesView>
 
 public enum LegendLocation
 {
-    None,
-    Top,
-    Bottom,
-    Left,
-    Right
+    Top
 }

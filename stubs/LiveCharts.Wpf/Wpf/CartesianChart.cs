@@ -34,9 +34,7 @@ public class CartesianChart : Chart
         var max = Math.Max(min, all.DefaultIfEmpty(0).Max());
         if (max <= min) max = min + 1;
 
-        var top = LegendLocation == LegendLocation.Top ? legendHeight : 8;
-        var bottom = 20 + (LegendLocation == LegendLocation.Bottom ? legendHeight : 0);
-        var plot = new Rect(40, top, Math.Max(0, ActualWidth - 48), Math.Max(0, ActualHeight - top - bottom));
+        var plot = new Rect(40, legendHeight, Math.Max(0, ActualWidth - 48), Math.Max(0, ActualHeight - legendHeight - 20));
         if (plot.Width <= 0 || plot.Height <= 0) return;
 
         double Y(double v) => plot.Bottom - (Math.Max(v, min) - min) / (max - min) * plot.Height;
@@ -99,16 +97,12 @@ public class CartesianChart : Chart
             }
         }
 
-        // 图例
-        if (LegendLocation is LegendLocation.Top or LegendLocation.Bottom)
+        // 图例（在上方）
+        var x = plot.Left;
+        for (var k = 0; k < series.Count; k++)
         {
-            var x = plot.Left;
-            var y = LegendLocation == LegendLocation.Top ? 4 : ActualHeight - legendHeight + 4;
-            for (var k = 0; k < series.Count; k++)
-            {
-                dc.DrawRectangle(Palette[k % Palette.Length], null, new Rect(x, y + 3, 10, 10));
-                x += 14 + DrawText(dc, series[k].Title ?? string.Empty, new Point(x + 14, y), 0, 0) + 12;
-            }
+            dc.DrawRectangle(Palette[k % Palette.Length], null, new Rect(x, 7, 10, 10));
+            x += 14 + DrawText(dc, series[k].Title ?? string.Empty, new Point(x + 14, 4), 0, 0) + 12;
         }
     }
 

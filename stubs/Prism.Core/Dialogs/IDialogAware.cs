@@ -17,41 +17,20 @@ public interface IDialogAware
 
 public interface IDialogService
 {
-    void Show(string name, IDialogParameters parameters, Action<IDialogResult> callback);
-
     void ShowDialog(string name, IDialogParameters parameters, Action<IDialogResult> callback);
 }
 
 public interface IDialogParameters
 {
-    void Add(string key, object value);
-
-    bool ContainsKey(string key);
-
-    T GetValue<T>(string key);
 }
 
 public class DialogParameters : IDialogParameters
 {
-    private readonly Dictionary<string, object> _values = new();
-
-    public void Add(string key, object value) => _values[key] = value;
-
-    public bool ContainsKey(string key) => _values.ContainsKey(key);
-
-    public T GetValue<T>(string key) => _values.TryGetValue(key, out var value) ? (T)value : default!;
 }
 
 public enum ButtonResult
 {
-    None = 0,
-    OK = 1,
-    Cancel = 2,
-    Abort = 3,
-    Retry = 4,
-    Ignore = 5,
-    Yes = 6,
-    No = 7
+    None = 0
 }
 
 public interface IDialogResult

@@ -10,16 +10,13 @@ public class EventAggregator : IEventAggregator
 {
     private readonly Dictionary<Type, EventBase> _events = new();
 
-    // UIThread subscribers are posted to the context of the thread that created the aggregator.
-    private readonly SynchronizationContext? _syncContext = SynchronizationContext.Current;
-
     public TEventType GetEvent<TEventType>() where TEventType : EventBase, new()
     {
         lock (_events)
         {
             if (!_events.TryGetValue(typeof(TEventType), out var existing))
             {
-                existing = new TEventType { SynchronizationContext = _syncContext };
+                existing = new TEventType();
                 _events[typeof(TEventType)] = existing;
             }
 

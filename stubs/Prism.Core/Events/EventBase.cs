@@ -5,7 +5,6 @@ namespace Prism.Events;
 public enum ThreadOption
 {
     PublisherThread,
-    UIThread,
     BackgroundThread
 }
 
@@ -16,8 +15,6 @@ public class SubscriptionToken
 public abstract class EventBase
 {
     private readonly List<(SubscriptionToken Token, Action<object?> Action, ThreadOption Option, Predicate<object?> Filter)> _subscriptions = new();
-
-    public SynchronizationContext? SynchronizationContext { get; set; }
 
     protected SubscriptionToken InternalSubscribe(Action<object?> action, ThreadOption threadOption, Predicate<object?> filter)
     {
@@ -47,9 +44,6 @@ public abstract class EventBase
             {
                 case ThreadOption.BackgroundThread:
                     Task.Run(() => action(payload));
-                    break;
-                case ThreadOption.UIThread when SynchronizationContext != null:
-                    SynchronizationContext.Post(_ => action(payload), null);
                     break;
                 default:
                     action(payload);

@@ -40,11 +40,6 @@ public class ContainerExtension : IContainerExtension
         return this;
     }
 
-    public IContainerRegistry Register(Type from, Type to)
-    {
-        return Add(from, null, () => Create(to));
-    }
-
     public IContainerRegistry Register(Type from, Type to, string name)
     {
         return Add(from, name, () => Create(to));

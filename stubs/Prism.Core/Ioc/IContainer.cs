@@ -18,8 +18,6 @@ public interface IContainerRegistry
     /// <summary>One shared instance of <paramref name="type"/> for every service type.</summary>
     IContainerRegistry RegisterManySingleton(Type type, params Type[] serviceTypes);
 
-    IContainerRegistry Register(Type from, Type to);
-
     IContainerRegistry Register(Type from, Type to, string name);
 
     bool IsRegistered(Type type);
@@ -32,8 +30,6 @@ public interface IContainerExtension : IContainerProvider, IContainerRegistry
 public static class IContainerProviderExtensions
 {
     public static T Resolve<T>(this IContainerProvider provider) => (T)provider.Resolve(typeof(T));
-
-    public static T Resolve<T>(this IContainerProvider provider, string name) => (T)provider.Resolve(typeof(T), name);
 }
 
 public static class IContainerRegistryExtensions

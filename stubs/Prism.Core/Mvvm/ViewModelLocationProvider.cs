@@ -17,11 +17,6 @@ public static class ViewModelLocationProvider
         lock (_typeFactories) _typeFactories[viewTypeName] = viewModelType;
     }
 
-    public static void Register<TView, TViewModel>()
-    {
-        Register(typeof(TView).ToString(), typeof(TViewModel));
-    }
-
     public static void AutoWireViewModelChanged(object view, Action<object, object> setDataContextCallback)
     {
         var viewType = view.GetType();

@@ -16,13 +16,7 @@ public class DialogService : IDialogService
         _container = container;
     }
 
-    public void Show(string name, IDialogParameters parameters, Action<IDialogResult> callback) =>
-        ShowDialogWindow(name, parameters, callback, false);
-
-    public void ShowDialog(string name, IDialogParameters parameters, Action<IDialogResult> callback) =>
-        ShowDialogWindow(name, parameters, callback, true);
-
-    private void ShowDialogWindow(string name, IDialogParameters? parameters, Action<IDialogResult>? callback, bool modal)
+    public void ShowDialog(string name, IDialogParameters parameters, Action<IDialogResult> callback)
     {
         var view = (FrameworkElement)_container.Resolve(typeof(object), name);
         if (ViewModelLocator.GetAutoWireViewModel(view) is null) ViewModelLocator.SetAutoWireViewModel(view, true);
@@ -58,7 +52,6 @@ public class DialogService : IDialogService
         };
 
         viewModel.OnDialogOpened(parameters ?? new DialogParameters());
-        if (modal) window.ShowDialog();
-        else window.Show();
+        window.ShowDialog();
     }
 }

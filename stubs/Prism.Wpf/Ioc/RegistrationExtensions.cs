@@ -4,8 +4,8 @@ namespace Prism.Ioc;
 
 public static class RegistrationExtensions
 {
-    public static void RegisterForNavigation<TView>(this IContainerRegistry containerRegistry, string? name = null) =>
-        containerRegistry.Register(typeof(object), typeof(TView), name ?? typeof(TView).Name);
+    public static void RegisterForNavigation<TView>(this IContainerRegistry containerRegistry) =>
+        containerRegistry.Register(typeof(object), typeof(TView), typeof(TView).Name);
 
     public static void RegisterDialog<TView>(this IContainerRegistry containerRegistry, string? name = null) =>
         containerRegistry.Register(typeof(object), typeof(TView), name ?? typeof(TView).Name);

@@ -27,8 +27,6 @@ public class RegionManager : IRegionManager
         _container = container;
     }
 
-    public static string? GetRegionName(DependencyObject regionTarget) => (string?)regionTarget.GetValue(RegionNameProperty);
-
     public static void SetRegionName(DependencyObject regionTarget, string regionName) =>
         regionTarget.SetValue(RegionNameProperty, regionName);
 
