@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using Application.Share.Events;
 using Application.Share.Models;
 using Application.Share.Types;
@@ -67,10 +65,7 @@ public class FlowLineErrorTests : FlowLineHarness
     [Fact]
     public void PlcDownIsReportedOfflineUntilItAnswers()
     {
-        var closed = new TcpListener(IPAddress.Loopback, 0);
-        closed.Start();
-        var port = ((IPEndPoint)closed.LocalEndpoint).Port;
-        closed.Stop();
+        var port = Ports.Free();
         var project = Project();
         project.FlowLineDevicePort = port;
         Start(project);

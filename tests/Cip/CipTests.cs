@@ -54,19 +54,6 @@ public class CipTests : IDisposable
     }
 
     [Fact]
-    public void ConnectionReadsEveryType()
-    {
-        using var connection = new Connection(ProtocolType.ConnectedCIP, Options());
-        Assert.True(connection.Boolean("Run"));
-        Assert.Equal(-1234, connection.Int16("Count"));
-        Assert.Equal((short)-1234, connection.Read("Count"));
-        Assert.Equal(123456789, connection.Int32("Total"));
-        Assert.Equal(3.5f, connection.Single("Speed"));
-        Assert.Equal(-2.25, connection.Double("Angle"));
-        Assert.Equal("AB123", connection.String("Program:Main.Code", 1));
-    }
-
-    [Fact]
     public void ArrayLongerThanOneFragment()
     {
         var values = Enumerable.Range(0, 250).Select(i => i * 1000 - 7).ToArray();

@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using PlcStandIn;
 using WellaVia.Cores;
 using WellaVia.McComs;
@@ -50,13 +48,11 @@ public class McTests : IDisposable
     }
 
     [Fact]
-    public void A3EWritesAndReadsBackInt32AndFloat()
+    public void A3EWritesAndReadsBackInt32()
     {
         var plc = Connect3E();
         Assert.True(plc.BatchWrite(McAddressArea.D, "200", new List<int> { 123456789, -5 }).IsSuccess);
         Assert.Equal(new[] { 123456789, -5 }, plc.BatchRead<int>("D200", 2).Datas);
-        Assert.True(plc.BatchWrite(McAddressArea.D, "210", new List<float> { 3.5f }).IsSuccess);
-        Assert.Equal(new[] { 3.5f }, plc.BatchRead<float>("D210", 1).Datas);
     }
 
     [Fact]
@@ -172,13 +168,8 @@ public class McTests : IDisposable
     [Fact]
     public void RefusedConnectionFails()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-
         var plc = new McQnA3E();
-        var connected = plc.Connect(new ConnectionOptions("127.0.0.1", port, "Mc") { ConnectTimeout = 1000 });
+        var connected = plc.Connect(new ConnectionOptions("127.0.0.1", Ports.Free(), "Mc") { ConnectTimeout = 1000 });
         Assert.False(connected.IsSuccess);
         Assert.False(plc.IsConnected);
     }

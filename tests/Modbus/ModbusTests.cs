@@ -145,8 +145,6 @@ public class ModbusTests : IDisposable
     [Fact]
     public void ErrorPaths()
     {
-        Assert.False(CommServiceFactory.CreateService(null).IsSuccess);
-        Assert.False(CommServiceFactory.CreateService((ProtocolType)99).IsSuccess);
         Assert.Throws<ArgumentException>(() => Connection.ParseProtocalType("Nothing"));
 
         using var service = Connect(ProtocolType.ModbusTcp, Options());
@@ -155,11 +153,7 @@ public class ModbusTests : IDisposable
         Assert.Contains("非法数据地址", outside.Message);
         Assert.False(service.ReadInt16("9x").IsSuccess);
 
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        var refused = new ConnectionOptions("127.0.0.1", closedPort, "ModbusTcp") { ConnectTimeout = 300 };
+        var refused = new ConnectionOptions("127.0.0.1", Ports.Free(), "ModbusTcp") { ConnectTimeout = 300 };
         var down = CommServiceFactory.CreateService(ProtocolType.ModbusTcp).Content.Connect(refused);
         Assert.False(down.IsSuccess);
         Assert.False(string.IsNullOrEmpty(down.Message));

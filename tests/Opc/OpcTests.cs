@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using Opc.Ua;
 using PlcComm;
 using PlcComm.OpcServers;
@@ -18,10 +16,7 @@ public class OpcServerFixture
 {
     public OpcServerFixture()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        Port = Ports.Free();
         Environment.SetEnvironmentVariable("OPCUA_STANDIN_PORT", Port.ToString());
         new OpcServerBase().Execute();
 
@@ -139,11 +134,7 @@ public class OpcTests : IClassFixture<OpcServerFixture>
     [Fact]
     public void ConnectingWhereNothingListensFailsWithMessage()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        var failed = Assert.Throws<ArgumentException>(() => new Connection(ProtocolType.OpcUa, Connection.CreateOption("127.0.0.1", port, null)));
+        var failed = Assert.Throws<ArgumentException>(() => new Connection(ProtocolType.OpcUa, Connection.CreateOption("127.0.0.1", Ports.Free(), null)));
         Assert.StartsWith("连接设备失败：", failed.Message);
     }
 }

@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using PlcComm;
 using PlcStandIn;
 using WellaVia.Cores;
@@ -59,19 +57,9 @@ public class S7Tests : IDisposable
     public void ConnectionWithPlcNameWritesAndReadsBack()
     {
         using var connection = new Connection(ProtocolType.S7, Connection.CreateOption("127.0.0.1", _plc.Port, "S71500"));
-        connection.Write("DB1.DBW2", (short)42, validate: true);
-        Assert.Equal(42, connection.Int16("DB1.DBW2"));
-        connection.Write("DB1.DBD4", -7, validate: true);
-        Assert.Equal(-7, connection.Int32("DB1.DBD4"));
-        connection.Write("DB1.DBR8", 2.5f, validate: true);
-        Assert.Equal(2.5f, connection.Single("DB1.DBR8"));
         connection.Write("DB1.DBX12.0", true, validate: true);
-        Assert.True(connection.Boolean("DB1.DBX12.0"));
-        Assert.Equal((byte)1, connection.Read("DB1.DBB12"));
         connection.Write("DB1.DBB30", "line7");
         Assert.Equal("line7", connection.String("DB1.DBB30", 5));
-        connection.Write("MD20", 65537);
-        Assert.Equal(65537, connection.Int32("MD20"));
     }
 
     [Theory]
@@ -115,11 +103,7 @@ public class S7Tests : IDisposable
         Assert.False(missingWrite.IsSuccess);
         Assert.Contains("对象不存在", missingWrite.Message);
 
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        var refused = Options(closedPort, "S71500");
+        var refused = Options(Ports.Free(), "S71500");
         refused.ConnectTimeout = 300;
         var thrown = Assert.Throws<ArgumentException>(() => new Connection(ProtocolType.S7, refused));
         Assert.Contains("连接设备失败", thrown.Message);

@@ -25,7 +25,7 @@ namespace WellaVia.Cores
 
         public static int GetBufferAddressByWRW(string buffReadDataAddress)
         {
-            if (string.IsNullOrEmpty(buffReadDataAddress)) throw Oops.Oh($"【{buffReadDataAddress}】转换索引出错");
+            if (string.IsNullOrEmpty(buffReadDataAddress)) Oops.Oh($"【{buffReadDataAddress}】转换索引出错");
             int buffIndex = 0;
             var buffIndexs = buffReadDataAddress.Split('.');
             if (buffIndexs.Length == 1)
@@ -65,7 +65,6 @@ namespace WellaVia.Cores
                 
             }
 
-            result.Content = (T)model;
             return result;
         }
 

@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
 using WellaVia.Cores;
+using WellaVia.Utilities.Extensions;
 using WellaVia.Utilities.Locks;
 using WellaVia.Utilities.Results;
 
@@ -31,7 +32,7 @@ namespace WellaVia.McComs
 
         public int ConnectTimeout { get; set; }
 
-        public bool IsConnected => _socket != null && _socket.Connected && (!_socket.Poll(10, SelectMode.SelectRead) || _socket.Available != 0);
+        public bool IsConnected => _socket.IsConnectedExt();
 
         public EndPoint LocalEndPoint => _socket?.LocalEndPoint;
 

@@ -5,15 +5,8 @@ namespace WellaVia.Utilities.Tools
     /// </summary>
     public class SoftIncrementCount
     {
-        private readonly long _max;
-        private readonly long _start;
-        private long _current;
-
         public SoftIncrementCount(long max, long start)
         {
-            _max = max;
-            _start = start;
-            _current = start;
         }
     }
 
