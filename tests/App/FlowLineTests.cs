@@ -112,6 +112,23 @@ public class FlowLineTests : FlowLineHarness
     }
 
     [Fact]
+    public void AnIngredientThatIsNoNumberIsTriedAgainAndTheModuleIsNotReleased()
+    {
+        var project = Project();
+        project.AngleEnabled = true;
+        Start(project);
+        Assert.True(Until(() => Displays.Contains("在线")));
+
+        var context = new ProcessContext { Barcode = "MOD-0004", VirtualId = 7, TrayNo = 1, IngredientAngle = "x" };
+        context.SetNextProcess(ProcessEventType.FEEDBACK);
+        Publish<ProcessEvent, ProcessContext>(context);
+
+        Assert.True(Until(() => Process(ProcessEventType.Record) != null));
+        Assert.False(Process(ProcessEventType.FCOMP)!.ReleaseModule);
+        Assert.Contains(Log(), l => l.Contains("【反馈数据】【3】护角地址【40005】出错"));
+    }
+
+    [Fact]
     public void ManualTriggerReadsTheBarcodeOnce()
     {
         PlcText(Barcode, "MOD-0003");

@@ -84,7 +84,7 @@ public class FlowLineManager
         // 刷新流水线组件数量
         PrismProvider.EventAggregator.GetEvent<TriggerCountEvent>().Subscribe(() =>
         {
-            ReportFlowLineModulesInfo();
+            lock (_context) ReportFlowLineModulesInfo();
         });
         PrismProvider.EventAggregator.GetEvent<ProcessEvent>().Subscribe(async (ctx) =>
             {
@@ -165,6 +165,9 @@ public class FlowLineManager
                             }
                             catch (Exception ex)
                             {
+                                if (i + 1 == writeCount) result = false; // 最后一次也出错
+                                LoggerService.LoggerInfo($"【反馈数据】【{i+1}】虚拟号地址【{_project.FLVirIdAddr}】出错:{ex.Message}", processContext.Barcode, ".ctor",
+                                    $"【Feedback】【{i + 1}】VirtualId address【{_project.FLVirIdAddr}】error: {ex.Message}");
                             }
                         }
                     }
@@ -223,6 +226,9 @@ public class FlowLineManager
                         }
                         catch (Exception ex)
                         {
+                            if (i + 1 == writeCount) result = false; // 最后一次也出错
+                            LoggerService.LoggerInfo($"【反馈数据】【{i+1}】档位号地址【{_project.FLTrayNoAddr}】出错:{ex.Message}", processContext.Barcode, ".ctor",
+                                $"【Feedback】【{i + 1}】TrayNo address【{_project.FLTrayNoAddr}】error: {ex.Message}");
                         }
                     }
 
@@ -287,6 +293,9 @@ public class FlowLineManager
                                 }
                                 catch (Exception ex)
                                 {
+                                    if (i + 1 == writeCount) result = false; // 最后一次也出错
+                                    LoggerService.LoggerInfo($"【反馈数据】【{i+1}】护角地址【{_project.FLAngleAddr}】出错:{ex.Message}", processContext.Barcode, ".ctor",
+                                        $"【Feedback】【{i + 1}】Corner address【{_project.FLAngleAddr}】error: {ex.Message}");
                                 }
                             }
                         }
@@ -354,6 +363,9 @@ public class FlowLineManager
                                 }
                                 catch (Exception ex)
                                 {
+                                    if (i + 1 == writeCount) result = false; // 最后一次也出错
+                                    LoggerService.LoggerInfo($"【反馈数据】【{i+1}】翻转地址【{_project.FLFlipAddr}】出错:{ex.Message}", processContext.Barcode, ".ctor",
+                                        $"【Feedback】【{i + 1}】Flip address【{_project.FLFlipAddr}】error: {ex.Message}");
                                 }
                             }
                         }
@@ -420,6 +432,9 @@ public class FlowLineManager
                                 }
                                 catch (Exception ex)
                                 {
+                                    if (i + 1 == writeCount) result = false; // 最后一次也出错
+                                    LoggerService.LoggerInfo($"【反馈数据】【{i+1}】旋转地址【{_project.FLRotateAddr}】出错:{ex.Message}", processContext.Barcode, ".ctor",
+                                        $"【Feedback】【{i + 1}】Rotate address【{_project.FLRotateAddr}】error: {ex.Message}");
                                 }
                             }
                         }
@@ -481,6 +496,9 @@ public class FlowLineManager
                         }
                         catch (Exception ex)
                         {
+                            if (i + 1 == writeCount) result = false; // 最后一次也出错
+                            LoggerService.LoggerInfo($"【反馈数据】【{i+1}】放行信号地址【{_project.FLFeedbackAddr}】出错:{ex.Message}", processContext.Barcode, ".ctor",
+                                $"【Feedback】【{i + 1}】Completion address【{_project.FLFeedbackAddr}】error: {ex.Message}");
                         }
                     }
 
@@ -535,6 +553,7 @@ public class FlowLineManager
             {
                 LoggerService.LoggerInfo("【PLC连接】设备掉线, 开始断线重连", string.Empty, "AssertPlcConnection",
                     "【PLC Connection】PLC is disconnected");
+                ReConnectHandler(forceReConnect);
                 for (var i = 0; i < (_project.LayerFailedCount == 0 ? 10 : _project.LayerFailedCount); i++)
                 {
                     reCount++;
@@ -811,7 +830,7 @@ public class FlowLineManager
                 continue;
             }
 
-            type = currentTypes.FirstOrDefault(m => m.GetCustomAttribute<DeviceTypeAttribute>().DeviceType == deviceType);
+            type = currentTypes.FirstOrDefault(m => m.GetCustomAttribute<DeviceTypeAttribute>().DeviceType == deviceType) ?? type;
         }
 
         var filed =
@@ -984,7 +1003,7 @@ public class FlowLineManager
                             }
                         }
 
-                        ReportFlowLineModulesInfo();
+                        lock (_context) ReportFlowLineModulesInfo();
 
                         if (_clearLineFlag)
                         {

@@ -1,5 +1,6 @@
 using Application.Record.Models;
 using Application.Share.Attributes;
+using Application.Share.Loggers;
 using Application.Share.Prisms;
 using Prirelin.Net.Entities.Projects;
 using Prirelin.Net.Entities.Records;
@@ -210,9 +211,10 @@ public class RecordHistoryViewModel : DialogViewModelBase
                     }
             });
         }
-        catch
+        catch (Exception ex)
         {
-            // ignored
+            LoggerService.LoggerInfo($"【记录】刷新工作记录失败:{ex.Message}", null, "RefreshRecords",
+                $"【Record】Refresh work records error: {ex.Message}");
         }
     }
 

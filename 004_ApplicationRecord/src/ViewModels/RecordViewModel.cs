@@ -188,8 +188,6 @@ public class RecordViewModel : ObservableObject
                         LoggerService.LoggerInfo(logInfo, _context.Barcode, ".ctor",
                             $"【Record】Result:{(insertResult > 0 ? "OK" : "NG")}，time cost:{record.TimeCost}ms");
                         if (RefreshRecordFlag) RefreshRecords(PageIndex);
-                        _context.SetNextProcess(ProcessEventType.EndFlow);
-                        PrismProvider.EventAggregator.GetEvent<ProcessEvent>().Publish(_context);
                     }
                     catch (Exception e)
                     {
@@ -203,13 +201,16 @@ public class RecordViewModel : ObservableObject
                     break;
                 }
 
+                _context.SetNextProcess(ProcessEventType.EndFlow);
+                PrismProvider.EventAggregator.GetEvent<ProcessEvent>().Publish(_context);
+
                 if (_context.Barcode != ProCount.Barcode)
                 {
                     ProCount.ModuleOKCount = _context.Result ? ProCount.ModuleOKCount + 1 : ProCount.ModuleOKCount;
                     ProCount.ModuleNGCount = !_context.Result ? ProCount.ModuleNGCount + 1 : ProCount.ModuleNGCount;
                     ProCount.ModuleCount += 1;
                     ProCount.Barcode = _context.Barcode ?? string.Empty;
-                    ProCount.ModuleOkRate = (Math.Round(ProCount.ModuleOKCount * 1.0 / ProCount.ModuleCount, 2).ToString("P"));
+                    ProCount.ModuleOkRate = (ProCount.ModuleOKCount * 1.0 / ProCount.ModuleCount).ToString("P");
                     try
                     {
                         PrismProvider.DB.Updateable(ProCount.Adapt<ProductionCount>()).ExecuteCommand();

@@ -6,6 +6,7 @@ using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Media;
 using Application.Share.Attributes;
+using Application.Share.Loggers;
 using Application.Share.Prisms;
 using Prirelin.Net.Entities.Projects;
 using Prirelin.Net.Entities.Records;
@@ -387,7 +388,8 @@ public class CountRecordViewModel : DialogViewModelBase
         }
         catch (Exception ex)
         {
-
+            LoggerService.LoggerInfo($"【计数记录】刷新记录失败:{ex.Message}", null, "RefreshRecords",
+                $"【CountRecord】Refresh records error: {ex.Message}");
         }
 
     }
