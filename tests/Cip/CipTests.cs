@@ -99,6 +99,7 @@ public class CipTests : IDisposable
             var refused = second.Connect(Options());
             Assert.False(refused.IsSuccess);
             Assert.Equal(language.AllenBradleySessionStatus02, refused.Message);
+            Assert.False(second.Connect(Options()).IsSuccess);   // a retry registers again
         }
         var thrown = Assert.Throws<ArgumentException>(() => new Connection(ProtocolType.ConnectedCIP, Options()));
         Assert.Contains(language.AllenBradleySessionStatus02, thrown.Message);

@@ -54,6 +54,23 @@ public class S7Tests : IDisposable
     }
 
     [Fact]
+    public void EdgesAreSeenOncePerChangeAndPerConnection()
+    {
+        using var otherPlc = new S7Server();
+        using var service = Connect(Options(_plc.Port, "S7300"));
+        using var other = Connect(Options(otherPlc.Port, "S7300"));
+        var s7 = (CommReadWrite)service;
+        Assert.True(s7.Write("DB1.DBX0.0", true).IsSuccess);
+        Assert.False((bool)s7.ReadBoolRiseEdge("DB1.DBX0.0").Result);
+        Assert.True(s7.Write("DB1.DBX0.0", false).IsSuccess);
+        Assert.True((bool)s7.ReadBoolFallEdge("DB1.DBX0.0").Result);
+        Assert.True(s7.Write("DB1.DBX0.0", true).IsSuccess);
+        Assert.True((bool)s7.ReadBoolRiseEdge("DB1.DBX0.0").Result);
+        Assert.False((bool)((CommReadWrite)other).ReadBoolRiseEdge("DB1.DBX0.0").Result);   // the other PLC's bit stays off
+        Assert.False((bool)s7.ReadBoolRiseEdge("DB1.DBX0.0").Result);
+    }
+
+    [Fact]
     public void ConnectionWithPlcNameWritesAndReadsBack()
     {
         using var connection = new Connection(ProtocolType.S7, Connection.CreateOption("127.0.0.1", _plc.Port, "S71500"));

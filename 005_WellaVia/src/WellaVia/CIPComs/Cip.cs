@@ -172,6 +172,11 @@ namespace WellaVia.CIPComs
             // A successful Open is not enough: HandShake also checks the encapsulation status and
             // stores the session handle, and its result is what Connect returns.
             rto = HandShake();
+            if (!rto.IsSuccess)
+            {
+                _commUnit.Close();
+                _commUnit = null;
+            }
             return rto;
         }
 

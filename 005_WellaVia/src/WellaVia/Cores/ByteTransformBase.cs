@@ -65,6 +65,8 @@ namespace WellaVia.Cores
                 
             }
 
+            result.Content = (T)model;
+            result.IsSuccess = true;
             return result;
         }
 

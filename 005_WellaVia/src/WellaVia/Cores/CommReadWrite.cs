@@ -40,7 +40,7 @@ namespace WellaVia.Cores
         /// <summary>
         /// 用于布尔类型的情况获取的缓存字典
         /// </summary>
-        private static readonly ConcurrentDictionary<string, bool> _boolDics = new ConcurrentDictionary<string, bool>();
+        private readonly ConcurrentDictionary<string, bool> _boolDics = new ConcurrentDictionary<string, bool>();
 
         /// <summary>
         /// 连接对象的唯一Id标识，有些时候比如多个服务器链接，每个服务器都有一个唯一的Id
@@ -332,7 +332,7 @@ namespace WellaVia.Cores
             {
                 bool currVal = bool.Parse(read.Content.ToString());
                 read.Result = _boolDics.TryGetValue(address, out var val) && !val & currVal;
-                _boolDics.AddOrUpdate(address, currVal, (r1, r2) => r2);
+                _boolDics.AddOrUpdate(address, currVal, (r1, r2) => currVal);
             }
             return read;
         }
@@ -344,7 +344,7 @@ namespace WellaVia.Cores
         /// <param name="val"></param>
         public void SetBoolCache(string address, bool val)
         {
-            _boolDics.AddOrUpdate(address, val, (r1, r2) => r2);
+            _boolDics.AddOrUpdate(address, val, (r1, r2) => val);
         }
 
         /// <summary>
@@ -360,7 +360,7 @@ namespace WellaVia.Cores
             {
                 bool currVal = bool.Parse(read.Content.ToString());
                 read.Result = _boolDics.TryGetValue(address, out var val) && val && !currVal;
-                _boolDics.AddOrUpdate(address, currVal, (r1, r2) => r2);
+                _boolDics.AddOrUpdate(address, currVal, (r1, r2) => currVal);
             }
             return read;
         }
@@ -467,7 +467,7 @@ namespace WellaVia.Cores
             var readLength = GetWordLength(address, length, 2);
             var res = Read(address, readLength);
 
-            if (res.IsDataTypeByAddress)
+            if (res.IsSuccess && res.IsDataTypeByAddress)
             {
                 try
                 {
@@ -484,7 +484,7 @@ namespace WellaVia.Cores
 
                         if (res.Content != null)
                         {
-                            var objValue = method?.Invoke(_byteTransform, new object[] { res.Content, i, 1 });
+                            var objValue = method?.Invoke(_byteTransform, new object[] { res.Content, i * 2, 1 });
                             if (objValue != null)
                             {
                                 var arr = objValue as Array;
@@ -629,9 +629,9 @@ namespace WellaVia.Cores
                 result.Message = "读取字符串数据的长度为0";
                 return result;
             }
-            if (address.ToLowerInvariant().Contains("db"))
+            string[] array = address.Split('.');
+            if (address.ToLowerInvariant().Contains("db") && array.Length > 1 && array[1].Length > 2)
             {
-                string[] array = address.Split('.');
                 if (array[1].Substring(2, 1).ToLowerInvariant() != "b")
                 {
                     char[] a = array[1].ToCharArray();
@@ -1027,7 +1027,7 @@ namespace WellaVia.Cores
         /// <inheritdoc cref="Write(string, byte[])"/>
         public virtual Task<PrirelinResult> WriteAsync(string address, ushort value)
         {
-            byte[] buffer = BitConverter.GetBytes(value);
+            byte[] buffer = _byteTransform.TransByte((short)value);
             return WriteAsync(address, buffer);
         }
 

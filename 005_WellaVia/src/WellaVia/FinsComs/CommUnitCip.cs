@@ -162,6 +162,8 @@ public class CommUnitCip : ICommUnit
                     // exception is written into res, which Open still returns.
                     _socket.BeginConnect(IP, Port, new AsyncCallback((callback) =>
                     {
+                        // A callback of an earlier, already replaced socket is ignored.
+                        if (callback.AsyncState != _socket) return;
                         _connectState = false;
                         try
                         {
@@ -261,13 +263,19 @@ public class CommUnitCip : ICommUnit
             // bytes 0x1E, 0x00 reach the converter as {0x1E, 0x00}.
             ushort len = Extensions.BitConverter.ToUInt16(new byte[] { rev1[2], rev1[3] });
             byte[] input = new byte[len];
-            // A single Receive call fills the body; revLen is the count actually read, and zero
-            // means nothing more arrived.
-            revLen = this._socket.Receive(input, 0, len, SocketFlags.None);
+            // Receive is called until the body is full, as it may arrive in several segments;
+            // revLen is the count actually read, and less than len means the reply was cut off.
+            revLen = 0;
+            while (revLen < len)
+            {
+                int got = this._socket.Receive(input, revLen, len - revLen, SocketFlags.None);
+                if (got == 0) break;
+                revLen += got;
+            }
 
             _socket.RaiseReceived(input, revLen);
 
-            if (revLen == 0)
+            if (revLen == 0 || revLen < len)
             {
                 res.IsSuccess = false;
                 res.Message = "未接收到响应数据";

@@ -157,6 +157,8 @@ public class CommUnitFins : ICommUnit
                     // set afterwards.
                     this._socket.BeginConnect(this.IP, this.Port, new AsyncCallback(delegate (IAsyncResult callback)
                     {
+                        // A callback of an earlier, already replaced socket is ignored.
+                        if (callback.AsyncState != this._socket) return;
                         _connectState = false;
                         try
                         {
@@ -261,13 +263,19 @@ public class CommUnitFins : ICommUnit
             // already waiting. A length of 26 with a 65536-byte buffer gives 26 bytes, while a
             // claimed length of 1,000,000 gives 65536 unless more is already available.
             byte[] input = new byte[Math.Min(receive, Math.Max(this._socket.ReceiveBufferSize, this._socket.Available))];
-            // One Receive call reads at most input.Length bytes, and revLen is the number actually
-            // received.
-            revLen = this._socket.Receive(input, 0, input.Length, SocketFlags.None);
+            // Receive is called until input is full, as the body may arrive in several segments;
+            // revLen is the number actually received, and less than input.Length means it was cut off.
+            revLen = 0;
+            while (revLen < input.Length)
+            {
+                int got = this._socket.Receive(input, revLen, input.Length - revLen, SocketFlags.None);
+                if (got == 0) break;
+                revLen += got;
+            }
 
             this._socket.RaiseReceived(input, revLen);
 
-            if (revLen == 0)
+            if (revLen == 0 || revLen < input.Length)
             {
                 res.IsSuccess = false;
                 res.Message = "未接收到响应数据";

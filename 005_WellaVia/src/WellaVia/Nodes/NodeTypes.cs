@@ -29,6 +29,8 @@ namespace WellaVia.Nodes
         }
 
         public static PrirelinNodeClassRenderItem CreatNodeName(string? value) => new PrirelinNodeClassRenderItem("名称", value);
+
+        public static PrirelinNodeClassRenderItem CreatNodeDescription(string? value) => new PrirelinNodeClassRenderItem("描述", value);
     }
 
     /// <summary>

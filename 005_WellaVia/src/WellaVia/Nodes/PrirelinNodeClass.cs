@@ -79,7 +79,7 @@ namespace WellaVia.Nodes
             //Name类型节点
             _items.Add(PrirelinNodeClassRenderItem.CreatNodeName(Name));
             //Description类型节点
-            _items.Add(PrirelinNodeClassRenderItem.CreatNodeName(Description));
+            _items.Add(PrirelinNodeClassRenderItem.CreatNodeDescription(Description));
             return _items;
         }
         #endregion

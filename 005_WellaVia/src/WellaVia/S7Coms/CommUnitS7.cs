@@ -98,6 +98,7 @@ public class CommUnitS7: ICommUnit
                     _socket.BeginConnect( IP, Port,
                         callback =>
                         {
+                            if(callback.AsyncState != _socket) return; //已被替换的上一次连接的回调不处理
                             _connectState = false;
                             var client = callback.AsyncState as Socket;
                             if(client != null)

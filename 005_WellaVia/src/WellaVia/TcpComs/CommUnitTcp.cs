@@ -225,7 +225,15 @@ public class CommUnitTcp: ICommUnit
         }
         //开始接收  
         _socket.ReceiveTimeout = timeout;
-        var recLen = _socket.Receive( recDatas, SocketFlags.None );
+        int recLen;
+        try
+        {
+            recLen = _socket.Receive( recDatas, SocketFlags.None );
+        }
+        finally
+        {
+            _socket.ReceiveTimeout = ReadTimeout; //恢复为ReadTimeout
+        }
         if(recLen == 0)
         {
             result.IsSuccess = false;

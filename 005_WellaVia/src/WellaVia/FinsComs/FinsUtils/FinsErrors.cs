@@ -15,10 +15,11 @@ namespace WellaVia.FinsComs.FinsUtils
     {
         /// <summary>
         /// Finds the first main entry with mainCode, then the first sub entry with subCode inside
-        /// it, which gives three outcomes. If both codes are known, false is passed to FinsResult
-        /// along with the main description, detail and suggestion; if only the main code is known,
-        /// or neither is, true is passed. Codes are printed in decimal, so main 0x10 with sub 0x03
-        /// reads "[16-3]" followed by the format-error text and the count-mismatch detail.
+        /// it, which gives three outcomes, all failures. If both codes are known, the main
+        /// description, detail and suggestion are passed to FinsResult; if only the main code is
+        /// known, or neither is, an unknown-error text is passed. Codes are printed in decimal, so
+        /// main 0x10 with sub 0x03 reads "[16-3]" followed by the format-error text and the
+        /// count-mismatch detail.
         /// </summary>
         public static FinsResult GetCommandError(byte mainCode, byte subCode)
         {
@@ -34,12 +35,12 @@ namespace WellaVia.FinsComs.FinsUtils
                 }
                 else
                 {
-                    return new FinsResult(true, $"[{mainCode}-{subCode}]异常子码无法识别，未知异常");
+                    return new FinsResult(false, $"[{mainCode}-{subCode}]异常子码无法识别，未知异常");
                 }
             }
             else
             {
-                return new FinsResult(true, $"[{mainCode}]异常主码无法识别，未知异常");
+                return new FinsResult(false, $"[{mainCode}]异常主码无法识别，未知异常");
             }
         }
 

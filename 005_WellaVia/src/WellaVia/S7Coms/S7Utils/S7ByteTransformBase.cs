@@ -50,7 +50,7 @@ namespace WellaVia.S7Coms.S7Utils
         {
             if (address.Substring(0, 2).ToUpperInvariant() == "DB")
             {
-                var type = address.Split('.')[1].Substring(2, 1);
+                var type = address.Split('.')[1].Substring(2, 1).ToUpperInvariant();
                 return _pValudDic[type];
             }
             return typeof(T);
@@ -61,7 +61,7 @@ namespace WellaVia.S7Coms.S7Utils
             if (address.Substring(0, 2).ToUpperInvariant() == "DB")
             {     
                 var addrs = address.Split('.');
-                var type = addrs[1].Substring(2, 1);
+                var type = addrs[1].Substring(2, 1).ToUpperInvariant();
                 addressType = _pValudDic[type];
                 if(addrs.Length == 3)
                 {
