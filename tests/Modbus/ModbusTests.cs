@@ -5,9 +5,11 @@ using Newtonsoft.Json.Linq;
 using PlcComm;
 using PlcStandIn;
 using WellaVia.Cores;
+using WellaVia.ModbusComs;
 using WellaVia.ModbusTcpComs;
 using WellaVia.TcpComs;
 using WellaVia.Utilities.ComTypes;
+using WellaVia.Utilities.Results;
 using Xunit;
 using ProtocolType = WellaVia.Utilities.ComTypes.ProtocolType;
 
@@ -139,6 +141,38 @@ public class ModbusTests : IDisposable
         Assert.True(service.SendMsgc(new byte[] { 1, 2, 3 }).IsSuccess);
         echo.Wait(2000);
         Assert.Equal(new byte[] { 3, 2, 1 }, service.ReceiveMsg(2000, 3).Datas);
+        listener.Stop();
+    }
+
+    [Fact]
+    public async Task AsyncReadsKeepTheirOwnResponsesAndReportFailures()
+    {
+        var plc = new ModbusTcp();
+        Assert.True(plc.Connect(Options()).IsSuccess);
+        _plc.HoldingRegisters[1] = 11;
+        _plc.HoldingRegisters[2] = 22;
+        for (int i = 0; i < 20; i++)
+        {
+            var done = new TaskCompletionSource<PrirelinResult<short>>();
+            plc.ReadRegistersAsync<short>(1, 3, 1, 1, done.SetResult);
+            var sync = plc.Read("40002", 1);
+            Assert.True(sync.IsSuccess, sync.Message);
+            Assert.Equal(new byte[] { 0, 22 }, sync.DataBytes);
+            Assert.Equal((short)11, (await done.Task.WaitAsync(TimeSpan.FromSeconds(3))).Datas[0]);
+        }
+        var refused = new TaskCompletionSource<PrirelinResult<short>>();
+        plc.ReadRegistersAsync<short>(1, 3, 65535, 2, refused.SetResult);
+        Assert.Contains("非法数据地址", (await refused.Task.WaitAsync(TimeSpan.FromSeconds(3))).Message);
+        plc.Disconnect();
+
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        _ = Task.Run(() => { using var c = listener.AcceptTcpClient(); c.GetStream().ReadExactly(new byte[12]); });
+        var silent = new ModbusTcp();
+        Assert.True(silent.Connect(new ConnectionOptions("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, "")).IsSuccess);
+        var closed = new TaskCompletionSource<PrirelinResult<short>>();
+        silent.ReadRegistersAsync<short>(1, 3, 0, 1, closed.SetResult);
+        Assert.False((await closed.Task.WaitAsync(TimeSpan.FromSeconds(3))).IsSuccess);
         listener.Stop();
     }
 

@@ -24,7 +24,6 @@ namespace WellaVia.ModbusComs
         #endregion
         #region 新增的变量
         private ManualResetEvent _timeoutObject = new ManualResetEvent(false);
-        private object lockObj = new object();
         /// <summary>
         /// 连接状态
         /// </summary>
@@ -91,16 +90,16 @@ namespace WellaVia.ModbusComs
                 if (_socket != null && _socket.Connected)
                 {
                     _socket.Shutdown(System.Net.Sockets.SocketShutdown.Both);
-                    _socket.Dispose();
                 }
             }
             catch
             { }
+            _socket?.Dispose();
         }
 
         public Utilities.Results.PrirelinResult<bool> Open(int timeout)
         {
-            Utilities.Results.PrirelinResult<bool> resultInfo = new Utilities.Results.PrirelinResult<bool>() { IsSuccess = false };
+            Utilities.Results.PrirelinResult<bool> resultInfo = new Utilities.Results.PrirelinResult<bool>() { IsSuccess = false, Message = "网络连接失败" };
             try
             {
                 System.Diagnostics.Stopwatch watch = new System.Diagnostics.Stopwatch();
@@ -126,7 +125,9 @@ namespace WellaVia.ModbusComs
                         _socket = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
 
                         _socket.ReceiveTimeout = this.ReadTimeout;//设置接收超时时间
-                        _socket.Connect(System.Net.IPAddress.Parse(this.IP), this.Port);
+                        //在超时时间内等待连接，超时则关闭套接字；EndConnect抛出连接失败的原因
+                        IAsyncResult ar = _socket.BeginConnect(System.Net.IPAddress.Parse(this.IP), this.Port, null, null);
+                        if (ar.AsyncWaitHandle.WaitOne(timeout)) _socket.EndConnect(ar); else _socket.Close();
                         _connectState = _socket.Connected;
                         if (_connectState)
                         {
@@ -137,11 +138,9 @@ namespace WellaVia.ModbusComs
                     }
                     catch (System.Net.Sockets.SocketException sex)
                     {
-                        if (sex.ErrorCode == 10060)//连接超时
-                        {
-                            resultInfo.IsSuccess = false;
-                            resultInfo.Message = sex.Message;
-                        }
+                        //连接超时、被拒绝等
+                        resultInfo.IsSuccess = false;
+                        resultInfo.Message = sex.Message;
                     }
                     catch (System.Exception ex)
                     {
@@ -151,8 +150,7 @@ namespace WellaVia.ModbusComs
                 }
                 if (!this.IsConnected)
                 {
-                    resultInfo.IsSuccess = false;
-                    resultInfo.Message = "网络连接失败";
+                    resultInfo.IsSuccess = false;//保留最后一次连接失败的原因
                 }
             }
             catch (System.Exception ex)
@@ -256,13 +254,23 @@ namespace WellaVia.ModbusComs
         /// <param name="callback"></param>
         public void SendAsync(List<byte> reqBytes, Action<Utilities.Results.PrirelinResult<byte>> callback)
         {
-            _socket.Send(reqBytes.ToArray(), 0, reqBytes.Count, System.Net.Sockets.SocketFlags.None);
-            _socket.RaiseSent(reqBytes);
+            //与SendAndReceive共用任务锁，发送到接收完成之间其他报文不能使用套接字，接收完成后释放
+            this.InteractiveLock.Enter();
+            try
+            {
+                _socket.Send(reqBytes.ToArray(), 0, reqBytes.Count, System.Net.Sockets.SocketFlags.None);
+                _socket.RaiseSent(reqBytes);
+            }
+            catch
+            {
+                this.InteractiveLock.Leave();
+                throw;
+            }
             Extensions.InBackground(new Action(() =>
             {
-                lock(lockObj)
+                Utilities.Results.PrirelinResult<byte> resultInfo = new Utilities.Results.PrirelinResult<byte>();
+                try
                 {
-                    Utilities.Results.PrirelinResult<byte> resultInfo = new Utilities.Results.PrirelinResult<byte>();
                     byte[] head = new byte[6];
                     var len = _socket.Receive(head, 0, 6, System.Net.Sockets.SocketFlags.None);
                     _socket.RaiseReceived(head, len);
@@ -279,9 +287,19 @@ namespace WellaVia.ModbusComs
                         resultInfo.Datas.AddRange(body);
 
                     }
-                    callback?.Invoke(resultInfo);
-                    Console.WriteLine("接收完成");
                 }
+                catch (Exception ex)
+                {
+                    //连接断开或接收超时也要通过回调告知调用方
+                    resultInfo.IsSuccess = false;
+                    resultInfo.Message = ex.Message;
+                }
+                finally
+                {
+                    this.InteractiveLock.Leave();
+                }
+                callback?.Invoke(resultInfo);
+                Console.WriteLine("接收完成");
 
             }), false);
             Console.WriteLine("发送完成");

@@ -248,9 +248,13 @@ namespace WellaVia.ModbusComs
             {
                 (_commUnit as CommUnitModbusTcp).SendAsync(data, (resp) =>
                 {
+                    //失败和设备返回的异常码都通过回调告知调用方
                     if (!resp.IsSuccess)
                     {
-                        throw new Exception(resp.Message);
+                        result.IsSuccess = false;
+                        result.Message = resp.Message;
+                        callbackt?.Invoke(result);
+                        return;
                     }
 
                     resp.Datas.RemoveRange(0, 6);
@@ -258,7 +262,10 @@ namespace WellaVia.ModbusComs
                     if (resp.Datas[1] > 0x80)
                     {
                         byte errorCode = resp.Datas[2];
-                        throw new Exception(ModbusErrors.Errors[errorCode]);
+                        result.IsSuccess = false;
+                        result.Message = ModbusErrors.Errors[errorCode];
+                        callbackt?.Invoke(result);
+                        return;
                     }
                     List<byte> bytes = resp.Datas.GetRange(3, resp.Datas.Count - 3);
                     result.DataBytes.AddRange(bytes);
