@@ -177,6 +177,23 @@ public class ModbusTests : IDisposable
     }
 
     [Fact]
+    public void NodeClientReportsFailedRequestsAsFailures()
+    {
+        var client = new PrirelinModbusTcpClient();
+        Assert.False(client.PreSetMultiReg(20, 1.5f).IsSuccess);
+        Assert.True(client.Connect("127.0.0.1", _plc.Port.ToString()).IsSuccess);
+        var again = client.Connect("127.0.0.1", _plc.Port.ToString());
+        Assert.True(again.IsSuccess, again.Message);
+        Assert.False(client.ReadOutputStatus(65535, 2).IsSuccess);
+        Assert.False(client.ReadInputStatus(65535, 2).IsSuccess);
+        client.DisConnect();
+
+        using var network = new ModbusTcpNetWork();
+        Assert.True(network.Connect("127.0.0.1", _plc.Port.ToString(), null).IsSuccess);
+        Assert.False(network.Write("465535", new short[] { 1, 2 }).IsSuccess);
+    }
+
+    [Fact]
     public void ErrorPaths()
     {
         Assert.Throws<ArgumentException>(() => Connection.ParseProtocalType("Nothing"));

@@ -1,7 +1,8 @@
 /*
  * Describes a Modbus device node on top of PrirelinNodeClass. The constructor fills defaults: node
- * type 2, creation and installation time set to now, and active. LoadByXmlElement and ToXmlElement
- * extend the base XML form with one attribute per property, each keyed by the property's own name.
+ * type 2, Modbus type TCP, creation and installation time set to now, and active. LoadByXmlElement
+ * and ToXmlElement extend the base XML form with one attribute per property, each keyed by the
+ * property's own name.
  */
 using WellaVia.Nodes;
 using System;
@@ -67,7 +68,7 @@ namespace WellaVia.ModbusTcpComs
             NodeHead = "ModbusNode";
             CreateTime = DateTime.Now;
 
-            ConnectTimeOut = ModbusTCP;
+            ModbusType = ModbusTCP;
 
             InstallationDate = DateTime.Now;
             IsActive = true;

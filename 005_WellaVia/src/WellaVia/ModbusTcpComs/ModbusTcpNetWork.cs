@@ -248,7 +248,10 @@ namespace WellaVia.ModbusTcpComs
             PrirelinResult<ModbusAddress> addressContent = ModbusInfo.AnalysisAddress(address, _prirelinNodeModbusTcp.AddressStartWithZero, ModbusFunctionCode.WriteOneRegister);
             if (!addressContent.IsSuccess) return PrirelinResult.CreateFailedResult<bool>(addressContent);
 
-            return _prirelinNodeModbusTcp.PreSetMultiByteArray(addressContent.Content.Address, values);
+            var write = _prirelinNodeModbusTcp.PreSetMultiByteArray(addressContent.Content.Address, values);
+            // The client reports a response that differs from the request (e.g. an exception
+            // response) as Content false; that write failed.
+            return write.IsSuccess && !write.Content ? PrirelinResult.CreateFailedResult("写入失败，设备的响应与请求不一致") : write;
         }
 
         /// <inheritdoc/>
@@ -258,7 +261,8 @@ namespace WellaVia.ModbusTcpComs
             if (!addressContent.IsSuccess) return PrirelinResult.CreateFailedResult<bool>(addressContent);
             // The single value is wrapped in a one-element array so it goes through the same
             // multi-register request as the array overload.
-            return _prirelinNodeModbusTcp.PreSetMultiReg((int)addressContent.Content.Address, new short[] { value }); ;
+            var write = _prirelinNodeModbusTcp.PreSetMultiReg((int)addressContent.Content.Address, new short[] { value });
+            return write.IsSuccess && !write.Content ? PrirelinResult.CreateFailedResult("写入失败，设备的响应与请求不一致") : write;
         }
 
         /// <inheritdoc/>
@@ -266,7 +270,8 @@ namespace WellaVia.ModbusTcpComs
         {
             PrirelinResult<ModbusAddress> addressContent = ModbusInfo.AnalysisAddress(address, _prirelinNodeModbusTcp.AddressStartWithZero, ModbusFunctionCode.WriteOneRegister);
             if (!addressContent.IsSuccess) return PrirelinResult.CreateFailedResult<bool>(addressContent);
-            return _prirelinNodeModbusTcp.PreSetMultiReg((int)addressContent.Content.Address, values);
+            var write = _prirelinNodeModbusTcp.PreSetMultiReg((int)addressContent.Content.Address, values);
+            return write.IsSuccess && !write.Content ? PrirelinResult.CreateFailedResult("写入失败，设备的响应与请求不一致") : write;
         }
     }
 }

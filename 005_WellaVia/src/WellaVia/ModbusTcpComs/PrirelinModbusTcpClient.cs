@@ -251,6 +251,8 @@ namespace WellaVia.ModbusTcpComs
                 return result;
             }
 
+            // 本次调用是否进行了连接的锁定，只有锁定过才在finally中解锁
+            bool isLocked = false;
             try
             {
                 // 判定端口是否被连接，否则无需进行重复的连接
@@ -271,6 +273,7 @@ namespace WellaVia.ModbusTcpComs
 
                 // 进行联合连接的锁定
                 InteractiveConnectionLock.Enter();
+                isLocked = true;
 
                 IsConnecting = true;
 
@@ -321,8 +324,11 @@ namespace WellaVia.ModbusTcpComs
             finally
             {
                 // 解除连接锁
-                InteractiveConnectionLock.Leave();
-                IsConnecting = false;
+                if (isLocked)
+                {
+                    InteractiveConnectionLock.Leave();
+                    IsConnecting = false;
+                }
             }
             return result;
         }
@@ -356,7 +362,8 @@ namespace WellaVia.ModbusTcpComs
                 // 不明确是否需要脱离之前的连接，这里进行显示的脱离
                 if (this.tcpclient != null)
                 {
-                    this.tcpclient.Shutdown(SocketShutdown.Both);
+                    // 未连接的套接字不能Shutdown，只需关闭
+                    if (this.tcpclient.Connected) this.tcpclient.Shutdown(SocketShutdown.Both);
                     this.tcpclient.Close();
                     this.tcpclient.Dispose();
                 }
@@ -404,11 +411,17 @@ namespace WellaVia.ModbusTcpComs
             // 判断读取的线圈的个数是不是8的倍数，如果能被8整除则是字节数就是读取长度除以8，反之多1 
             int length = iLength % 8 != 0 ? iLength / 8 + 1 : iLength / 8;
 
-            if (length == revByteArray[8])
+            // 异常响应或字节数不符时读取失败
+            if (revByteArray.Length == 9 + length && length == revByteArray[8])
             {
                 // 从字节数组中获取需要的结果
                 byte[] BoolInHex = revByteArray.GetByteArray(9, length);
                 result.Content = BoolInHex;
+            }
+            else
+            {
+                result.IsSuccess = false;
+                result.Content = null;
             }
 
             return result;
@@ -443,11 +456,17 @@ namespace WellaVia.ModbusTcpComs
             // 判断读取的线圈的个数是不是8的倍数，如果能被8整除则是字节数就是读取长度除以8，反之多1 
             int length = iLength % 8 != 0 ? iLength / 8 + 1 : iLength / 8;
 
-            if (length == revByteArray[8])
+            // 异常响应或字节数不符时读取失败
+            if (revByteArray.Length == 9 + length && length == revByteArray[8])
             {
                 // 从字节数组中获取需要的结果
                 byte[] BoolInHex = revByteArray.GetByteArray(9, length);
                 result.Content = BoolInHex;
+            }
+            else
+            {
+                result.IsSuccess = false;
+                result.Content = null;
             }
 
             return result;
@@ -615,8 +634,12 @@ namespace WellaVia.ModbusTcpComs
                 return result;
             }
 
-            int address = int.Parse(adds[0]);       // 起始位的地址
-            int offset = int.Parse(adds[1]);        // 第几个字节的位置
+            // 起始位的地址、第几个字节的位置
+            if (!int.TryParse(adds[0], out int address) || !int.TryParse(adds[1], out int offset))
+            {
+                result.Message = $"iAddress输入参数【{iAddress}】的地址和bit位必须是数字";
+                return result;
+            }
 
             // bit位的偏移量最大16位
             if (offset >= 16 || offset < 0)
@@ -684,6 +707,12 @@ namespace WellaVia.ModbusTcpComs
                 blances[5] = 0x06;
                 result.Content = blances.ByteArrayEquals(SuccessBytes);
                 result.IsSuccess = true;
+            }
+            else
+            {
+                result.IsSuccess = false;
+                result.Message = reads.Message;
+                result.ErrorCode = reads.ErrorCode;
             }
             return result;
         }
@@ -813,6 +842,9 @@ namespace WellaVia.ModbusTcpComs
             }
             else
             {
+                result.IsSuccess = false;
+                result.Message = reads.Message;
+                result.ErrorCode = reads.ErrorCode;
                 return result;
             }
 
