@@ -25,9 +25,12 @@ namespace WellaVia.McComs
         private static object _lock = new object();
         public McAddress TransferAddress(string address)
         {
-            if (_dicts.Keys.Contains(address))
+            lock (_lock)
             {
-                return _dicts[address];
+                if (_dicts.Keys.Contains(address))
+                {
+                    return _dicts[address];
+                }
             }
             Type t = typeof(McAddressArea);
 

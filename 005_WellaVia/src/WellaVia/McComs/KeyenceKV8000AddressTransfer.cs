@@ -19,9 +19,12 @@ namespace WellaVia.McComs
     {
         public McAddress TransferAddress(string address)
         {
-            if (_dicts.Keys.Contains(address))
+            lock (_lock)
             {
-                return _dicts[address];
+                if (_dicts.Keys.Contains(address))
+                {
+                    return _dicts[address];
+                }
             }
             Type t = typeof(KeyenceAddressArea);
 
