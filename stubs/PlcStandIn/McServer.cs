@@ -158,13 +158,13 @@ namespace PlcStandIn
                         }
                         return 0;
                     }
-                case (0x1406, 0):    // multi-block write: blocks of device, one point-count byte, words
+                case (0x1406, 0):    // multi-block write: blocks of device, two point-count bytes, words
                     {
                         int blocks = r.Byte() + r.Byte();
                         for (int i = 0; i < blocks; i++)
                         {
                             var (start, code) = r.Device();
-                            int points = r.Byte();
+                            int points = r.UInt16();
                             if ((end = CheckWords(code, start, points)) != 0) return end;
                             for (int j = 0; j < points; j++) SetWord(code, start, j, r.UInt16());
                         }

@@ -44,7 +44,10 @@ public class McTests : IDisposable
         var read = plc.BatchRead<short>("D100", 4);
         Assert.True(read.IsSuccess, read.Message);
         Assert.Equal(new short[] { 1, -2, 300, 7 }, read.Datas);
+        Assert.Equal(new byte[] { 1, 0, 0xFE, 0xFF, 44, 1, 7, 0 }, read.DataBytes);
         Assert.Equal(new byte[] { 7, 0 }, plc.ReadBytes("D103", 1).Content);
+        Assert.True(plc.Write("D104", new byte[] { 8, 0, 9, 0 }).IsSuccess);
+        Assert.Equal(9, _plc.Words[D][105]);
     }
 
     [Fact]
@@ -73,6 +76,7 @@ public class McTests : IDisposable
         Assert.Equal(new[] { true, false, true }, plc.BatchRead<bool>("Y1E", 3).Datas);
         _plc.Bits[X][0x2A] = true;
         Assert.Equal(new[] { true }, plc.BatchRead<bool>("X2A", 1).Datas);
+        Assert.Equal(new byte[] { 1, 0 }, plc.ReadBytes("X2A", 1).Content);
     }
 
     [Fact]
@@ -132,9 +136,26 @@ public class McTests : IDisposable
         Assert.True(bytes.IsSuccess, bytes.Message);
         Assert.Equal(BitConverter.GetBytes((short)1234), bytes.Content);
         Assert.Equal(new short[] { 1234 }, plc.BatchRead<short>("D100", 1).Datas);
+        Assert.Equal(bytes.Content, plc.BatchRead<short>("D100", 1).DataBytes);
 
         Assert.True(plc.BatchWrite(McAddressArea.M, "5", new List<bool> { true, false, true }).IsSuccess);
         Assert.Equal(new[] { true, false, true }, plc.BatchRead<bool>("M5", 3).Datas);
+    }
+
+    [Fact]
+    public void A1EWritesAllWordsAndMultiBlocksAndReportsSuccess()
+    {
+        var plc = new McQnA1E();
+        Assert.True(plc.Connect(Options()).IsSuccess);
+        Assert.True(plc.Write("D500", new byte[] { 1, 0, 2, 0 }).IsSuccess);
+        var block = new List<McDataParameter> { new McDataParameter { Area = McAddressArea.D, Start = "502", Datas = { (short)3, (short)4 } } };
+        Assert.True(plc.MultiWrite(block).IsSuccess);
+        var word = new List<McDataParameter> { new McDataParameter { Area = McAddressArea.D, Start = "504", Datas = { (short)5 } } };
+        Assert.True(plc.RandomWrite(word).IsSuccess);
+        var read = new List<McDataParameter> { new McDataParameter { Area = McAddressArea.D, Start = "500", DataType = typeof(short), Count = 5 } };
+        Assert.True(plc.MultiRead(read).IsSuccess);
+        Assert.Equal(new object[] { (short)1, (short)2, (short)3, (short)4, (short)5 }, read[0].Datas);
+        Assert.True(plc.RandomRead(new List<McDataParameter> { new McDataParameter { Area = McAddressArea.D, Start = "501", DataType = typeof(short) } }).IsSuccess);
     }
 
     [Theory]

@@ -66,7 +66,7 @@ public class McQnA1E : ICommDevice
 
     public void Disconnect()
     {
-        _commUnit.Close();
+        _commUnit?.Close();
     }
 
     public PrirelinResult<byte[]> ReadBytes(string startAddr, ushort length)
@@ -227,7 +227,7 @@ public class McQnA1E : ICommDevice
             }
 
             var dataBytes = readResult.Datas.GetRange(11, readResult.Datas.Count - 11);
-            result.DataBytes.AddRange(errorCodeBytes);
+            result.DataBytes.AddRange(dataBytes);
 
             // 判定类型 bit类型和其他类型
             if (typeof(T) == typeof(bool))
@@ -312,7 +312,7 @@ public class McQnA1E : ICommDevice
 
     public PrirelinResult RandomRead(List<McDataParameter> parameters)
     {
-        var result = new PrirelinResult();
+        var result = new PrirelinResult() {IsSuccess = true};
         try
         {
             List<byte> command = new List<byte>
@@ -427,7 +427,7 @@ public class McQnA1E : ICommDevice
 
     public PrirelinResult MultiRead(List<McDataParameter> parameters)
     {
-        var result = new PrirelinResult();
+        var result = new PrirelinResult() {IsSuccess = true};
         try
         {
             ushort valueLen = (ushort) (parameters.Count * 6 + 8);
@@ -552,8 +552,13 @@ public class McQnA1E : ICommDevice
         var mcAddress = McHelper.McTranferAddress(startAddr);
         var code = mcAddress.Area;
         var address = mcAddress.Address;
-        var value = Extensions.BitConverter.ToInt16(data);
-        return BatchWrite(code, address, new List<short>() {value});
+        var values = new List<short>();
+        for (var i = 0; i < data.Length; i += 2)
+        {
+            values.Add(Extensions.BitConverter.ToInt16(data[i..]));
+        }
+
+        return BatchWrite(code, address, values);
     }
 
     public PrirelinResult BatchWrite<T>(McAddressArea area, string startAddr, List<T> values)
@@ -699,7 +704,7 @@ public class McQnA1E : ICommDevice
     public PrirelinResult RandomWrite(List<McDataParameter> parameters,
         McSubCommands subCmd = McSubCommands.Word)
     {
-        var result = new PrirelinResult();
+        var result = new PrirelinResult() {IsSuccess = true};
         try
         {
             List<byte> command = new List<byte>
@@ -842,7 +847,7 @@ public class McQnA1E : ICommDevice
 
     public PrirelinResult MultiWrite(List<McDataParameter> parameters)
     {
-        var result = new PrirelinResult();
+        var result = new PrirelinResult() {IsSuccess = true};
         try
         {
             List<byte> command = new List<byte>
@@ -885,7 +890,7 @@ public class McQnA1E : ICommDevice
 
                 command.AddRange(start);
                 command.Add((byte) it.Area);
-                command.Add(BitConverter.GetBytes(it.Datas.Count)[0]);
+                command.AddRange(BitConverter.GetBytes((ushort) it.Datas.Count));
                 foreach (var itt in it.Datas)
                 {
                     command.Add(Extensions.BitConverter.GetBytes(itt)[0]);

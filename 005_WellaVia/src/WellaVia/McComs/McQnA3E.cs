@@ -3,6 +3,7 @@ using WellaVia.Utilities.ComTypes;
 using WellaVia.Utilities.Results;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Reflection;
@@ -78,7 +79,7 @@ namespace WellaVia.McComs
         /// </summary>
         public void Disconnect()
         {
-            _commUnit!.Close();
+            _commUnit?.Close();
         }
 
         #endregion
@@ -105,7 +106,7 @@ namespace WellaVia.McComs
                 var transfer = McHelper.McTranferAddress(startAddr, McPLCType);
                 string address = transfer.Address;
                 McAddressArea memonyArea = transfer.Area;
-                if (!int.TryParse(address, out int softElementAddress))
+                if (!int.TryParse(address, memonyArea == McAddressArea.X || memonyArea == McAddressArea.Y ? NumberStyles.HexNumber : NumberStyles.Integer, null, out int softElementAddress))
                 {
                     result.IsSuccess = false;
                     result.Message = "【McQnA3E】软元件地址不支持！";
@@ -299,7 +300,7 @@ namespace WellaVia.McComs
                 }
 
                 List<byte> receByts = rece.Datas.GetRange(11, rece.Datas.Count - 11);
-                result.DataBytes.AddRange(statusCode);
+                result.DataBytes.AddRange(receByts);
                 #region 字节数据转化
                 if (typeof(T) == typeof(bool))  // 位操作的
                 {
@@ -590,6 +591,7 @@ namespace WellaVia.McComs
                 {
                     result.IsSuccess = false;
                     result.Message = receive.Message;
+                    return result;
                 }
 
                 List<byte> statusCode = receive.Datas.GetRange(9, 2); // 通讯结果字节
@@ -607,6 +609,7 @@ namespace WellaVia.McComs
                         result.IsSuccess = false;
                         result.Message = "未知异常";
                     }
+                    return result;
                 }
 
                 List<byte> receByts = receive.Datas.GetRange(11, receive.Datas.Count - 11);
@@ -654,20 +657,22 @@ namespace WellaVia.McComs
 
         #region Write
 
-        #region Write(Mc写单个字)
+        #region Write(Mc按字写入)
 
         /// <summary>
-        /// 写入单个字
+        /// 按字写入
         /// </summary>
         /// <param name="startAddr"></param>
-        /// <param name="data">两个字节形成的数组 [byte0,byte1]</param>
+        /// <param name="data">每两个字节一个字 [byte0,byte1,...]</param>
         /// <returns></returns>
         public PrirelinResult Write(string startAddr, byte[] data)
         {
             // 地址解析
             var transfer = McHelper.McTranferAddress(startAddr, McPLCType);
-            short tem = Extensions.BitConverter.ToInt16(data);
-            return BatchWrite(transfer.Area, transfer.Address, new List<short>() { tem });
+            List<short> tem = new List<short>();
+            for (int i = 0; i < data.Length; i += 2)
+                tem.Add(Extensions.BitConverter.ToInt16(data[i..]));
+            return BatchWrite(transfer.Area, transfer.Address, tem);
         }
         #endregion
 
@@ -791,6 +796,7 @@ namespace WellaVia.McComs
                 {
                     result.IsSuccess = false;
                     result.Message = receive.Message;
+                    return result;
                 }
                 if (receive.Datas.Count < 9 + 2)
                 {
@@ -964,6 +970,7 @@ namespace WellaVia.McComs
                 {
                     result.IsSuccess = false;
                     result.Message = receive.Message;
+                    return result;
                 }
                 List<byte> statusCode = receive.Datas.GetRange(9, 2);    // 通讯结果字节
                 statusCode.Reverse();
@@ -1058,8 +1065,8 @@ namespace WellaVia.McComs
                     cmdContent.AddRange(itemContent);
                     //字元件类型
                     cmdContent.Add((byte)item.Area);
-                    //软元件点数（1个字节）
-                    cmdContent.Add(BitConverter.GetBytes(item.Datas.Count)[0]);
+                    //软元件点数（占2个字节）
+                    cmdContent.AddRange(BitConverter.GetBytes((ushort)item.Datas.Count));
 
                     foreach (object mData in item.Datas)
                     {
@@ -1078,6 +1085,7 @@ namespace WellaVia.McComs
                 {
                     result.IsSuccess = false;
                     result.Message = receive.Message;
+                    return result;
                 }
                 List<byte> statusCode = receive.Datas.GetRange(9, 2);    // 通讯结果字节
                 statusCode.Reverse();
