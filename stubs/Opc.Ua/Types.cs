@@ -22,7 +22,7 @@ namespace Opc.Ua
 
     public static class SecurityPolicies
     {
-        public const string Basic128Rsa15 = "http://opcfoundation.org/UA/SecurityPolicy#Basic128Rsa15";
+        public const string Basic256Sha256 = "http://opcfoundation.org/UA/SecurityPolicy#Basic256Sha256";
     }
 
     public static class Attributes

@@ -30,12 +30,12 @@ namespace PlcComm.OpcServers
             };
 
             // 添加安全策略
-            config.ServerConfiguration.SecurityPolicies.Add(new ServerSecurityPolicy() { SecurityMode = MessageSecurityMode.SignAndEncrypt, SecurityPolicyUri = SecurityPolicies.Basic128Rsa15 });
+            config.ServerConfiguration.SecurityPolicies.Add(new ServerSecurityPolicy() { SecurityMode = MessageSecurityMode.SignAndEncrypt, SecurityPolicyUri = SecurityPolicies.Basic256Sha256 });
 
             config.SecurityConfiguration = new SecurityConfiguration()
             {
-                RejectSHA1SignedCertificates = false,
-                // SecurityPolicy选项Basic128Rsa15    Sign 和 SignAndEncrypt 的安全证书
+                RejectSHA1SignedCertificates = true,
+                // SecurityPolicy选项Basic256Sha256    Sign 和 SignAndEncrypt 的安全证书
                 ApplicationCertificate = new CertificateIdentifier()
                 {
                     StoreType = @"Directory",
@@ -50,8 +50,8 @@ namespace PlcComm.OpcServers
                 TrustedPeerCertificates = new CertificateTrustList(),
                 TrustedIssuerCertificates = new CertificateTrustList(),
                 RejectedCertificateStore = new CertificateTrustList(),
-                MinimumCertificateKeySize = 1024,
-                AutoAcceptUntrustedCertificates = true,
+                MinimumCertificateKeySize = 2048,
+                AutoAcceptUntrustedCertificates = false,
             };
 
             config.TransportQuotas = new TransportQuotas
@@ -63,7 +63,7 @@ namespace PlcComm.OpcServers
             application.ApplicationConfiguration = config;
 
             // 检查应用证书，用于OPC安全通道
-            application.CheckApplicationInstanceCertificate(false, 1024).ConfigureAwait(false);
+            application.CheckApplicationInstanceCertificate(false, 2048).Wait();
 
             //运行服务
             application.Start(new PrirelinOpcServer()).Wait();
