@@ -1,3 +1,4 @@
+using System.Text.Json;
 using Opc.Ua;
 using Opc.Ua.Server;
 
@@ -52,7 +53,9 @@ namespace PlcComm.OpcServers
                 string username = userNameIdentityToken.UserName;
                 string password = userNameIdentityToken.DecryptedPassword;
                 Console.WriteLine("用户名密码正在登录：" + username);
-                if (username != "abc" || password != "123")
+                // 登录账号取自运行目录下的 PlcComm.json（与 NodeDatas.xml 同处）
+                JsonElement account = JsonDocument.Parse(File.ReadAllText("PlcComm.json")).RootElement;
+                if (username != account.GetProperty("UserName").GetString() || password != account.GetProperty("Password").GetString())
                 {
                     Console.WriteLine("登录失败！用户名或密码错误");
                     throw ServiceResultException.Create(StatusCodes.BadUserAccessDenied, "用户名或密码错误: {0}.", args.NewIdentity);
