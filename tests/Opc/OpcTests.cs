@@ -10,12 +10,16 @@ using ProtocolType = WellaVia.Utilities.ComTypes.ProtocolType;
 namespace Tests.Opc;
 
 /// <summary>
-/// The PlcComm server, started once by OpcServerBase.Execute on a free loopback port, with tests/Opc/NodeDatas.xml.
+/// The PlcComm server, started once by OpcServerBase.Execute on a free loopback port, with tests/Opc/NodeDatas.xml
+/// and the login account of PlcComm.json, which it writes beside it.
 /// </summary>
 public class OpcServerFixture
 {
+    public const string Account = """{ "UserName": "abc", "Password": "123" }""";
+
     public OpcServerFixture()
     {
+        File.WriteAllText("PlcComm.json", Account);
         Port = Ports.Free();
         Environment.SetEnvironmentVariable("OPCUA_STANDIN_PORT", Port.ToString());
         new OpcServerBase().Execute();
@@ -115,9 +119,38 @@ public class OpcTests : IClassFixture<OpcServerFixture>
     {
         var opc = new OpcUaService();
         using (var session = await opc.UserNameConnectAsync("abc", "123", _server.Url, "user", 3000))
-            Assert.True(session.Connected);
+            Assert.True(opc.UARead(new List<RequestNode> { new RequestNode { NodeAddress = Temperature } }, null).IsSuccess);
         var refused = await Assert.ThrowsAsync<ServiceResultException>(() => opc.UserNameConnectAsync("abc", "456", _server.Url, "user", 3000));
         Assert.Equal(StatusCodes.BadUserAccessDenied, refused.StatusCode.Code);
+    }
+
+    [Fact]
+    public async Task UserNameLoginTakesItsAccountFromTheSetting()
+    {
+        File.WriteAllText("PlcComm.json", """{ "UserName": "operator", "Password": "456" }""");
+        try
+        {
+            using var session = await new OpcUaService().UserNameConnectAsync("operator", "456", _server.Url, "user", 3000);
+            Assert.True(session.Connected);
+        }
+        finally { File.WriteAllText("PlcComm.json", OpcServerFixture.Account); }
+    }
+
+    [Fact]
+    public void ReadsSkipANodeWithoutAddressAndAsyncReadReturnsWithValuesSet()
+    {
+        var opc = ConnectAnonymously();
+        var nodes = new List<RequestNode> { new RequestNode { NodeAddress = "" }, new RequestNode { NodeAddress = Temperature } };
+        var read = opc.UARead(nodes, null);
+        Assert.True(read.IsSuccess, read.Message);
+        Assert.Equal(456, nodes[1].ReadVarValue);
+
+        var called = false;
+        nodes = new List<RequestNode> { new RequestNode { NodeAddress = Pressure } };
+        Assert.True(opc.UAReadAsync(nodes, () => { Thread.Sleep(100); called = true; }).IsSuccess);
+        Assert.True(called);
+        Assert.Equal(123, nodes[0].ReadVarValue);
+        opc.DisConnect();
     }
 
     [Fact]

@@ -40,6 +40,7 @@ namespace WellaVia.OpcComs
             PrirelinResult Result = new PrirelinResult();
             try
             {
+                DisConnect(); //先关闭之前的会话
                 // 配置ApplicationConfiguration
                 Opc.Ua.ApplicationConfiguration configuration = new()
                 {
@@ -91,24 +92,15 @@ namespace WellaVia.OpcComs
             }
             return Result;
         }
-        public Task<Opc.Ua.Client.Session> UserNameConnectAsync(string useName, string pwd, string discoveryUrl, string sessionName, uint sessionTimeout)
+        public async Task<Opc.Ua.Client.Session> UserNameConnectAsync(string useName, string pwd, string discoveryUrl, string sessionName, uint sessionTimeout)
         {
-            // Setup a certificate validator
+            DisConnect(); //先关闭之前的会话
+            // Setup a certificate validator; untrusted certificates are rejected
             Opc.Ua.CertificateValidator certificateValidator = new Opc.Ua.CertificateValidator();
-            // always accept untrusted certificates - globally
-            certificateValidator.CertificateValidation += (se, ev) =>
-            {
-                if (ev.Error.StatusCode == Opc.Ua.StatusCodes.BadCertificateUntrusted)
-                {
-                    ev.Accept = true;
-                }
-            };
             var securityConfiguration = new Opc.Ua.SecurityConfiguration
             {
-                // Disable rejecting SHA1 signed certificates for demo purpose. Hence making it possible to
-                // connect to an UA server using SHA1 signed certificates. SHA1 signed certificates are
-                // deprecated as of 4/2014.
-                RejectSHA1SignedCertificates = false
+                // Reject SHA1 signed certificates, which are deprecated as of 4/2014.
+                RejectSHA1SignedCertificates = true
             };
             certificateValidator.Update(securityConfiguration);
 
@@ -123,8 +115,8 @@ namespace WellaVia.OpcComs
                     MinSubscriptionLifetime = -1,
                 }
             };
-            //选择OPC端点
-            var selectedEndpoint = Opc.Ua.Client.CoreClientUtils.SelectEndpoint(discoveryUrl, useSecurity: false);
+            //选择带消息安全的OPC端点，用户名和密码不以明文传送
+            var selectedEndpoint = Opc.Ua.Client.CoreClientUtils.SelectEndpoint(discoveryUrl, useSecurity: true);
             
             Opc.Ua.ConfiguredEndpoint endpoint = new Opc.Ua.ConfiguredEndpoint(null, selectedEndpoint, null);
             bool updateBeforeConnect = false; //是否在连接之前更新服务器信息
@@ -134,7 +126,7 @@ namespace WellaVia.OpcComs
             Opc.Ua.IUserIdentity identity = new Opc.Ua.UserIdentity(userName: useName, password: pwd);
            
             IList<string> preferredLocales = new List<string>();
-            return Opc.Ua.Client.Session.Create(
+            return _session = await Opc.Ua.Client.Session.Create(
                                 configuration: configuration,
                                 endpoint: endpoint,
                                 updateBeforeConnect: updateBeforeConnect,
@@ -147,19 +139,13 @@ namespace WellaVia.OpcComs
 
         public async Task<Opc.Ua.Client.Session> CertificateConnectAsync(string useName, string pwd, string appName, string appHost, string discoveryUrl, string sessionName, uint sessionTimeout)
         {
+            DisConnect(); //先关闭之前的会话
             // Setup a certificate validator
             // Define the UA Client application
             Opc.Ua.ApplicationConfiguration configuration = new Opc.Ua.ApplicationConfiguration();
             configuration.ClientConfiguration = new Opc.Ua.ClientConfiguration();
-            // always accept untrusted certificates - globally
+            // untrusted certificates are rejected
             Opc.Ua.CertificateValidator certificateValidator = new Opc.Ua.CertificateValidator();
-            certificateValidator.CertificateValidation += (se, ev) =>
-            {
-                if (ev.Error.StatusCode.Code == Opc.Ua.StatusCodes.BadCertificateUntrusted)
-                {
-                    ev.Accept = true;                  
-                }
-            };
             configuration.CertificateValidator = certificateValidator;
 
             // The application name and config file names
@@ -169,11 +155,9 @@ namespace WellaVia.OpcComs
             // Define a simple SecurityConfiguration, since the user certificate is not related to server secury this could be skipped
             var securityConfiguration = new Opc.Ua.SecurityConfiguration
             {
-                // Disable rejecting SHA1 signed certificates for demo purpose. Hence making it possible to
-                // connect to an UA server using SHA1 signed certificates. SHA1 signed certificates are
-                // deprecated as of 4/2014.
-                RejectSHA1SignedCertificates = false,
-                MinimumCertificateKeySize = (ushort)1024,
+                // Reject SHA1 signed certificates, which are deprecated as of 4/2014.
+                RejectSHA1SignedCertificates = true,
+                MinimumCertificateKeySize = (ushort)2048,
                 ApplicationCertificate = new Opc.Ua.CertificateIdentifier
                 {
                     StoreType = "X509Store",
@@ -189,9 +173,9 @@ namespace WellaVia.OpcComs
             {
                 ApplicationConfiguration = configuration
             };
-            await application.CheckApplicationInstanceCertificate(false, (ushort)1024);
+            await application.CheckApplicationInstanceCertificate(false, (ushort)2048);
             // create a session based on a URL and a security configuration
-            var selectedEndpoint = Opc.Ua.Client.CoreClientUtils.SelectEndpoint(discoveryUrl, useSecurity: false);
+            var selectedEndpoint = Opc.Ua.Client.CoreClientUtils.SelectEndpoint(discoveryUrl, useSecurity: true);
             Opc.Ua.ConfiguredEndpoint endpoint = new Opc.Ua.ConfiguredEndpoint(null, selectedEndpoint, null);
             bool updateBeforeConnect = false; //是否在连接之前更新服务器信息
 
@@ -200,7 +184,7 @@ namespace WellaVia.OpcComs
             Opc.Ua.IUserIdentity identity = new Opc.Ua.UserIdentity(userName: useName, password: pwd);
 
             IList<string> preferredLocales = new List<string>();
-            return await Opc.Ua.Client.Session.Create(
+            return _session = await Opc.Ua.Client.Session.Create(
                                 configuration: configuration,
                                 endpoint: endpoint,
                                 updateBeforeConnect: updateBeforeConnect,
@@ -262,12 +246,13 @@ namespace WellaVia.OpcComs
                     Result.Message = $"OpcUa[{_session.SessionName}] => Read value result is bad";
                     return Result;
                 }
-                //给节点赋值
-                for (int i = 0; i < nodes.Count; i++)
+                //给节点赋值，地址为空的节点没有读取，不占结果
+                for (int i = 0, j = 0; i < nodes.Count; i++)
                 {
+                    if (string.IsNullOrEmpty(nodes[i].NodeAddress)) continue;
                     //给节点赋值
-                    nodes[i].ReadVarValue = results[i].Value;  
-                    Opc.Ua.BuiltInType builtInType = results[i].WrappedValue.TypeInfo.BuiltInType;
+                    nodes[i].ReadVarValue = results[j].Value;  
+                    Opc.Ua.BuiltInType builtInType = results[j++].WrappedValue.TypeInfo.BuiltInType;
                     nodes[i].ReadVarType = TypeConverter(builtInType);
                 }
                
@@ -401,6 +386,8 @@ namespace WellaVia.OpcComs
                 {
                     _readScope.Add(new Opc.Ua.ReadValueId() { NodeId = node.NodeAddress, AttributeId = Opc.Ua.Attributes.Value });
                 }
+                bool assigned = false;
+                var done = new ManualResetEventSlim();
                 //节点服务器的请求头，opc通信开头    
                 var asyncResult = _session.BeginRead(
                     _requestHeader,  //默认请求, 
@@ -410,13 +397,18 @@ namespace WellaVia.OpcComs
                     //callback
                     (result) =>
                     {
-                        _session.EndRead(result, out Opc.Ua.DataValueCollection results,
-                                out Opc.Ua.DiagnosticInfoCollection diagnosticInfos);
-                        for (int i = 0; i < nodes.Count; i++)
+                        try
                         {
-                            nodes[i].ReadVarValue = results[i].Value;
+                            _session.EndRead(result, out Opc.Ua.DataValueCollection results,
+                                    out Opc.Ua.DiagnosticInfoCollection diagnosticInfos);
+                            for (int i = 0; i < nodes.Count; i++)
+                            {
+                                nodes[i].ReadVarValue = results[i].Value;
+                            }
+                            assigned = true;
+                            inputCallback?.Invoke();
                         }
-                        inputCallback?.Invoke();
+                        finally { done.Set(); }
                     },
                      _session);
                 if (asyncResult == null)
@@ -425,8 +417,8 @@ namespace WellaVia.OpcComs
                     Result.Message = "Read result is null";
                     return Result;
                 }
-                asyncResult.AsyncWaitHandle.WaitOne(); //此处是线程operting
-                if (asyncResult.IsCompleted)
+                done.Wait(); //等回调给节点赋值之后（读取的句柄在回调之前就已置位）
+                if (assigned)
                 {
                     Result.IsSuccess = true;
                     Result.Message = "Read Ok";
@@ -475,10 +467,12 @@ namespace WellaVia.OpcComs
         {
             try
             {
+                _interactiveLock.Enter();
                 _session?.Close();
                 _session?.Dispose();
                 _session = null;
-            }catch { }            
+            }catch { }
+            finally { _interactiveLock.Leave(); }
         }
 
         public PrirelinResult UAWrite(List<RequestNode> nodes, Action? inputCallback)
@@ -487,6 +481,7 @@ namespace WellaVia.OpcComs
 
             try
             {
+                _interactiveLock.Enter();
                 //判断会话状态
                 if (this._session == null || !this._session.Connected)
                 {
@@ -548,6 +543,10 @@ namespace WellaVia.OpcComs
                 Result.IsSuccess = false;
                 Result.Message = ex.Message;
                 return Result;
+            }
+            finally
+            {
+                _interactiveLock.Leave();
             }
         }
     }
