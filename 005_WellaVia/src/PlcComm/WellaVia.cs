@@ -252,7 +252,7 @@ namespace PlcComm
         /// </summary>
         public void Write(string address, String value, bool validate = false)
         {
-            this.Write<String>(address, x => x.Write(address, value ?? ""), validate, x => string.Equals((string)x, value));
+            this.Write<String>(address, x => x.Write(address, value ?? ""), validate, x => string.Equals((string)x, value ?? ""));
         }
         /* 静态方法 */
         static Type TypeOfProtocolType = typeof(ProtocolType);
@@ -275,6 +275,8 @@ namespace PlcComm
         {
             try
             {
+                if (!Enum.IsDefined(TypeOfProtocolType, value))
+                    throw new InvalidCastException();
                 return (ProtocolType)value;
             }
             catch
@@ -289,12 +291,14 @@ namespace PlcComm
         {
             if (string.IsNullOrEmpty(value))
                 throw new ArgumentNullException("未指定协议类型。");
-            if (Enum.TryParse<ProtocolType>(value, true, out var pt))
+            if (Enum.TryParse<ProtocolType>(value, true, out var pt) && Enum.IsDefined(pt))
                 return pt;
             if (int.TryParse(value, out var num))
             {
                 try
                 {
+                    if (!Enum.IsDefined(TypeOfProtocolType, num))
+                        throw new InvalidCastException();
                     return (ProtocolType)num;
                 }
                 catch
