@@ -11,15 +11,12 @@ namespace Tests.Opc;
 
 /// <summary>
 /// The PlcComm server, started once by OpcServerBase.Execute on a free loopback port, with tests/Opc/NodeDatas.xml
-/// and the login account of PlcComm.json, which it writes beside it.
+/// and the login account of PlcComm's PlcComm.json.
 /// </summary>
 public class OpcServerFixture
 {
-    public const string Account = """{ "UserName": "abc", "Password": "123" }""";
-
     public OpcServerFixture()
     {
-        File.WriteAllText("PlcComm.json", Account);
         Port = Ports.Free();
         Environment.SetEnvironmentVariable("OPCUA_STANDIN_PORT", Port.ToString());
         new OpcServerBase().Execute();
@@ -127,13 +124,14 @@ public class OpcTests : IClassFixture<OpcServerFixture>
     [Fact]
     public async Task UserNameLoginTakesItsAccountFromTheSetting()
     {
+        var account = File.ReadAllText("PlcComm.json");
         File.WriteAllText("PlcComm.json", """{ "UserName": "operator", "Password": "456" }""");
         try
         {
             using var session = await new OpcUaService().UserNameConnectAsync("operator", "456", _server.Url, "user", 3000);
             Assert.True(session.Connected);
         }
-        finally { File.WriteAllText("PlcComm.json", OpcServerFixture.Account); }
+        finally { File.WriteAllText("PlcComm.json", account); }
     }
 
     [Fact]
