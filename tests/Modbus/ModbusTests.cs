@@ -129,17 +129,18 @@ public class ModbusTests : IDisposable
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
-        var echo = Task.Run(() =>
+        var echo = new Thread(() =>
         {
             using var peer = listener.AcceptTcpClient();
             var buffer = new byte[3];
             peer.GetStream().ReadExactly(buffer);
             peer.GetStream().Write(buffer.Reverse().ToArray());
-        });
+        }) { IsBackground = true };
+        echo.Start();
         using var service = new TcpCommService();
         Assert.True(service.Connect(new ConnectionOptions("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, "")).IsSuccess);
         Assert.True(service.SendMsgc(new byte[] { 1, 2, 3 }).IsSuccess);
-        echo.Wait(2000);
+        echo.Join(2000);
         Assert.Equal(new byte[] { 3, 2, 1 }, service.ReceiveMsg(2000, 3).Datas);
         listener.Stop();
     }
