@@ -28,8 +28,8 @@ namespace Application.FlowLine.Services;
 [ExportedService(AutoIntilize = true)]
 public class FlowLineManager
 {
-    public int _manualGradingTrayNo { get; set; }
-    public bool _workControlFlag { get; set; } = true;
+    public int ManualGradingTrayNo { get; set; }
+    public bool WorkControlFlag { get; set; } = true;
     private ProjectConfig? _project;
     private bool _triggerFlow, _manualGrading;
     private readonly ProcessContext _context = new();
@@ -37,7 +37,7 @@ public class FlowLineManager
     private ICommService? _commService;
     private List<VirInfo> _virCache = new();
     private readonly ILineStateService _lineStateService;
-    private string _tempBarcode = String.Empty;
+    private string _lastBarcode = String.Empty;
 
     public FlowLineManager(ILineStateService lineStateService)
     {
@@ -46,7 +46,6 @@ public class FlowLineManager
         PrismProvider.EventAggregator.GetEvent<UpdateProjectEvent>().Subscribe(() =>
         {
             UpdateProject();
-            return;
         });
 
         if (_project != null && _project.QueueGradingEnabled)
@@ -67,9 +66,9 @@ public class FlowLineManager
 
         PrismProvider.EventAggregator.GetEvent<WorkControlEvent>().Subscribe((flag) =>
         {
-            _workControlFlag = flag;
-            LoggerService.LoggerInfo("【工作控制】分档流程控制为【" + (_workControlFlag ? "工作状态" : "停止状态") + "】",
-                null, ".ctor", "【WorkControl】Grading control now is【" + (_workControlFlag ? "Working" : "Stop") + "】",
+            WorkControlFlag = flag;
+            LoggerService.LoggerInfo("【工作控制】分档流程控制为【" + (WorkControlFlag ? "工作状态" : "停止状态") + "】",
+                null, ".ctor", "【WorkControl】Grading control now is【" + (WorkControlFlag ? "Working" : "Stop") + "】",
                 null);
         });
 
@@ -79,7 +78,7 @@ public class FlowLineManager
         PrismProvider.EventAggregator.GetEvent<ManulGradingEvent>().Subscribe((ctx) =>
         {
             _manualGrading = true;
-            _manualGradingTrayNo = ctx;
+            ManualGradingTrayNo = ctx;
         });
         // 刷新流水线组件数量
         PrismProvider.EventAggregator.GetEvent<TriggerCountEvent>().Subscribe(() =>
@@ -122,7 +121,7 @@ public class FlowLineManager
                             try
                             {
                                 AssertPlcConnection();
-                                var writeRes = ((ICommReadWrite)_commService).Write(_project.FLVirIdAddr,
+                                var writeRes = _commService.Write(_project.FLVirIdAddr,
                                     (short)processContext.VirtualId);
                                 LoggerService.LoggerInfo(
                                     $"【反馈数据写入】【{i+1}】虚拟号地址【{_project.FLVirIdAddr}】,值【{processContext.VirtualId}】，结果:{(writeRes.IsSuccess ? "成功" : "失败")}",
@@ -130,7 +129,7 @@ public class FlowLineManager
                                     $"【Feedback】【{i + 1}】VirtualId【{_project.FLVirIdAddr}】,value is【{processContext.VirtualId}】，result is {(writeRes.IsSuccess ? "success" : "failed")}");
                                 result &= writeRes.IsSuccess;
                                 await Task.Delay(10);
-                                var readRes = ((ICommReadWrite)_commService).ReadInt16(_project.FLVirIdAddr);
+                                var readRes = _commService.ReadInt16(_project.FLVirIdAddr);
                                 LoggerService.LoggerInfo(
                                     $"【反馈数据读取】【{i+1}】虚拟号地址【{_project.FLVirIdAddr}】成功，结果:{(readRes.IsSuccess ? "成功" : "失败")}",
                                     processContext.Barcode, ".ctor",
@@ -150,7 +149,7 @@ public class FlowLineManager
                                         $"【反馈数据读取】【{i+1}】虚拟号地址【{_project.FLVirIdAddr}】成功,值【{readRes.Content}】不相等，写入失败",
                                         processContext.Barcode, ".ctor",
                                         $"【Feedback】【{i + 1}】Read VirtualId address【{_project.FLVirIdAddr}】OK, but value is【{readRes.Content}】 different from target value [{processContext.VirtualId}]");
-                                    await Task.Delay((int)writeDelayMs);
+                                    await Task.Delay(writeDelayMs);
                                 }
                                 else
                                 {
@@ -161,7 +160,7 @@ public class FlowLineManager
                                         $"【Feedback】【{i + 1}】Read VirtualId address【{_project.FLVirIdAddr}】 failed for the reason【{readRes.Message}】，and will wait {writeDelayMs} ms，then write data again");
                                 }
 
-                                await Task.Delay((int)writeDelayMs);
+                                await Task.Delay(writeDelayMs);
                             }
                             catch (Exception ex)
                             {
@@ -184,14 +183,14 @@ public class FlowLineManager
                         try
                         {
                             AssertPlcConnection();
-                            var writeResult = ((ICommReadWrite)_commService).Write(_project.FLTrayNoAddr.Trim(),
+                            var writeResult = _commService.Write(_project.FLTrayNoAddr.Trim(),
                                 (short)processContext.TrayNo);
                             LoggerService.LoggerInfo(
                                 $"【反馈数据写入】【{i+1}】档位号地址【{_project.FLTrayNoAddr}】,值【{processContext.TrayNo}】，结果:{(writeResult.IsSuccess ? "成功" : "失败")}",
                                 processContext.Barcode, ".ctor",
                                 $"【Feedback】【{i + 1}】Write value【{processContext.TrayNo}】 to TrayNo address【{_project.FLTrayNoAddr}】 {(writeResult.IsSuccess ? "OK" : "NG")}");
                             result &= writeResult.IsSuccess;
-                            var readRes = ((ICommReadWrite)_commService).ReadInt16(_project.FLTrayNoAddr);
+                            var readRes = _commService.ReadInt16(_project.FLTrayNoAddr);
                             LoggerService.LoggerInfo(
                                 $"【反馈数据读取】【{i+1}】档位号地址【{_project.FLTrayNoAddr}】成功，结果:{(readRes.IsSuccess ? "成功" : "失败")}",
                                 processContext.Barcode, ".ctor",
@@ -212,7 +211,7 @@ public class FlowLineManager
                                     $"【反馈数据读取】【{i+1}】档位号地址【{_project.FLTrayNoAddr}】成功,值【{readRes.Content}】不相等，写入失败",
                                     processContext.Barcode, ".ctor",
                                     $"【Feedback】【{i + 1}】Read TrayNo address【{_project.FLTrayNoAddr}】with value {readRes.Content}】which differed from target value [{processContext.TrayNo}]");
-                                await Task.Delay((int)writeDelayMs);
+                                await Task.Delay(writeDelayMs);
                                 continue;
                             }
                             if (i + 1 == writeCount) result = false; // 最后一次也没有读回写入的值
@@ -221,7 +220,7 @@ public class FlowLineManager
                                 processContext.Barcode, ".ctor",
                                 $"【Feedback】【{i + 1}】Read TrayNo address【{_project.FLTrayNoAddr}】failed reason is【{readRes.Message}】,so need to wait {writeDelayMs}ms, then write again");
                             
-                            await Task.Delay((int)writeDelayMs);
+                            await Task.Delay(writeDelayMs);
                             continue;
                         }
                         catch (Exception ex)
@@ -251,7 +250,7 @@ public class FlowLineManager
                                 try
                                 {
                                     AssertPlcConnection();
-                                    var writeResult = ((ICommReadWrite)_commService).Write(_project.FLAngleAddr,
+                                    var writeResult = _commService.Write(_project.FLAngleAddr,
                                         short.Parse(processContext.IngredientAngle));
                                     LoggerService.LoggerInfo(
                                         $"【反馈数据写入】【{i+1}】护角地址【{_project.FLAngleAddr}】,值【{processContext.IngredientAngle}】，结果:{(writeResult.IsSuccess ? "成功" : "失败")}",
@@ -259,7 +258,7 @@ public class FlowLineManager
                                         $"【Feedback】【{i + 1}】Write value【{processContext.IngredientAngle}】 to Corner address【{_project.FLAngleAddr}】 {(writeResult.IsSuccess ? "OK" : "NG")}");
                                     result &= writeResult.IsSuccess;
                                     await Task.Delay(10);
-                                    var readRes = ((ICommReadWrite)_commService).ReadInt16(_project.FLAngleAddr);
+                                    var readRes = _commService.ReadInt16(_project.FLAngleAddr);
                                     LoggerService.LoggerInfo(
                                         $"【反馈数据读取】【{i+1}】护角地址【{_project.FLAngleAddr}】成功，结果:{(readRes.IsSuccess ? "成功" : "失败")}",
                                         processContext.Barcode, ".ctor",
@@ -280,7 +279,7 @@ public class FlowLineManager
                                             $"【反馈数据读取】【{i+1}】护角地址【{_project.FLAngleAddr}】成功,值【{readRes.Content}】不相等，写入失败",
                                             processContext.Barcode, ".ctor",
                                             $"【Feedback】【{i + 1}】Read Corner address【{_project.FLAngleAddr}】with value 【{readRes.Content}】which differed from target value [{processContext.IngredientAngle}]");
-                                        await Task.Delay((int)writeDelayMs);
+                                        await Task.Delay(writeDelayMs);
                                         continue;
                                     }
                                     if (i + 1 == writeCount) result = false; // 最后一次也没有读回写入的值
@@ -288,7 +287,7 @@ public class FlowLineManager
                                         $"【反馈数据读取】【{i+1}】护角地址【{_project.FLAngleAddr}】失败,读取的值【{readRes.Content}】不等于要求的【{processContext.IngredientAngle}】值，等待{writeDelayMs}毫秒后，将会重新写入数据",
                                         processContext.Barcode, ".ctor",
                                         $"【Feedback】【{i + 1}】Read Corner address【{_project.FLAngleAddr}】failed reason is【{readRes.Message}】,so need to wait {writeDelayMs}ms, then write again");
-                                    await Task.Delay((int)writeDelayMs);
+                                    await Task.Delay(writeDelayMs);
                                     continue;
                                 }
                                 catch (Exception ex)
@@ -320,7 +319,7 @@ public class FlowLineManager
                                 try
                                 {
                                     AssertPlcConnection();
-                                    var writeResult = ((ICommReadWrite)_commService).Write(_project.FLFlipAddr,
+                                    var writeResult = _commService.Write(_project.FLFlipAddr,
                                         short.Parse(processContext.IngredientFlip));
                                     LoggerService.LoggerInfo(
                                         $"【反馈数据写入】【{i+1}】翻转地址【{_project.FLFlipAddr}】,值【{processContext.IngredientFlip}】，结果:{(writeResult.IsSuccess ? "成功" : "失败")}",
@@ -328,7 +327,7 @@ public class FlowLineManager
                                         $"【Feedback】【{i + 1}】Write value【{processContext.IngredientFlip}】 to Corner address【{_project.FLFlipAddr}】 {(writeResult.IsSuccess ? "OK" : "NG")}");
                                     result &= writeResult.IsSuccess;
                                     await Task.Delay(10);
-                                    var readRes = ((ICommReadWrite)_commService).ReadInt16(_project.FLFlipAddr);
+                                    var readRes = _commService.ReadInt16(_project.FLFlipAddr);
                                     LoggerService.LoggerInfo(
                                         $"【反馈数据读取】【{i+1}】翻转地址【{_project.FLFlipAddr}】成功，结果:{(readRes.IsSuccess ? "成功" : "失败")}",
                                         processContext.Barcode, ".ctor",
@@ -350,7 +349,7 @@ public class FlowLineManager
                                             $"【反馈数据读取】【{i+1}】翻转地址【{_project.FLFlipAddr}】成功,值【{readRes.Content}】不相等，写入失败",
                                             processContext.Barcode, ".ctor",
                                             $"【Feedback】【{i + 1}】Read Flip address【{_project.FLFlipAddr}】with value 【{readRes.Content}】which differed from target value [{processContext.IngredientFlip}]");
-                                        await Task.Delay((int)writeDelayMs);
+                                        await Task.Delay(writeDelayMs);
                                         continue;
                                     }
                                     if (i + 1 == writeCount) result = false; // 最后一次也没有读回写入的值
@@ -358,7 +357,7 @@ public class FlowLineManager
                                         $"【反馈数据读取】【{i+1}】翻转地址【{_project.FLFlipAddr}】失败,原因【{readRes.Message}】，等待{writeDelayMs}毫秒后，将会重新写入数据",
                                         processContext.Barcode, ".ctor",
                                         $"【Feedback】【{i + 1}】Read Flip address【{_project.FLFlipAddr}】failed reason is【{readRes.Message}】,so need to wait {writeDelayMs}ms, then write again");
-                                    await Task.Delay((int)writeDelayMs);
+                                    await Task.Delay(writeDelayMs);
                                     continue;
                                 }
                                 catch (Exception ex)
@@ -390,7 +389,7 @@ public class FlowLineManager
                                 try
                                 {
                                     AssertPlcConnection();
-                                    var writeResult = ((ICommReadWrite)_commService).Write(_project.FLRotateAddr,
+                                    var writeResult = _commService.Write(_project.FLRotateAddr,
                                         short.Parse(processContext.IngredientRotate));
                                     LoggerService.LoggerInfo(
                                         $"【反馈数据写入】【{i+1}】旋转地址【{_project.FLRotateAddr}】,值【{processContext.IngredientRotate}】，结果:{(writeResult.IsSuccess ? "成功" : "失败")}",
@@ -398,7 +397,7 @@ public class FlowLineManager
                                         $"【Feedback】【{i + 1}】Write value【{processContext.IngredientRotate}】 to Corner address【{_project.FLRotateAddr}】 {(writeResult.IsSuccess ? "OK" : "NG")}");
                                     result &= writeResult.IsSuccess;
                                     await Task.Delay(10);
-                                    var readRes = ((ICommReadWrite)_commService).ReadInt16(_project.FLRotateAddr);
+                                    var readRes = _commService.ReadInt16(_project.FLRotateAddr);
                                     LoggerService.LoggerInfo(
                                         $"【反馈数据读取】【{i+1}】旋转地址【{_project.FLRotateAddr}】成功，结果:{(readRes.IsSuccess ? "成功" : "失败")}",
                                         processContext.Barcode, ".ctor",
@@ -419,7 +418,7 @@ public class FlowLineManager
                                             $"【反馈数据读取】【{i+1}】旋转地址【{_project.FLRotateAddr}】成功,值【{readRes.Content}】不相等，写入失败",
                                             processContext.Barcode, ".ctor",
                                             $"【Feedback】【{i + 1}】Read Rotate address【{_project.FLRotateAddr}】value 【{readRes.Content}】which differed from target value [{processContext.IngredientRotate}]");
-                                        await Task.Delay((int)writeDelayMs);
+                                        await Task.Delay(writeDelayMs);
                                         continue;
                                     }
                                     if (i + 1 == writeCount) result = false; // 最后一次也没有读回写入的值
@@ -427,7 +426,7 @@ public class FlowLineManager
                                         $"【反馈数据读取】【{i+1}】旋转地址【{_project.FLRotateAddr}】失败,原因【{readRes.Message}】，等待{writeDelayMs}毫秒后，将会重新写入数据",
                                         processContext.Barcode, ".ctor",
                                         $"【Feedback】【{i + 1}】Read Rotate address【{_project.FLRotateAddr}】failed reason is【{readRes.Message}】,so need to wait {writeDelayMs}ms, then write again");
-                                    await Task.Delay((int)writeDelayMs);
+                                    await Task.Delay(writeDelayMs);
                                     continue;
                                 }
                                 catch (Exception ex)
@@ -455,14 +454,14 @@ public class FlowLineManager
 
                             short value = 1;
                             
-                            var writeResult = ((ICommReadWrite)_commService).Write(_project.FLFeedbackAddr,
+                            var writeResult = _commService.Write(_project.FLFeedbackAddr,
                                 value);
                             LoggerService.LoggerInfo(
                                 $"【反馈数据写入】【{i+1}】放行信号地址【{_project.FLFeedbackAddr}】,值【1】，结果:{(writeResult.IsSuccess ? "成功" : "失败")}",
                                 processContext.Barcode, ".ctor",
                                 $"【Feedback】【{i + 1}】Write value {value} to Completion address result {(writeResult.IsSuccess ? "OK" : "NG")}");
                             result &= writeResult.IsSuccess;
-                            var readRes = ((ICommReadWrite)_commService).ReadInt16(_project.FLFeedbackAddr);
+                            var readRes = _commService.ReadInt16(_project.FLFeedbackAddr);
                             LoggerService.LoggerInfo(
                                 $"【反馈数据读取】【{i+1}】放行信号地址【{_project.FLFeedbackAddr}】成功，结果:{(readRes.IsSuccess ? "成功" : "失败")}",
                                 processContext.Barcode, ".ctor",
@@ -483,7 +482,7 @@ public class FlowLineManager
                                     $"【反馈数据读取】【{i+1}】放行信号地址【{_project.FLFeedbackAddr}】成功,值【{readRes.Content}】不相等，写入失败",
                                     processContext.Barcode, ".ctor",
                                     $"【Feedback】【{i + 1}】Read Completion address value is {readRes.Content} which differed from target value [{value}]");
-                                await Task.Delay((int)writeDelayMs);
+                                await Task.Delay(writeDelayMs);
                                 continue;
                             }
                             if (i + 1 == writeCount) result = false; // 最后一次也没有读回写入的值
@@ -491,7 +490,7 @@ public class FlowLineManager
                                 $"【反馈数据读取】【{i+1}】放行信号地址【{_project.FLFeedbackAddr}】写入或读取失败,原因为【{readRes.Message}】不等于写入值:{value}，等待{writeDelayMs}毫秒后，将会重新写入数据",
                                 processContext.Barcode, ".ctor",
                                 $"【Feedback】【{i + 1}】Read Rotate address【{_project.FLFeedbackAddr}】didn't equal to {value}, and the failed reason is【{readRes.Message}】,so need to wait {writeDelayMs}ms, then write again");
-                            await Task.Delay((int)writeDelayMs);
+                            await Task.Delay(writeDelayMs);
                             continue;
                         }
                         catch (Exception ex)
@@ -546,7 +545,7 @@ public class FlowLineManager
             return false;
         }
         
-        while (!((ICommDevice)_commService).IsConnected)
+        while (!_commService.IsConnected)
         {
             int reCount = 0;
             try
@@ -558,7 +557,7 @@ public class FlowLineManager
                 {
                     reCount++;
                     Task.Delay(300, _tokenSource.Token).Wait();
-                    if (((ICommDevice)_commService).IsConnected)
+                    if (_commService.IsConnected)
                     {
                         LoggerService.LoggerInfo($"【PLC连接】共等待设备连接时间:{i + 1}秒后，设备连接结果为【成功】", string.Empty,
                             "AssertPlcConnection", "【PLC Connection】PLC is connected");
@@ -569,9 +568,9 @@ public class FlowLineManager
                         "AssertPlcConnection", "【PLC Connection】PLC is disconnected");
                 }
 
-                LoggerService.LoggerInfo($"【PLC连接】设备连接[{reCount}]次后的结果为【{(((ICommDevice)_commService).IsConnected ? "成功" : "失败")}】",
+                LoggerService.LoggerInfo($"【PLC连接】设备连接[{reCount}]次后的结果为【{(_commService.IsConnected ? "成功" : "失败")}】",
                     string.Empty, "AssertPlcConnection",
-                    "【PLC Connection】PLC is " + (((ICommDevice)_commService).IsConnected ? "connected" : "disconnected"));
+                    "【PLC Connection】PLC is " + (_commService.IsConnected ? "connected" : "disconnected"));
                 Task.Delay(300, _tokenSource.Token).Wait();
             }
             catch (Exception ex)
@@ -598,7 +597,7 @@ public class FlowLineManager
                 return;
             }
 
-            if (_commService is null || !((ICommDevice)_commService).IsConnected)
+            if (_commService is null || !_commService.IsConnected)
             {
                 return;
             }
@@ -622,15 +621,15 @@ public class FlowLineManager
                     {
                         try
                         {
-                            var virIdRes = ((ICommReadWrite)_commService).ReadInt16(pos.VirtualAddr);
+                            var virIdRes = _commService.ReadInt16(pos.VirtualAddr);
                             if (virIdRes.IsSuccess)
                             {
-                                var obj = virIdRes.Content;
-                                if (!int.TryParse(obj.ToString(), out var virId))
+                                var virIdValue = virIdRes.Content;
+                                if (!int.TryParse(virIdValue.ToString(), out var virId))
                                 {
-                                    LoggerService.LoggerInfo($"【流水线】读取【{pos.Name}】虚拟号地址【{pos.VirtualAddr}】数据为【{obj}】转换为数值失败",
+                                    LoggerService.LoggerInfo($"【流水线】读取【{pos.Name}】虚拟号地址【{pos.VirtualAddr}】数据为【{virIdValue}】转换为数值失败",
                                         null, "ReportFlowLineModulesInfo",
-                                        $"【FlowLine】Read VirtualId【{pos.Name}】address【{pos.VirtualAddr}】data failed for 【{obj}】");
+                                        $"【FlowLine】Read VirtualId【{pos.Name}】address【{pos.VirtualAddr}】data failed for 【{virIdValue}】");
 
                                     AssertPlcConnection();
                                     continue;
@@ -639,7 +638,7 @@ public class FlowLineManager
                                 VirtualInfo virTemp = new()
                                 {
                                     Name = pos.Name,
-                                    VirtualId = int.Parse(obj.ToString()),
+                                    VirtualId = int.Parse(virIdValue.ToString()),
                                     TrayNo = 0,
                                     Layer = 0
                                 };
@@ -730,23 +729,23 @@ public class FlowLineManager
                 {
                     if (!string.IsNullOrEmpty(tray.ActualCountAddr) && !string.IsNullOrEmpty(tray.MaxCountAddr))
                     {
-                        var obj = _context.TrayInfos.FirstOrDefault(m => m.TrayNo == tray.Index);
-                        if (obj != null)
+                        var trayInfo = _context.TrayInfos.FirstOrDefault(m => m.TrayNo == tray.Index);
+                        if (trayInfo != null)
                         {
-                            var rdCount = ((ICommReadWrite)_commService).ReadInt16(tray.ActualCountAddr);
-                            var rdMaxCount = ((ICommReadWrite)_commService).ReadInt16(tray.MaxCountAddr);
-                            obj.TrayNo = tray.Index;
+                            var rdCount = _commService.ReadInt16(tray.ActualCountAddr);
+                            var rdMaxCount = _commService.ReadInt16(tray.MaxCountAddr);
+                            trayInfo.TrayNo = tray.Index;
                             if (rdCount.IsSuccess && rdMaxCount.IsSuccess)
                             {
-                                obj.ActCount = int.Parse(rdCount.Content.ToString());
-                                obj.MaxCount = int.Parse(rdMaxCount.Content.ToString());
+                                trayInfo.ActCount = int.Parse(rdCount.Content.ToString());
+                                trayInfo.MaxCount = int.Parse(rdMaxCount.Content.ToString());
                             }
                             else
                             {
                                 LoggerService.LoggerInfo("【流水线】读取【" + tray.Name + "】数量信息失败", null,
                                     "ReportFlowLineModulesInfo", "【FlowLine】Read 【" + tray.Name + "】 quality data failed");
-                                obj.ActCount = 0;
-                                obj.MaxCount = 0;
+                                trayInfo.ActCount = 0;
+                                trayInfo.MaxCount = 0;
                             }
                         }
                     }
@@ -822,9 +821,9 @@ public class FlowLineManager
     {
         var assemblies = PrismProvider.Assemblies;
         Type? type = null;
-        foreach (var ssembly in assemblies)
+        foreach (var assembly in assemblies)
         {
-            var currentTypes = ssembly.GetTypes().Where(p => p.IsDefined(typeof(DeviceTypeAttribute))).ToArray();
+            var currentTypes = assembly.GetTypes().Where(p => p.IsDefined(typeof(DeviceTypeAttribute))).ToArray();
             if (currentTypes == null || !currentTypes.Any())
             {
                 continue;
@@ -833,11 +832,11 @@ public class FlowLineManager
             type = currentTypes.FirstOrDefault(m => m.GetCustomAttribute<DeviceTypeAttribute>().DeviceType == deviceType) ?? type;
         }
 
-        var filed =
+        var field =
             type?.GetFields(BindingFlags.Static | BindingFlags.Public).FirstOrDefault(m =>
                 m.IsDefined(typeof(DescriptionAttribute), false) && m.GetCustomAttribute<DescriptionAttribute>()
                     .Description.Equals(deviceName));
-        return filed?.GetCustomAttribute<ProtocolTypeAttribute>()?.ProtoclType;
+        return field?.GetCustomAttribute<ProtocolTypeAttribute>()?.ProtoclType;
     }
     /// <summary>
     /// 启动task任务
@@ -869,7 +868,7 @@ public class FlowLineManager
 
         lock (_lock)
         {
-            if (!needReconnect && ((ICommDevice)_commService).IsConnected)
+            if (!needReconnect && _commService.IsConnected)
             {
                 return true;
             }
@@ -928,7 +927,7 @@ public class FlowLineManager
         new(() =>
             Task.Factory.StartNew(() =>
             {
-                var mInState = 0;
+                var lastInState = 0;
                 long count = 0;
                 while (!_tokenSource.Token.IsCancellationRequested)
                 {
@@ -958,12 +957,12 @@ public class FlowLineManager
                             continue;
                         }
 
-                        if (!((ICommDevice)_commService).IsConnected)
+                        if (!_commService.IsConnected)
                         {
                             ReConnectHandler();
                         }
 
-                        var displayText = ((ICommDevice)_commService).IsConnected
+                        var displayText = _commService.IsConnected
                             ? PrismProvider.LanguageManager["在线"]
                             : PrismProvider.LanguageManager["掉线"];
                         PrismProvider.EventAggregator.GetEvent<FlowLineDisplayEvent>().Publish(displayText);
@@ -976,14 +975,14 @@ public class FlowLineManager
                         {
                             if (!string.IsNullOrEmpty(_project.FLHbAddr?.Trim()))
                             {
-                                var rd = ((ICommReadWrite)_commService).ReadInt16(_project.FLHbAddr);
+                                var rd = _commService.ReadInt16(_project.FLHbAddr);
                                 if (!rd.IsSuccess)
                                 {
                                     LoggerService.LoggerInfo("【流水线】心跳读取【" + _project.FLHbAddr + "】, 结果失败信息:" + rd.Message,
                                         null, "_flowLineTask",
                                         "【FlowLine】Read HeartBeat address【" + _project.FLHbAddr + "】failed reason " + rd.Message);
-                                    var displayText1 = PrismProvider.LanguageManager["掉线"];
-                                    PrismProvider.EventAggregator.GetEvent<FlowLineDisplayEvent>().Publish(displayText1);
+                                    var offlineText = PrismProvider.LanguageManager["掉线"];
+                                    PrismProvider.EventAggregator.GetEvent<FlowLineDisplayEvent>().Publish(offlineText);
                                     Task.Delay(_project.FLHbInterval == 0 ? 1000 : _project.FLHbInterval,
                                         _tokenSource.Token).Wait();
                                     continue;
@@ -993,7 +992,7 @@ public class FlowLineManager
                                 var value = short.TryParse(res.ToString(), out var tValue) ? tValue : 0;
 
                                 value = value == 1 ? 0 : 1;
-                                var wtRd = ((ICommReadWrite)_commService).Write(_project.FLHbAddr, (short)value);
+                                var wtRd = _commService.Write(_project.FLHbAddr, (short)value);
                                 if (!wtRd.IsSuccess)
                                 {
                                     LoggerService.LoggerInfo("【流水线】心跳写入【" + _project.FLHbAddr + "】, 结果失败信息:" + wtRd.Message,
@@ -1011,7 +1010,7 @@ public class FlowLineManager
                                 null, "_flowLineTask",
                                 "【FlowLine】Begin to clear line, and need to wait the process completed, then it;s allowed to start work");
                             Task.Delay(2000, _tokenSource.Token).Wait();
-                            mInState = 0;
+                            lastInState = 0;
                             continue;
                         }
                         var inState = 0;
@@ -1030,13 +1029,13 @@ public class FlowLineManager
                             }
                             else
                             {
-                                var rd = ((ICommReadWrite)_commService).ReadInt16(_project.FLInpositionAddr);
+                                var rd = _commService.ReadInt16(_project.FLInpositionAddr);
                                 if (!rd.IsSuccess)
                                 {
                                     LoggerService.LoggerInfo("【流水线】到位信号读取结果失败, 消息:" + rd.Message, null,
                                         "_flowLineTask", "【FlowLine】Read ready address failed because " + rd.Message);
-                                    var displayText1 = PrismProvider.LanguageManager["掉线"];
-                                    PrismProvider.EventAggregator.GetEvent<FlowLineDisplayEvent>().Publish(displayText1);
+                                    var offlineText = PrismProvider.LanguageManager["掉线"];
+                                    PrismProvider.EventAggregator.GetEvent<FlowLineDisplayEvent>().Publish(offlineText);
                                     Task.Delay(_project.FLHbInterval == 0 ? 1000 : _project.FLHbInterval, _tokenSource.Token)
                                         .Wait();
                                     continue;
@@ -1063,14 +1062,14 @@ public class FlowLineManager
                             }
                             else
                             {
-                                var feedbackRes = ((ICommReadWrite)_commService).ReadInt16(_project.FLFeedbackAddr);
+                                var feedbackRes = _commService.ReadInt16(_project.FLFeedbackAddr);
                                 if (feedbackRes.IsSuccess)
                                 {
                                     var rdValue = feedbackRes.Content;
                                     if (rdValue.ToString() == "1")
                                     {
                                         short value = 0;
-                                        var writeResult = ((ICommReadWrite)_commService).Write(_project.FLFeedbackAddr,
+                                        var writeResult = _commService.Write(_project.FLFeedbackAddr,
                                             value);
                                         LoggerService.LoggerInfo(
                                             $"【分类获取复位】地址【{_project.FLFeedbackAddr}】,复位为【{value}】的结果:{(writeResult.IsSuccess ? "成功" : "失败")}",
@@ -1086,9 +1085,9 @@ public class FlowLineManager
                             }
                         }
 
-                        if (inState != 0 && mInState != inState)
+                        if (inState != 0 && lastInState != inState)
                         {
-                            if (!_workControlFlag)
+                            if (!WorkControlFlag)
                             {
                                 LoggerService.LoggerInfo("【流水线】当前分档控制为停止状态，无法进行自动触发分档", null, "_flowLineTask",
                                     "【FlowLine】Current working state is stop and no further operation is allowed");
@@ -1117,13 +1116,13 @@ public class FlowLineManager
                                                     $"【流水线】[{i + 1}]开始读取PLC条码【{_project.BarcodeAddress}】数据，读取长度为:{_project.BarcodeLength ?? 1}",
                                                     null, "_flowLineTask",
                                                     $"【FlowLine】[{i + 1}]Start to read PLC barcode address【{_project.BarcodeAddress}】with length {_project.BarcodeLength ?? 1}");
-                                                var code = ((ICommReadWrite)_commService).ReadString(_project.BarcodeAddress,
+                                                var code = _commService.ReadString(_project.BarcodeAddress,
                                                     (ushort)(_project.BarcodeLength ?? 1));
                                                 if (code.IsSuccess)
                                                 {
                                                     _context.Barcode = code.Content?.ToString()?.Trim() ?? string.Empty;
                                                     
-                                                    if (!string.IsNullOrEmpty(_tempBarcode) && _context.Barcode == _tempBarcode)
+                                                    if (!string.IsNullOrEmpty(_lastBarcode) && _context.Barcode == _lastBarcode)
                                                     {
                                                         LoggerService.LoggerInfo($"【流水线】[{i + 1}]读取条码为{_context.Barcode}, 和上一次组件条码一致，将会重新读取条码",
                                                             _context.Barcode, "_flowLineTask",
@@ -1134,7 +1133,7 @@ public class FlowLineManager
                                                             continue;
                                                         }
                                                     }
-                                                    _tempBarcode = _context.Barcode;
+                                                    _lastBarcode = _context.Barcode;
                                                     LoggerService.LoggerInfo(
                                                         $"【流水线】[{i + 1}]读取条码为{_context.Barcode}, 长度为:{_context.Barcode?.Length ?? 0}",
                                                         _context.Barcode, "_flowLineTask",
@@ -1197,7 +1196,7 @@ public class FlowLineManager
                                             $"【流水线】开始读取PLC条码【{_project.BarcodeAddress}】数据，读取长度为:{_project.BarcodeLength ?? 1}",
                                             null, "_flowLineTask",
                                             $"【FlowLine】Read PLC barcode address 【{_project.BarcodeAddress}】 with length {_project.BarcodeLength ?? 1}");
-                                        var code = ((ICommReadWrite)_commService).ReadString(_project.BarcodeAddress,
+                                        var code = _commService.ReadString(_project.BarcodeAddress,
                                             (ushort)(_project.BarcodeLength ?? 1));
                                         if (code.IsSuccess)
                                         {
@@ -1227,17 +1226,17 @@ public class FlowLineManager
                         else if (_manualGrading)
                         {
                             _manualGrading = false;
-                            LoggerService.LoggerInfo($"【流水线】手动分档流程工作，挡位为【{_manualGradingTrayNo}】", null,
-                                "_flowLineTask", $"【FlowLine】Manual grading to tray no 【{_manualGradingTrayNo}】");
+                            LoggerService.LoggerInfo($"【流水线】手动分档流程工作，挡位为【{ManualGradingTrayNo}】", null,
+                                "_flowLineTask", $"【FlowLine】Manual grading to tray no 【{ManualGradingTrayNo}】");
                             var barcode = PrismProvider.LanguageManager["手动分档"];
                             _context.Barcode = barcode;
-                            _context.TrayNo = _manualGradingTrayNo;
+                            _context.TrayNo = ManualGradingTrayNo;
                             _context.SetNextProcess(ProcessEventType.SCHED);
                             PrismProvider.EventAggregator.GetEvent<ProcessEvent>()
                                 .Publish(_context.Adapt<ProcessContext>());
                         }
 
-                        mInState = inState;
+                        lastInState = inState;
                         ++count;
                     }
                     catch (Exception ex)
