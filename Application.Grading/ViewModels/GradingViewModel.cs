@@ -138,8 +138,8 @@ namespace Application.Grading.ViewModels
 
                     Dictionary<int, int> dict = new Dictionary<int, int>();
 
-                    var trayInfos = ctx.Adapt<List<VirtualInfo>>().DistinctBy(m => m.VirtualId).ToList();
-                    foreach (var node in trayInfos)
+                    var virtualInfos = ctx.Adapt<List<VirtualInfo>>().DistinctBy(m => m.VirtualId).ToList();
+                    foreach (var node in virtualInfos)
                     {
                         int key = node.TrayNo - 1;
                         if (key < 0) continue;
