@@ -68,7 +68,7 @@ public class RecordHistoryViewModel : DialogViewModelBase
             _barcode = value;
             OnPropertyChanged(nameof(RefreshCommand));
             OnPropertyChanged(nameof(PagePreCommand));
-            OnPropertyChanged(nameof(PageNexCommand));
+            OnPropertyChanged(nameof(PageNextCommand));
             OnPropertyChanged(nameof(Barcode));
         }
     }
@@ -83,7 +83,7 @@ public class RecordHistoryViewModel : DialogViewModelBase
         {
             if (_totalPages == value) return;
             _totalPages = value;
-            OnPropertyChanged(nameof(PageNexCommand));
+            OnPropertyChanged(nameof(PageNextCommand));
             OnPropertyChanged(nameof(TotalPages));
         }
     }
@@ -100,7 +100,7 @@ public class RecordHistoryViewModel : DialogViewModelBase
             _pageIndex = value;
             OnPropertyChanged(nameof(RefreshCommand));
             OnPropertyChanged(nameof(PagePreCommand));
-            OnPropertyChanged(nameof(PageNexCommand));
+            OnPropertyChanged(nameof(PageNextCommand));
             OnPropertyChanged(nameof(PageIndex));
         }
     }
@@ -117,7 +117,7 @@ public class RecordHistoryViewModel : DialogViewModelBase
             _pageSize = value;
             OnPropertyChanged(nameof(RefreshCommand));
             OnPropertyChanged(nameof(PagePreCommand));
-            OnPropertyChanged(nameof(PageNexCommand));
+            OnPropertyChanged(nameof(PageNextCommand));
             OnPropertyChanged(nameof(PageSize));
         }
     }
@@ -225,7 +225,7 @@ public class RecordHistoryViewModel : DialogViewModelBase
         RefreshRecords(PageIndex);
     });
 
-    public ICommand PageNexCommand => new DelegateCommand(() =>
+    public ICommand PageNextCommand => new DelegateCommand(() =>
     {
         PageIndex += 1;
         PageIndex = PageIndex > TotalPages ? TotalPages : PageIndex;

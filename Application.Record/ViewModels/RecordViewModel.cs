@@ -81,7 +81,7 @@ public class RecordViewModel : ObservableObject
         {
             if (_totalPages == value) return;
             _totalPages = value;
-            OnPropertyChanged(nameof(PageNexCommand));
+            OnPropertyChanged(nameof(PageNextCommand));
             OnPropertyChanged(nameof(TotalPages));
         }
     }
@@ -97,7 +97,7 @@ public class RecordViewModel : ObservableObject
             if (_pageIndex == value) return;
             _pageIndex = value;
             OnPropertyChanged(nameof(PagePreCommand));
-            OnPropertyChanged(nameof(PageNexCommand));
+            OnPropertyChanged(nameof(PageNextCommand));
             OnPropertyChanged(nameof(PageIndex));
         }
     }
@@ -113,7 +113,7 @@ public class RecordViewModel : ObservableObject
             if (_pageSize == value) return;
             _pageSize = value;
             OnPropertyChanged(nameof(PagePreCommand));
-            OnPropertyChanged(nameof(PageNexCommand));
+            OnPropertyChanged(nameof(PageNextCommand));
             OnPropertyChanged(nameof(PageSize));
         }
     }
@@ -345,7 +345,7 @@ public class RecordViewModel : ObservableObject
         RefreshRecords(PageIndex);
     });
 
-    public ICommand PageNexCommand => new DelegateCommand(() =>
+    public ICommand PageNextCommand => new DelegateCommand(() =>
     {
         PageIndex += 1;
         PageIndex = PageIndex > TotalPages ? TotalPages : PageIndex;
