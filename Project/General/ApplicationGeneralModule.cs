@@ -11,7 +11,7 @@ using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;
 
-[Module(ModuleName = "ApplicationGenerialModule")]
+[Module(ModuleName = "ApplicationGeneralModule")]
 [MenuItem(Header = "计数功能", IconCode = "\ue8a7", IsParent = true, IsProject = true)]
 public class ApplicationGeneralModule : IModule
 {
@@ -20,12 +20,12 @@ public class ApplicationGeneralModule : IModule
         VirRecordNames.Names = typeof(CountRecordModel).GetProperties()
               .Where(m => m.IsDefined(typeof(VirDescriptionAttribute)))
               .Select(m => m.GetCustomAttribute<VirDescriptionAttribute>().Description)
-              ?.ToList() ?? new List<string>();
+              .ToList();
     }
     public void OnInitialized(IContainerProvider containerProvider)
     {
-        var regionManger = containerProvider.Resolve<IRegionManager>();
-        regionManger.RegisterViewWithRegion<FlowLineView>("FlowLineRegion");
+        var regionManager = containerProvider.Resolve<IRegionManager>();
+        regionManager.RegisterViewWithRegion<FlowLineView>("FlowLineRegion");
     }
 
     public void RegisterTypes(IContainerRegistry containerRegistry)

@@ -39,14 +39,14 @@ public class CountRecordViewModel : DialogViewModelBase
         
 
         ControlTitles.Add("序号");
-        foreach (var m in positions)
+        foreach (var position in positions)
         {
-            if (string.IsNullOrWhiteSpace(m.Name))
+            if (string.IsNullOrWhiteSpace(position.Name))
             {
                 continue;
             }
 
-            ControlTitles.Add($"{m.Name}");
+            ControlTitles.Add(position.Name);
         }
         ControlTitles.Add("分档机数量信息");
         ControlTitles.Add("统计总数量信息");
@@ -114,7 +114,7 @@ public class CountRecordViewModel : DialogViewModelBase
                 return;
             }
             totalPages = value;
-            OnPropertyChanged(new PropertyChangedEventArgs(nameof(PageNexCommand)));
+            OnPropertyChanged(new PropertyChangedEventArgs(nameof(PageNextCommand)));
             OnPropertyChanged(new PropertyChangedEventArgs(nameof(TotalPages)));
         }
     }
@@ -135,7 +135,7 @@ public class CountRecordViewModel : DialogViewModelBase
             pageIndex = value;
             OnPropertyChanged(new PropertyChangedEventArgs(nameof(RefreshCommand)));
             OnPropertyChanged(new PropertyChangedEventArgs(nameof(PagePreCommand)));
-            OnPropertyChanged(new PropertyChangedEventArgs(nameof(PageNexCommand)));
+            OnPropertyChanged(new PropertyChangedEventArgs(nameof(PageNextCommand)));
             OnPropertyChanged(new PropertyChangedEventArgs(nameof(PageIndex)));
         }
     }
@@ -153,7 +153,7 @@ public class CountRecordViewModel : DialogViewModelBase
             pageSize = value;
             OnPropertyChanged(new PropertyChangedEventArgs(nameof(RefreshCommand)));
             OnPropertyChanged(new PropertyChangedEventArgs(nameof(PagePreCommand)));
-            OnPropertyChanged(new PropertyChangedEventArgs(nameof(PageNexCommand)));
+            OnPropertyChanged(new PropertyChangedEventArgs(nameof(PageNextCommand)));
             OnPropertyChanged(new PropertyChangedEventArgs(nameof(PageSize)));
         }
     }
@@ -309,9 +309,9 @@ public class CountRecordViewModel : DialogViewModelBase
 
         var colNum = 1;
         // 添加数据Column
-        foreach (var t in _counterNames)
+        foreach (var name in _counterNames)
         {
-            AddTextBlockFactory(gridFactory,t,colNum++,50);
+            AddTextBlockFactory(gridFactory,name,colNum++,50);
         }
 
         AddTextBlockFactory(gridFactory, nameof(CountRecordModel.Raw), colNum++, 200);
@@ -402,7 +402,7 @@ public class CountRecordViewModel : DialogViewModelBase
         RefreshRecords(PageIndex);
     });
 
-    public ICommand PageNexCommand => new DelegateCommand(() =>
+    public ICommand PageNextCommand => new DelegateCommand(() =>
     {
         PageIndex += 1;
         PageIndex = PageIndex > TotalPages ? TotalPages : PageIndex;
