@@ -11,7 +11,7 @@ using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;
 
-[Module(ModuleName = "ApplicationGeneralModule")]
+[Module(ModuleName = "ApplicationGenerialModule")]
 [MenuItem(Header = "计数功能", IconCode = "\ue8a7", IsParent = true, IsProject = true)]
 public class ApplicationGeneralModule : IModule
 {
