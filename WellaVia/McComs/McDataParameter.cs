@@ -18,7 +18,7 @@ namespace WellaVia.McComs
         /// <summary>
         /// 是否按双字操作
         /// </summary>
-        public bool IsSecond { get; set; }
+        public bool IsDoubleWord { get; set; }
 
         /// <summary>
         /// 数据类型

@@ -75,7 +75,7 @@ public class McQnA1E : ICommDevice
         try
         {
             var bytes = new List<byte>();
-            var mcAddress = McHelper.McTranferAddress(startAddr, McPLCType);
+            var mcAddress = McHelper.McTransferAddress(startAddr, McPLCType);
 
             var code = mcAddress.Area;
             var address = mcAddress.Address;
@@ -129,7 +129,6 @@ public class McQnA1E : ICommDevice
         catch (Exception ex)
         {
             result.IsSuccess = false;
-            result.IsSuccess = false;
             result.Message = "【McQnA1E】Error: " + ex.Message;
         }
 
@@ -154,28 +153,27 @@ public class McQnA1E : ICommDevice
 
             if (area == McAddressArea.X || area == McAddressArea.Y)
             {
-                var temp1 = startAddr.PadLeft(6, '0');
+                var startMcAddress = startAddr.PadLeft(6, '0');
                 for (var i = 0; i < 6; i += 2)
                 {
-                    var temp2 = temp1[i] + temp1[i + 1].ToString();
-                    start.Add(Convert.ToByte(temp2, 16));
+                    var hex = startMcAddress[i] + startMcAddress[i + 1].ToString();
+                    start.Add(Convert.ToByte(hex, 16));
                 }
 
                 start.Reverse();
             }
             else
             {
-                if (!int.TryParse(startAddr, out var temp1))
+                if (!int.TryParse(startAddr, out var softElementAddress))
                 {
-                    result.IsSuccess = false;
                     result.IsSuccess = false;
                     result.Message = "软元件地址不支持！";
                     return result;
                 }
 
-                start.Add((byte) (temp1 % 256));
-                start.Add((byte) (temp1 / 256 % 256));
-                start.Add((byte) (temp1 / 256 / 256 % 256));
+                start.Add((byte) (softElementAddress % 256));
+                start.Add((byte) (softElementAddress / 256 % 256));
+                start.Add((byte) (softElementAddress / 256 / 256 % 256));
             }
 
             List<byte> command = new List<byte>
@@ -202,7 +200,6 @@ public class McQnA1E : ICommDevice
             if (!readResult.IsSuccess)
             {
                 result.IsSuccess = false;
-                result.IsSuccess = false;
                 result.Message = readResult.Message;
                 return result;
             }
@@ -212,7 +209,6 @@ public class McQnA1E : ICommDevice
             var errorCode = string.Join("", errorCodeBytes.Select(s => s.ToString("X2")));
             if (errorCode != "0000")
             {
-                result.IsSuccess = false;
                 result.IsSuccess = false;
                 if (Errors.ResponseError.ContainsKey(errorCode))
                 {
@@ -296,7 +292,7 @@ public class McQnA1E : ICommDevice
         var result = new PrirelinResult<T>();
         try
         {
-            var mcAddress = McHelper.McTranferAddress(address);
+            var mcAddress = McHelper.McTransferAddress(address);
             var code = mcAddress.Area;
             var startAddress = mcAddress.Address;
             result = BatchRead<T>(code, startAddress, count);
@@ -324,36 +320,36 @@ public class McQnA1E : ICommDevice
             };
 
             // 必须对command需要进行注入其他的数据
-            var bits = parameters.OrderBy(p => p.IsSecond).ToList();
-            command.Add(BitConverter.GetBytes(bits.Count(s => !s.IsSecond))[0]);
-            command.Add(BitConverter.GetBytes(bits.Count(s => s.IsSecond))[0]);
+            var sortParameters = parameters.OrderBy(p => p.IsDoubleWord).ToList();
+            command.Add(BitConverter.GetBytes(sortParameters.Count(s => !s.IsDoubleWord))[0]);
+            command.Add(BitConverter.GetBytes(sortParameters.Count(s => s.IsDoubleWord))[0]);
 
-            foreach (var it in bits)
+            foreach (var it in sortParameters)
             {
                 List<byte> start = new List<byte>();
                 if (it.Area == McAddressArea.X || it.Area == McAddressArea.Y)
                 {
-                    var temp1 = it.Start.PadLeft(6, '0');
+                    var startMcAddress = it.Start.PadLeft(6, '0');
                     for (var j = 0; j < 6; j += 2)
                     {
-                        var temp2 = temp1[j] + temp1[j + 1].ToString();
-                        start.Add(Convert.ToByte(temp2, 16));
+                        var hex = startMcAddress[j] + startMcAddress[j + 1].ToString();
+                        start.Add(Convert.ToByte(hex, 16));
                     }
 
                     start.Reverse();
                 }
                 else
                 {
-                    if (!int.TryParse(it.Start, out var temp1))
+                    if (!int.TryParse(it.Start, out var softElementAddress))
                     {
                         result.Message = "软元件地址不支持！";
                         result.IsSuccess = false;
                         return result;
                     }
 
-                    start.Add((byte) (temp1 % 256));
-                    start.Add((byte) (temp1 / 256 % 256));
-                    start.Add((byte) (temp1 / 256 / 256 % 256));
+                    start.Add((byte) (softElementAddress % 256));
+                    start.Add((byte) (softElementAddress / 256 % 256));
+                    start.Add((byte) (softElementAddress / 256 / 256 % 256));
                 }
 
                 command.AddRange(start);
@@ -392,7 +388,7 @@ public class McQnA1E : ICommDevice
 
             var dataBytes = readResult.Datas.GetRange(11, readResult.Datas.Count - 11);
             var dataIndex = 0;
-            foreach (var it in bits)
+            foreach (var it in sortParameters)
             {
                 var itemLen = Marshal.SizeOf(it.DataType);
                 var values = dataBytes.GetRange(dataIndex, itemLen);
@@ -447,40 +443,40 @@ public class McQnA1E : ICommDevice
                 0x00, 0x00
             });
 
-            command.Add(BitConverter.GetBytes(parameters.Count(s => !s.IsSecond))[0]);
-            command.Add(BitConverter.GetBytes(parameters.Count(s => s.IsSecond))[0]);
+            command.Add(BitConverter.GetBytes(parameters.Count(s => !s.IsDoubleWord))[0]);
+            command.Add(BitConverter.GetBytes(parameters.Count(s => s.IsDoubleWord))[0]);
 
-            var bits = parameters.OrderBy(p => p.IsSecond).ToList();
-            foreach (var it in bits)
+            var sortParameters = parameters.OrderBy(p => p.IsDoubleWord).ToList();
+            foreach (var it in sortParameters)
             {
                 List<byte> start = new List<byte>();
                 if (it.Area == McAddressArea.X || it.Area == McAddressArea.Y)
                 {
-                    var temp1 = it.Start.PadLeft(6, '0');
+                    var startMcAddress = it.Start.PadLeft(6, '0');
                     for (var j = 0; j < 6; j += 2)
                     {
-                        var temp2 = temp1[j] + temp1[j + 1].ToString();
-                        start.Add(Convert.ToByte(temp2, 16));
+                        var hex = startMcAddress[j] + startMcAddress[j + 1].ToString();
+                        start.Add(Convert.ToByte(hex, 16));
                     }
 
                     start.Reverse();
                 }
                 else
                 {
-                    if (!int.TryParse(it.Start, out var temp1))
+                    if (!int.TryParse(it.Start, out var softElementAddress))
                     {
                         throw new Exception("软元件地址不支持！");
                     }
 
-                    start.Add((byte) (temp1 % 256));
-                    start.Add((byte) (temp1 / 256 % 256));
-                    start.Add((byte) (temp1 / 256 / 256 % 256));
+                    start.Add((byte) (softElementAddress % 256));
+                    start.Add((byte) (softElementAddress / 256 % 256));
+                    start.Add((byte) (softElementAddress / 256 / 256 % 256));
                 }
 
                 command.AddRange(start);
                 command.Add((byte) it.Area);
-                var headLen = (ushort) ((Marshal.SizeOf(it.DataType)) / 2 * it.Count);
-                command.AddRange(BitConverter.GetBytes(headLen));
+                var pointCount = (ushort) ((Marshal.SizeOf(it.DataType)) / 2 * it.Count);
+                command.AddRange(BitConverter.GetBytes(pointCount));
             }
 
             var readResult = _commUnit.SendAndReceive(command, 1024);
@@ -512,7 +508,7 @@ public class McQnA1E : ICommDevice
 
             var dataBytes = readResult.Datas.GetRange(11, readResult.Datas.Count - 11);
             var dataIndex = 0;
-            foreach (var it in bits)
+            foreach (var it in sortParameters)
             {
                 for (var i = 0; i < it.Count; i++)
                 {
@@ -549,7 +545,7 @@ public class McQnA1E : ICommDevice
 
     public PrirelinResult Write(string startAddr, byte[] data)
     {
-        var mcAddress = McHelper.McTranferAddress(startAddr);
+        var mcAddress = McHelper.McTransferAddress(startAddr);
         var code = mcAddress.Area;
         var address = mcAddress.Address;
         var values = new List<short>();
@@ -577,25 +573,25 @@ public class McQnA1E : ICommDevice
             List<byte> start = new List<byte>();
             if (area == McAddressArea.X || area == McAddressArea.Y)
             {
-                var temp1 = startAddr.PadLeft(6, '0');
+                var startMcAddress = startAddr.PadLeft(6, '0');
                 for (var i = 0; i < 6; i += 2)
                 {
-                    var temp2 = temp1[i] + temp1[i + 1].ToString();
-                    start.Add(Convert.ToByte(temp2, 16));
+                    var hex = startMcAddress[i] + startMcAddress[i + 1].ToString();
+                    start.Add(Convert.ToByte(hex, 16));
                 }
 
                 start.Reverse();
             }
             else
             {
-                if (!int.TryParse(startAddr, out var temp1))
+                if (!int.TryParse(startAddr, out var softElementAddress))
                 {
                     throw new Exception("软元件地址不支持！");
                 }
 
-                start.Add((byte) (temp1 % 256));
-                start.Add((byte) (temp1 / 256 % 256));
-                start.Add((byte) (temp1 / 256 / 256 % 256));
+                start.Add((byte) (softElementAddress % 256));
+                start.Add((byte) (softElementAddress / 256 % 256));
+                start.Add((byte) (softElementAddress / 256 / 256 % 256));
             }
 
             List<byte> command = new List<byte>
@@ -622,14 +618,14 @@ public class McQnA1E : ICommDevice
                         command.Add(0x00);
                     }
 
-                    var temp1 = values[i]?.ToString();
-                    if (temp1 == null)
+                    var text = values[i]?.ToString();
+                    if (text == null)
                     {
                         throw new Exception(
                             $"位操作[{i}]中的值[{values[i]}]转换为String类型为空");
                     }
 
-                    if (bool.Parse(temp1))
+                    if (bool.Parse(text))
                     {
                         byte v = 0x01;
                         if (i % 2 == 0)
@@ -651,14 +647,13 @@ public class McQnA1E : ICommDevice
                         throw new Exception($"位操作[{i}]的values数组中的值为空");
                     }
 
-                    var temp1 = (T) value;
-                    command.AddRange(Extensions.BitConverter.GetBytes(temp1));
+                    command.AddRange(Extensions.BitConverter.GetBytes(value));
                 }
             }
 
-            ushort valueLen1 = (ushort) (command.Count - 9);
-            command[7] = BitConverter.GetBytes(valueLen1)[0];
-            command[8] = BitConverter.GetBytes(valueLen1)[1];
+            ushort valueLen = (ushort) (command.Count - 9);
+            command[7] = BitConverter.GetBytes(valueLen)[0];
+            command[8] = BitConverter.GetBytes(valueLen)[1];
 
             var commandResult = _commUnit.SendAndReceive(command, 1024);
             if (!commandResult.IsSuccess)
@@ -724,25 +719,25 @@ public class McQnA1E : ICommDevice
                     List<byte> start = new List<byte>();
                     if (it.Area == McAddressArea.X || it.Area == McAddressArea.Y)
                     {
-                        var temp1 = it.Start.PadLeft(6, '0');
+                        var startMcAddress = it.Start.PadLeft(6, '0');
                         for (var j = 0; j < 6; j += 2)
                         {
-                            var temp2 = temp1[j] + temp1[j + 1].ToString();
-                            start.Add(Convert.ToByte(temp2, 16));
+                            var hex = startMcAddress[j] + startMcAddress[j + 1].ToString();
+                            start.Add(Convert.ToByte(hex, 16));
                         }
 
                         start.Reverse();
                     }
                     else
                     {
-                        if (!int.TryParse(it.Start, out var temp1))
+                        if (!int.TryParse(it.Start, out var softElementAddress))
                         {
                             throw new Exception("软元件地址不支持！");
                         }
 
-                        start.Add((byte) (temp1 % 256));
-                        start.Add((byte) (temp1 / 256 % 256));
-                        start.Add((byte) (temp1 / 256 / 256 % 256));
+                        start.Add((byte) (softElementAddress % 256));
+                        start.Add((byte) (softElementAddress / 256 % 256));
+                        start.Add((byte) (softElementAddress / 256 / 256 % 256));
                     }
 
                     command.AddRange(start);
@@ -765,33 +760,33 @@ public class McQnA1E : ICommDevice
             }
             else
             {
-                command.Add(BitConverter.GetBytes(parameters.Count(p => !p.IsSecond))[0]);
-                command.Add(BitConverter.GetBytes(parameters.Count(p => p.IsSecond))[0]);
-                var bits = parameters.OrderBy(p => p.IsSecond).ToList();
-                foreach (var it in bits)
+                command.Add(BitConverter.GetBytes(parameters.Count(p => !p.IsDoubleWord))[0]);
+                command.Add(BitConverter.GetBytes(parameters.Count(p => p.IsDoubleWord))[0]);
+                var sortParameters = parameters.OrderBy(p => p.IsDoubleWord).ToList();
+                foreach (var it in sortParameters)
                 {
                     List<byte> start = new List<byte>();
                     if (it.Area == McAddressArea.X || it.Area == McAddressArea.Y)
                     {
-                        var temp1 = it.Start.PadLeft(6, '0');
+                        var startMcAddress = it.Start.PadLeft(6, '0');
                         for (var j = 0; j < 6; j += 2)
                         {
-                            var temp2 = temp1[j] + temp1[j + 1].ToString();
-                            start.Add(Convert.ToByte(temp2, 16));
+                            var hex = startMcAddress[j] + startMcAddress[j + 1].ToString();
+                            start.Add(Convert.ToByte(hex, 16));
                         }
 
                         start.Reverse();
                     }
                     else
                     {
-                        if (!int.TryParse(it.Start, out var temp1))
+                        if (!int.TryParse(it.Start, out var softElementAddress))
                         {
                             throw new Exception("软元件地址不支持！");
                         }
 
-                        start.Add((byte) (temp1 % 256));
-                        start.Add((byte) (temp1 / 256 % 256));
-                        start.Add((byte) (temp1 / 256 / 256 % 256));
+                        start.Add((byte) (softElementAddress % 256));
+                        start.Add((byte) (softElementAddress / 256 % 256));
+                        start.Add((byte) (softElementAddress / 256 / 256 % 256));
                     }
 
                     command.AddRange(start);
@@ -799,7 +794,7 @@ public class McQnA1E : ICommDevice
                     var bytes = Extensions.BitConverter.GetBytes(it.Datas[0]);
                     command.Add(bytes[0]);
                     command.Add(bytes[1]);
-                    if (it.IsSecond)
+                    if (it.IsDoubleWord)
                     {
                         command.Add(bytes[2]);
                         command.Add(bytes[3]);
@@ -859,33 +854,33 @@ public class McQnA1E : ICommDevice
                 0x06, 0x14, 0x00, 0x00
             };
 
-            command.Add(BitConverter.GetBytes(parameters.Count(p => !p.IsSecond))[0]);
-            command.Add(BitConverter.GetBytes(parameters.Count(p => p.IsSecond))[0]);
-            var bits = parameters.OrderBy(p => p.IsSecond).ToList();
-            foreach (var it in bits)
+            command.Add(BitConverter.GetBytes(parameters.Count(p => !p.IsDoubleWord))[0]);
+            command.Add(BitConverter.GetBytes(parameters.Count(p => p.IsDoubleWord))[0]);
+            var sortParameters = parameters.OrderBy(p => p.IsDoubleWord).ToList();
+            foreach (var it in sortParameters)
             {
                 List<byte> start = new List<byte>();
                 if (it.Area == McAddressArea.X || it.Area == McAddressArea.Y)
                 {
-                    var temp1 = it.Start.PadLeft(6, '0');
+                    var startMcAddress = it.Start.PadLeft(6, '0');
                     for (var j = 0; j < 6; j += 2)
                     {
-                        var temp2 = temp1[j] + temp1[j + 1].ToString();
-                        start.Add(Convert.ToByte(temp2, 16));
+                        var hex = startMcAddress[j] + startMcAddress[j + 1].ToString();
+                        start.Add(Convert.ToByte(hex, 16));
                     }
 
                     start.Reverse();
                 }
                 else
                 {
-                    if (!int.TryParse(it.Start, out var temp1))
+                    if (!int.TryParse(it.Start, out var softElementAddress))
                     {
                         throw new Exception("软元件地址不支持！");
                     }
 
-                    start.Add((byte) (temp1 % 256));
-                    start.Add((byte) (temp1 / 256 % 256));
-                    start.Add((byte) (temp1 / 256 / 256 % 256));
+                    start.Add((byte) (softElementAddress % 256));
+                    start.Add((byte) (softElementAddress / 256 % 256));
+                    start.Add((byte) (softElementAddress / 256 / 256 % 256));
                 }
 
                 command.AddRange(start);

@@ -99,14 +99,14 @@ namespace WellaVia.McComs
             PrirelinResult<byte[]> result = new PrirelinResult<byte[]>();
             try
             {
-                byte isWordUnits = 0x00;
+                byte subcommand = 0x00;
                 List<byte> cmd = new List<byte>();
 
                 // 地址解析
-                var transfer = McHelper.McTranferAddress(startAddr, McPLCType);
+                var transfer = McHelper.McTransferAddress(startAddr, McPLCType);
                 string address = transfer.Address;
-                McAddressArea memonyArea = transfer.Area;
-                if (!int.TryParse(address, memonyArea == McAddressArea.X || memonyArea == McAddressArea.Y ? NumberStyles.HexNumber : NumberStyles.Integer, null, out int softElementAddress))
+                McAddressArea memoryArea = transfer.Area;
+                if (!int.TryParse(address, memoryArea == McAddressArea.X || memoryArea == McAddressArea.Y ? NumberStyles.HexNumber : NumberStyles.Integer, null, out int softElementAddress))
                 {
                     result.IsSuccess = false;
                     result.Message = "【McQnA3E】软元件地址不支持！";
@@ -141,10 +141,10 @@ namespace WellaVia.McComs
                     0x01, 0x04,
 
                     // 是否是字软元件读取
-                    isWordUnits, 0x00,
+                    subcommand, 0x00,
                 };
                 send.AddRange(cmd);
-                send.Add((byte)memonyArea);
+                send.Add((byte)memoryArea);
                 send.AddRange(BitConverter.GetBytes(length));
 
                 // 发送并接收返回值
@@ -165,7 +165,6 @@ namespace WellaVia.McComs
                 if (status != "0000")
                 {
                     result.IsSuccess = false;
-                    result.IsSuccess = false;
                     if (Errors.ResponseError.ContainsKey(status))
                     {
                         result.Message = "【McQnA3E】" + Errors.ResponseError[status];
@@ -184,7 +183,6 @@ namespace WellaVia.McComs
             }
             catch (Exception ex)
             {
-                result.IsSuccess = false;
                 result.IsSuccess = false;
                 result.Message = "【McQnA3E】Error: " + ex.Message;
             }
@@ -208,11 +206,11 @@ namespace WellaVia.McComs
             try
             {
                 // 判断是否是位读取
-                byte isWordUnits = 0x01;
+                byte subcommand = 0x01;
                 int batchCount = 1;
                 if (typeof(T) != typeof(bool))
                 {
-                    isWordUnits = 0x00;
+                    subcommand = 0x00;
                     batchCount = Marshal.SizeOf(typeof(T)) / 2;
                 }
 
@@ -231,7 +229,6 @@ namespace WellaVia.McComs
                 {
                     if (!int.TryParse(startAddr, out int softElementAddress))
                     {
-                        result.IsSuccess = false;
                         result.IsSuccess = false;
                         result.Message = "软元件地址不支持！";
                         return result;
@@ -264,7 +261,7 @@ namespace WellaVia.McComs
                     0x01, 0x04,
 
                     // 是否是字软元件读取
-                    isWordUnits, 0x00,
+                    subcommand, 0x00,
                 };
                 send.AddRange(cmd);
                 send.Add((byte)area);
@@ -276,7 +273,6 @@ namespace WellaVia.McComs
                 if (!rece.IsSuccess)
                 {
                     result.IsSuccess = false;
-                    result.IsSuccess = false;
                     result.Message = rece.Message;
                     return result;
                 }
@@ -286,7 +282,6 @@ namespace WellaVia.McComs
                 string status = string.Join("", statusCode.Select(s => s.ToString("X2")));
                 if (status != "0000")
                 {
-                    result.IsSuccess = false;
                     result.IsSuccess = false;
                     if (Errors.ResponseError.ContainsKey(status))
                     {
@@ -365,7 +360,7 @@ namespace WellaVia.McComs
             PrirelinResult<T> result = new PrirelinResult<T>();
             try
             {
-                var transfer = McHelper.McTranferAddress(address, McPLCType);
+                var transfer = McHelper.McTransferAddress(address, McPLCType);
                 result = BatchRead<T>(transfer.Area, transfer.Address, count);
             }
             catch (Exception ex)
@@ -413,9 +408,9 @@ namespace WellaVia.McComs
 					// 子命令
 					0x00
                 };
-                var sortParameters = parameters.OrderBy(p => p.IsSecond).ToList();
-                cmdContent.Add(BitConverter.GetBytes(sortParameters.Count(s => !s.IsSecond))[0]); // 转成1个字节，出去高位留低位
-                cmdContent.Add(BitConverter.GetBytes(sortParameters.Count(s => s.IsSecond))[0]);  // 转成1个字节，出去高位留低位
+                var sortParameters = parameters.OrderBy(p => p.IsDoubleWord).ToList();
+                cmdContent.Add(BitConverter.GetBytes(sortParameters.Count(s => !s.IsDoubleWord))[0]); // 转成1个字节，出去高位留低位
+                cmdContent.Add(BitConverter.GetBytes(sortParameters.Count(s => s.IsDoubleWord))[0]);  // 转成1个字节，出去高位留低位
                 foreach (var item in sortParameters)
                 {
                     var itemContent = new List<byte>();
@@ -548,9 +543,9 @@ namespace WellaVia.McComs
                 cmdContent.AddRange(new byte[] { 0x06, 0x04 }); // 随机批量读取
                 cmdContent.AddRange(new byte[2]); // 子命令，置为0
 
-                var sortParameters = parameters.OrderBy(p => p.IsSecond).ToList();
-                cmdContent.Add(BitConverter.GetBytes(sortParameters.Count(s => !s.IsSecond))[0]);  // 转成1个字节，出去高位留低位
-                cmdContent.Add(BitConverter.GetBytes(sortParameters.Count(s => s.IsSecond))[0]);   // 转成1个字节，出去高位留低位
+                var sortParameters = parameters.OrderBy(p => p.IsDoubleWord).ToList();
+                cmdContent.Add(BitConverter.GetBytes(sortParameters.Count(s => !s.IsDoubleWord))[0]);  // 转成1个字节，出去高位留低位
+                cmdContent.Add(BitConverter.GetBytes(sortParameters.Count(s => s.IsDoubleWord))[0]);   // 转成1个字节，出去高位留低位
 
                 foreach (var item in sortParameters)
                 {
@@ -668,7 +663,7 @@ namespace WellaVia.McComs
         public PrirelinResult Write(string startAddr, byte[] data)
         {
             // 地址解析
-            var transfer = McHelper.McTranferAddress(startAddr, McPLCType);
+            var transfer = McHelper.McTransferAddress(startAddr, McPLCType);
             List<short> tem = new List<short>();
             for (int i = 0; i < data.Length; i += 2)
                 tem.Add(Extensions.BitConverter.ToInt16(data[i..]));
@@ -693,11 +688,11 @@ namespace WellaVia.McComs
             try
             {
                 // 判断是否是位写入
-                byte isWordUnits = 0x01;
+                byte subcommand = 0x01;
                 int batchCount = 1;
                 if (typeof(T) != typeof(bool))
                 {
-                    isWordUnits = 0x00;
+                    subcommand = 0x00;
                     batchCount = Marshal.SizeOf(typeof(T)) / 2;  // 这个是跟数据类型有关的
                 }
                 List<byte> cmd = new List<byte>();
@@ -745,7 +740,7 @@ namespace WellaVia.McComs
                     0x01, 0x14,
 
                     // 0x01代表按位，0x00代表按字
-                    isWordUnits, 0x00,
+                    subcommand, 0x00,
                 };
                 send.AddRange(cmd);
                 send.Add((byte)area);
@@ -755,7 +750,7 @@ namespace WellaVia.McComs
                 send.AddRange(BitConverter.GetBytes(length));
 
                 // 批量单线圈写入的数据融入到命令中
-                if (isWordUnits == 0x01)
+                if (subcommand == 0x01)
                 {
                     for (int i = 0; i < values.Count; i++)
                     {
@@ -916,10 +911,10 @@ namespace WellaVia.McComs
                      *   再按字和双字的顺序发送输出地址和输出值
                      */
                     //存入命令
-                    cmdContent.Add(BitConverter.GetBytes(parameters.Count(p => !p.IsSecond))[0]);  // 转成1个字节，出去高位留低位
-                    cmdContent.Add(BitConverter.GetBytes(parameters.Count(p => p.IsSecond))[0]);  // 转成1个字节，出去高位留低位
+                    cmdContent.Add(BitConverter.GetBytes(parameters.Count(p => !p.IsDoubleWord))[0]);  // 转成1个字节，出去高位留低位
+                    cmdContent.Add(BitConverter.GetBytes(parameters.Count(p => p.IsDoubleWord))[0]);  // 转成1个字节，出去高位留低位
 
-                    var sortParameters = parameters.OrderBy(p => p.IsSecond).ToList();
+                    var sortParameters = parameters.OrderBy(p => p.IsDoubleWord).ToList();
                     foreach (var item in sortParameters)
                     {
                         var itemContent = new List<byte>();
@@ -953,7 +948,7 @@ namespace WellaVia.McComs
                         cmdContent.Add(bytes[0]);
                         cmdContent.Add(bytes[1]);
 
-                        if (item.IsSecond)
+                        if (item.IsDoubleWord)
                         {
                             cmdContent.Add(bytes[2]);
                             cmdContent.Add(bytes[3]);
@@ -1033,10 +1028,10 @@ namespace WellaVia.McComs
 						0x00, 0x00
                 };
                 //存入命令
-                cmdContent.Add(BitConverter.GetBytes(parameters.Count(s => !s.IsSecond))[0]);  // 转成1个字节，出去高位留低位
-                cmdContent.Add(BitConverter.GetBytes(parameters.Count(s => s.IsSecond))[0]);   // 转成1个字节，出去高位留低位
+                cmdContent.Add(BitConverter.GetBytes(parameters.Count(s => !s.IsDoubleWord))[0]);  // 转成1个字节，出去高位留低位
+                cmdContent.Add(BitConverter.GetBytes(parameters.Count(s => s.IsDoubleWord))[0]);   // 转成1个字节，出去高位留低位
 
-                foreach (var item in parameters.OrderBy(p => p.IsSecond).ToList())
+                foreach (var item in parameters.OrderBy(p => p.IsDoubleWord).ToList())
                 {
                     var itemContent = new List<byte>();
                     if (item.Area == McAddressArea.X || item.Area == McAddressArea.Y)

@@ -85,7 +85,7 @@ public class McTests : IDisposable
         var plc = Connect3E();
         var words = new List<McDataParameter>
         {
-            new McDataParameter { Area = McAddressArea.D, Start = "302", IsSecond = true, Datas = { 70000 } },
+            new McDataParameter { Area = McAddressArea.D, Start = "302", IsDoubleWord = true, Datas = { 70000 } },
             new McDataParameter { Area = McAddressArea.D, Start = "300", Datas = { (short)11 } },
         };
         Assert.True(plc.RandomWrite(words).IsSuccess);
@@ -96,7 +96,7 @@ public class McTests : IDisposable
         var read = new List<McDataParameter>
         {
             new McDataParameter { Area = McAddressArea.D, Start = "300", DataType = typeof(short) },
-            new McDataParameter { Area = McAddressArea.D, Start = "302", IsSecond = true, DataType = typeof(int) },
+            new McDataParameter { Area = McAddressArea.D, Start = "302", IsDoubleWord = true, DataType = typeof(int) },
         };
         var result = plc.RandomRead(read);
         Assert.True(result.IsSuccess, result.Message);

@@ -16,7 +16,7 @@ namespace WellaVia.McComs.McComsUtil
         /// <param name="mcPLCType"></param>
         /// <returns></returns>
         /// <exception cref="Exception"></exception>
-        public static McAddress McTranferAddress(string address,McPLCType mcPLCType = McPLCType.McPlc)
+        public static McAddress McTransferAddress(string address,McPLCType mcPLCType = McPLCType.McPlc)
         {
             var allTypes = Assembly.GetExecutingAssembly().GetTypes().Where(m =>
             {
