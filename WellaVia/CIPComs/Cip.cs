@@ -41,7 +41,7 @@ namespace WellaVia.CIPComs
         protected readonly IByteTransform _byteTransform;
 
         /// <summary>
-        /// PackRequsetRead writes the same value as a literal 0x4C, while PackRequestReadSegment
+        /// PackRequestRead writes this value, while PackRequestReadSegment
         /// and PackCommandSpecificData use CIP_READ_FRAGMENT.
         /// </summary>
         public const byte CIP_READ_DATA = 0x4C;
@@ -404,7 +404,7 @@ namespace WellaVia.CIPComs
                 string[] analysis = address.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
                 for (int i = 0; i < analysis.Length; i++)
                 {
-                    string regex = string.Empty;
+                    string indexText = string.Empty;
                     int indexOf = analysis[i].IndexOf('[');
                     int indexOf2 = analysis[i].IndexOf(']');
                     // Brackets are parsed only when '[' is not the first character and a ']'
@@ -412,7 +412,7 @@ namespace WellaVia.CIPComs
                     // the test fails, the whole part, brackets included, is sent as the name.
                     if (indexOf > 0 && indexOf2 > 0 && indexOf2 > indexOf)
                     {
-                        regex = analysis[i].Substring(indexOf + 1, indexOf2 - indexOf - 1);
+                        indexText = analysis[i].Substring(indexOf + 1, indexOf2 - indexOf - 1);
                         analysis[i] = analysis[i].Substring(0, indexOf);
                     }
                     ms.WriteByte(0x91); // ANSI Ext symbol data type
@@ -425,14 +425,14 @@ namespace WellaVia.CIPComs
                     {
                         ms.WriteByte(0x00); // pad to an even length
                     }
-                    if (!string.IsNullOrEmpty(regex))
+                    if (!string.IsNullOrEmpty(indexText))
                     {
-                        string[] split = regex.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                        for (int inin = 0; inin < split.Length; inin++)
+                        string[] split = indexText.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                        for (int j = 0; j < split.Length; j++)
                         {
                             // Convert.ToInt32 throws on a non-numeric index; both callers catch it
                             // and report "Address Wrong:".
-                            int number = Convert.ToInt32(split[inin]);
+                            int number = Convert.ToInt32(split[j]);
                             // Numbers under 256 use the two-byte form. Larger ones use four bytes:
                             // a pad byte, then the low two bytes of the number in host order.
                             if (number < 256)
@@ -460,26 +460,26 @@ namespace WellaVia.CIPComs
         /// two-byte element count. Example: "Tag" with length 1 gives 4C 03 91 03 'T' 'a' 'g' 00 01
         /// 00, ten bytes, because the six-byte path is three words.
         /// </summary>
-        public static byte[] PackRequsetRead(string address, int length)
+        public static byte[] PackRequestRead(string address, int length)
         {
             // A 1024-byte scratch buffer is filled and then trimmed to the bytes actually written.
             byte[] plcCommand = new byte[1024];
-            int offect = 0;
-            plcCommand[offect++] = 0x4C;
-            offect++;
+            int offset = 0;
+            plcCommand[offset++] = CIP_READ_DATA;
+            offset++;
             byte[] buffer = BuildRequestPathCommand(address);
-            buffer.CopyTo(plcCommand, offect);
-            offect += buffer.Length;
+            buffer.CopyTo(plcCommand, offset);
+            offset += buffer.Length;
             // Set after the path is copied, because only then is its size known; the division is
             // exact because BuildRequestPathCommand always emits an even byte count.
-            plcCommand[1] = (byte)((offect - 2) / 2);
+            plcCommand[1] = (byte)((offset - 2) / 2);
             // 再指定读取的数量
-            plcCommand[offect++] = BitConverter.GetBytes(length)[0];
-            plcCommand[offect++] = BitConverter.GetBytes(length)[1];
+            plcCommand[offset++] = BitConverter.GetBytes(length)[0];
+            plcCommand[offset++] = BitConverter.GetBytes(length)[1];
 
-            byte[] pnd = new byte[offect];
-            Array.Copy(plcCommand, 0, pnd, 0, offect);
-            return pnd;
+            byte[] command = new byte[offset];
+            Array.Copy(plcCommand, 0, command, 0, offset);
+            return command;
         }
         /// <summary>
         /// Builds the 24-byte header and appends the body: command at bytes 0-1, body length at 2-3
@@ -522,7 +522,7 @@ namespace WellaVia.CIPComs
                 var cips = new List<byte[]>();
                 for (int i = 0; i < address.Length; i++)
                 {
-                    cips.Add(PackRequsetRead(address[i], length[i]));
+                    cips.Add(PackRequestRead(address[i], length[i]));
                 }
                 // 转换为CIP指令
                 var command = PackCommandSpecificData(_slot, cips.ToArray());
@@ -632,21 +632,21 @@ namespace WellaVia.CIPComs
             try
             {
                 List<byte> buffer = new();
-                UInt16 inted = (0);
+                UInt16 readCount = 0;
                 // Each round trip asks for at most 100 elements, starting at startIndex plus the
                 // elements already read, and appends that chunk's data. Example: startIndex 0 with
                 // length 250 requests [0] for 100, [100] for 100 and [200] for 50. The first
                 // failing chunk's result is returned, and bytes already gathered are dropped.
-                while (inted < length)
+                while (readCount < length)
                 {
-                    UInt16 currentLength = (UInt16)Math.Min(length - inted, 100);
-                    var transRto = ReadByCips(PackRequestReadSegment(address, startIndex + inted, currentLength));
+                    UInt16 currentLength = (UInt16)Math.Min(length - readCount, 100);
+                    var transRto = ReadByCips(PackRequestReadSegment(address, startIndex + readCount, currentLength));
                     if (!transRto.IsSuccess)
                     {
                         return transRto;
                     }
                     buffer.AddRange(transRto.Datas);
-                    inted += currentLength;
+                    readCount += currentLength;
                 }
                 rto.Datas = buffer;
                 return rto;
@@ -674,27 +674,27 @@ namespace WellaVia.CIPComs
             // with start 100 and length 200 gives path 91 03 'A' 'r' 'r' 00 28 64, so the request
             // is 52 04, the path, C8 00 and 00 00 00 00, sixteen bytes in all.
             byte[] plcCommand = new byte[1024];
-            int offect = 0;
-            plcCommand[offect++] = CIP_READ_FRAGMENT;
-            offect++;
+            int offset = 0;
+            plcCommand[offset++] = CIP_READ_FRAGMENT;
+            offset++;
             // An address that already ends in ']' is sent unchanged, so startIndex has no effect
             // on it.
             byte[] readBytes = BuildRequestPathCommand(address + (!address.EndsWith("]") ? String.Format("[{0}]", startIndex) : String.Empty));
-            readBytes.CopyTo(plcCommand, offect);
-            offect += readBytes.Length;
-            plcCommand[1] = (byte)((offect - 2) / 2);
+            readBytes.CopyTo(plcCommand, offset);
+            offset += readBytes.Length;
+            plcCommand[1] = (byte)((offset - 2) / 2);
             // 再指定读取的数量
-            plcCommand[offect++] = BitConverter.GetBytes(length)[0];
-            plcCommand[offect++] = BitConverter.GetBytes(length)[1];
+            plcCommand[offset++] = BitConverter.GetBytes(length)[0];
+            plcCommand[offset++] = BitConverter.GetBytes(length)[1];
             // BitConverter.GetBytes(0) yields four zero bytes, which fill the trailing four-byte
             // field.
-            plcCommand[offect++] = BitConverter.GetBytes(0)[0];
-            plcCommand[offect++] = BitConverter.GetBytes(0)[1];
-            plcCommand[offect++] = BitConverter.GetBytes(0)[2];
-            plcCommand[offect++] = BitConverter.GetBytes(0)[3];
+            plcCommand[offset++] = BitConverter.GetBytes(0)[0];
+            plcCommand[offset++] = BitConverter.GetBytes(0)[1];
+            plcCommand[offset++] = BitConverter.GetBytes(0)[2];
+            plcCommand[offset++] = BitConverter.GetBytes(0)[3];
             // 根据前面的写入长度重新赋值
-            byte[] buffer = new byte[offect];
-            Array.Copy(plcCommand, 0, buffer, 0, offect);
+            byte[] buffer = new byte[offset];
+            Array.Copy(plcCommand, 0, buffer, 0, offset);
             return buffer;
         }
 

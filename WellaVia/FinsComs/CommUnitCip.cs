@@ -79,8 +79,6 @@ public class CommUnitCip : ICommUnit
     /// </summary>
     public int ConnectTimeout { get; set; } = 1000;
 
-    private bool flag;
-
     private int _readTimeout = 1000;
 
     /// <summary>
@@ -113,7 +111,6 @@ public class CommUnitCip : ICommUnit
     /// </summary>
     public void Close()
     {
-        flag = false;
         if (_socket != null)
         {
             _socket.Dispose();
@@ -248,10 +245,10 @@ public class CommUnitCip : ICommUnit
             // The raw bytes are handed to RaiseSent here and to RaiseReceived after each receive.
             _socket.RaiseSent(req);
 
-            byte[] rev1 = new byte[24];
-            int revLen = this._socket.Receive(rev1, 0, 24, SocketFlags.None);
+            byte[] head = new byte[24];
+            int revLen = this._socket.Receive(head, 0, 24, SocketFlags.None);
 
-            _socket.RaiseReceived(rev1, revLen);
+            _socket.RaiseReceived(head, revLen);
             if (revLen == 0)
             {
                 res.IsSuccess = false;
@@ -261,7 +258,7 @@ public class CommUnitCip : ICommUnit
             // Bytes 2 and 3 of the header give the body length and are passed in the order
             // received, unlike the Fins unit, which reverses its length bytes. For example, header
             // bytes 0x1E, 0x00 reach the converter as {0x1E, 0x00}.
-            ushort len = Extensions.BitConverter.ToUInt16(new byte[] { rev1[2], rev1[3] });
+            ushort len = Extensions.BitConverter.ToUInt16(new byte[] { head[2], head[3] });
             byte[] input = new byte[len];
             // Receive is called until the body is full, as it may arrive in several segments;
             // revLen is the count actually read, and less than len means the reply was cut off.
@@ -281,7 +278,7 @@ public class CommUnitCip : ICommUnit
                 res.Message = "未接收到响应数据";
                 return res;
             }
-            res.Datas.AddRange(rev1);
+            res.Datas.AddRange(head);
             res.Datas.AddRange(input);
             return res;
         }

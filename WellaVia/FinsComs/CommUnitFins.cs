@@ -77,8 +77,6 @@ public class CommUnitFins : ICommUnit
     /// </summary>
     public int ConnectTimeout { get; set; } = 1000;
 
-    private bool flag;
-
     private int _readTimeout = 1000;
 
     /// <summary>
@@ -109,7 +107,6 @@ public class CommUnitFins : ICommUnit
     /// </summary>
     public void Close()
     {
-        flag = false;
         if (_socket != null)
         {
             _socket.Dispose();
@@ -239,10 +236,10 @@ public class CommUnitFins : ICommUnit
             // socket call that moved it.
             this._socket.RaiseSent(req);
 
-            byte[] rev1 = new byte[8];
-            int revLen = this._socket.Receive(rev1, 0, 8, SocketFlags.None);
+            byte[] head = new byte[8];
+            int revLen = this._socket.Receive(head, 0, 8, SocketFlags.None);
 
-            this._socket.RaiseReceived(rev1, revLen);
+            this._socket.RaiseReceived(head, revLen);
             if (revLen == 0)
             {
                 res.IsSuccess = false;
@@ -251,9 +248,9 @@ public class CommUnitFins : ICommUnit
             }
             // The header holds the body length in bytes 4 to 7, which are passed to the converter
             // in reverse order. For example, header bytes 00 00 00 1A arrive as {1A, 00, 00, 00}.
-            int receive = Extensions.BitConverter.ToInt32(new byte[] { rev1[7], rev1[6], rev1[5], rev1[4] });
+            int bodyLength = Extensions.BitConverter.ToInt32(new byte[] { head[7], head[6], head[5], head[4] });
             // A negative length is rejected before any buffer is allocated from it.
-            if (receive < 0)
+            if (bodyLength < 0)
             {
                 res.IsSuccess = false;
                 res.Message = "响应数据长度无效";
@@ -262,7 +259,7 @@ public class CommUnitFins : ICommUnit
             // The buffer is capped at the larger of the socket's receive buffer size and the bytes
             // already waiting. A length of 26 with a 65536-byte buffer gives 26 bytes, while a
             // claimed length of 1,000,000 gives 65536 unless more is already available.
-            byte[] input = new byte[Math.Min(receive, Math.Max(this._socket.ReceiveBufferSize, this._socket.Available))];
+            byte[] input = new byte[Math.Min(bodyLength, Math.Max(this._socket.ReceiveBufferSize, this._socket.Available))];
             // Receive is called until input is full, as the body may arrive in several segments;
             // revLen is the number actually received, and less than input.Length means it was cut off.
             revLen = 0;
@@ -281,7 +278,7 @@ public class CommUnitFins : ICommUnit
                 res.Message = "未接收到响应数据";
                 return res;
             }
-            res.Datas.AddRange(rev1);
+            res.Datas.AddRange(head);
             res.Datas.AddRange(input);
             return res;
         }

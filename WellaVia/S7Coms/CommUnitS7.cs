@@ -20,7 +20,6 @@ public class CommUnitS7: ICommUnit
     /// </summary>
     protected SimpleHybirdLock _interactiveLock;
 
-    private bool flag;
     private int  _readTimeout = 1000;
     /// <summary>
     /// 从服务器接受数据的超时时间，单位：ms
@@ -63,7 +62,6 @@ public class CommUnitS7: ICommUnit
     /// <inheritdoc />
     public void Close()
     {
-        flag = false;
         if(_socket != null)
         {
             _socket.Dispose( );
@@ -120,7 +118,6 @@ public class CommUnitS7: ICommUnit
                 }
                 catch(SocketException se)
                 {
-                    var t = se.ErrorCode;
                     result.IsSuccess = false;
                     result.Message   = se.Message;
                     return result;

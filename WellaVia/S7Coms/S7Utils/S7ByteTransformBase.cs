@@ -11,7 +11,7 @@ namespace WellaVia.S7Coms.S7Utils
 {
     public class S7ByteTransformBase : ByteTransformBase
     {
-        private Dictionary<string, Type> _pValudDic = new Dictionary<string, Type>
+        private Dictionary<string, Type> _addressTypes = new Dictionary<string, Type>
         { 
             {   "X", typeof(bool) },
             {   "B", typeof(byte) },
@@ -51,7 +51,7 @@ namespace WellaVia.S7Coms.S7Utils
             if (address.Substring(0, 2).ToUpperInvariant() == "DB")
             {
                 var type = address.Split('.')[1].Substring(2, 1).ToUpperInvariant();
-                return _pValudDic[type];
+                return _addressTypes[type];
             }
             return typeof(T);
         }
@@ -62,7 +62,7 @@ namespace WellaVia.S7Coms.S7Utils
             {     
                 var addrs = address.Split('.');
                 var type = addrs[1].Substring(2, 1).ToUpperInvariant();
-                addressType = _pValudDic[type];
+                addressType = _addressTypes[type];
                 if(addrs.Length == 3)
                 {
                     if(type == "X")
