@@ -50,8 +50,7 @@ namespace WellaVia.ModbusComs
             }
            
             _commUnit = new CommUnitModbusTcp(Options);
-            PrirelinResult<bool> rel = _commUnit.Open(Options.ConnectTimeout);
-            return rel;
+            return _commUnit.Open(Options.ConnectTimeout);
         }
 
         public void Disconnect()
@@ -224,8 +223,8 @@ namespace WellaVia.ModbusComs
         /// <param name="funcCode">功能码</param>
         /// <param name="startAddr">起始地址</param>
         /// <param name="count">读取数量</param>
-        /// <param name="callbackt">回调</param>
-        public void ReadRegistersAsync<T>(byte slaveNum, byte funcCode, ushort startAddr, ushort count, Action<PrirelinResult<T>> callbackt)
+        /// <param name="callback">回调</param>
+        public void ReadRegistersAsync<T>(byte slaveNum, byte funcCode, ushort startAddr, ushort count, Action<PrirelinResult<T>> callback)
         {
             PrirelinResult<T> result = new PrirelinResult<T>();
             int len = Marshal.SizeOf(typeof(T));
@@ -253,7 +252,7 @@ namespace WellaVia.ModbusComs
                     {
                         result.IsSuccess = false;
                         result.Message = resp.Message;
-                        callbackt?.Invoke(result);
+                        callback?.Invoke(result);
                         return;
                     }
 
@@ -264,21 +263,21 @@ namespace WellaVia.ModbusComs
                         byte errorCode = resp.Datas[2];
                         result.IsSuccess = false;
                         result.Message = ModbusErrors.Errors[errorCode];
-                        callbackt?.Invoke(result);
+                        callback?.Invoke(result);
                         return;
                     }
                     List<byte> bytes = resp.Datas.GetRange(3, resp.Datas.Count - 3);
                     result.DataBytes.AddRange(bytes);
                     result.Datas.AddRange(ReadValuesByBytes<T>(bytes));
 
-                    callbackt?.Invoke(result);
+                    callback?.Invoke(result);
                 });
             }
             else
             {
                 result.IsSuccess = false;
                 result.Message = openRel.Message;
-                callbackt?.Invoke(result);
+                callback?.Invoke(result);
             }
         }
 

@@ -50,8 +50,7 @@ namespace WellaVia.ModbusComs
             _byteTransform.IsStringReverseByteWord = connectionOptions.StringReverse;
             _byteTransform.EndianType = connectionOptions.EndianType;
             this.WordLength = 0;
-            PrirelinResult result = Plc.Connect(connectionOptions);
-            return result;
+            return Plc.Connect(connectionOptions);
         }
         public override PrirelinResult<byte[]> Read(string address, ushort length)
         {
@@ -154,8 +153,8 @@ namespace WellaVia.ModbusComs
                         {
                             mask = mask << bitIndex;
                         }
-                        short writevaluse = value == 1 ? (short)(prirelinResult.Content | (int)mask) : (short)(prirelinResult.Content & ~(int)mask);
-                        return base.Write(address, writevaluse);
+                        short writeValue = value == 1 ? (short)(prirelinResult.Content | (int)mask) : (short)(prirelinResult.Content & ~(int)mask);
+                        return base.Write(address, writeValue);
                     }
                 }
             }
@@ -181,8 +180,8 @@ namespace WellaVia.ModbusComs
                     {
                         mask = mask << bitIndex;
                     }
-                    short writevaluse = value ? (short)(prirelinResult.Content | (int)mask) : (short)(prirelinResult.Content & ~(int)mask);
-                    return base.Write(address, writevaluse);
+                    short writeValue = value ? (short)(prirelinResult.Content | (int)mask) : (short)(prirelinResult.Content & ~(int)mask);
+                    return base.Write(address, writeValue);
 
                 }
             }

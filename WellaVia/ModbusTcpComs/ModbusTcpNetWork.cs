@@ -40,7 +40,7 @@ namespace WellaVia.ModbusTcpComs
         /// The single client that every call goes through; it lives as long as the instance and is
         /// shared by connect, read and write.
         /// </summary>
-        private PrirelinModbusTcpClient _prirelinNodeModbusTcp = new PrirelinModbusTcpClient();
+        private PrirelinModbusTcpClient _modbusTcpClient = new PrirelinModbusTcpClient();
 
         private SoftIncrementCount softIncrementCount;
 
@@ -60,7 +60,7 @@ namespace WellaVia.ModbusTcpComs
                 this.ExtraParams = extraInfos;
             }
 
-            PrirelinResult<bool> ret = _prirelinNodeModbusTcp.Connect(ip, port);
+            PrirelinResult<bool> ret = _modbusTcpClient.Connect(ip, port);
             if (ret.IsSuccess)
             {
                 // Settings are applied only after a successful connect; a failed result is
@@ -78,11 +78,11 @@ namespace WellaVia.ModbusTcpComs
             // With neither an argument nor stored settings there is nothing to apply, and the
             // client keeps its current values.
             if (jObjectInit == null) return;
-            if (_prirelinNodeModbusTcp == null) return;
+            if (_modbusTcpClient == null) return;
 
             // Only public properties of the client's runtime type that carry JsonPropertyAttribute
             // can be set this way; all other properties are never touched.
-            var jsonProperties = _prirelinNodeModbusTcp.GetType().GetProperties()
+            var jsonProperties = _modbusTcpClient.GetType().GetProperties()
                 .Where(m => m.IsDefined(typeof(JsonPropertyAttribute), false)).ToList();
 
             if (jsonProperties == null || jsonProperties.Count == 0) return;
@@ -115,7 +115,7 @@ namespace WellaVia.ModbusTcpComs
                     ? Enum.Parse(propertyType, originalValue.ToString(), true)
                     : Convert.ChangeType(originalValue, propertyType);
                 
-                property.SetValue(_prirelinNodeModbusTcp, settingPropertyValue);
+                property.SetValue(_modbusTcpClient, settingPropertyValue);
                 #endregion
 
             }
@@ -124,7 +124,7 @@ namespace WellaVia.ModbusTcpComs
         /// <inheritdoc/>
         public void DisConnect()
         {
-            _prirelinNodeModbusTcp?.DisConnect();
+            _modbusTcpClient?.DisConnect();
         }
 
         #region Dispose
@@ -165,7 +165,7 @@ namespace WellaVia.ModbusTcpComs
         /// <inheritdoc/>
         public bool Isconnected()
         {
-            return _prirelinNodeModbusTcp.IsConnected;
+            return _modbusTcpClient.IsConnected;
         }
 
         /// <inheritdoc/>
@@ -173,7 +173,7 @@ namespace WellaVia.ModbusTcpComs
         {
             // The address string must yield one of the four read function codes; if parsing leaves
             // UnknowFunction, ReadModBusBase returns its invalid-function failure.
-            PrirelinResult<ModbusAddress> addressContent = ModbusInfo.AnalysisAddress(address, _prirelinNodeModbusTcp.AddressStartWithZero, ModbusFunctionCode.UnknowFunction);
+            PrirelinResult<ModbusAddress> addressContent = ModbusInfo.AnalysisAddress(address, _modbusTcpClient.AddressStartWithZero, ModbusFunctionCode.UnknowFunction);
             if (!addressContent.IsSuccess) return PrirelinResult.CreateFailedResult<byte[]>(addressContent);
 
             // 分割成多次读取
@@ -211,10 +211,10 @@ namespace WellaVia.ModbusTcpComs
             // through unchanged.
             switch (address.Function)
             {
-                case ModbusFunctionCode.ReadCoil: read = _prirelinNodeModbusTcp.ReadOutputStatus(address.Address, length); break;
-                case ModbusFunctionCode.ReadDiscrete: read = _prirelinNodeModbusTcp.ReadInputStatus(address.Address, length); break;
-                case ModbusFunctionCode.ReadRegister: read = _prirelinNodeModbusTcp.ReadKeepReg(address.Address, length); break;
-                case ModbusFunctionCode.ReadInputRegister: read = _prirelinNodeModbusTcp.ReadInputReg(address.Address, length); break;
+                case ModbusFunctionCode.ReadCoil: read = _modbusTcpClient.ReadOutputStatus(address.Address, length); break;
+                case ModbusFunctionCode.ReadDiscrete: read = _modbusTcpClient.ReadInputStatus(address.Address, length); break;
+                case ModbusFunctionCode.ReadRegister: read = _modbusTcpClient.ReadKeepReg(address.Address, length); break;
+                case ModbusFunctionCode.ReadInputRegister: read = _modbusTcpClient.ReadInputReg(address.Address, length); break;
                 default: read = PrirelinResult.CreateFailedResult<byte[]>(PrirelinResult.CreateFailedResult($"功能码【{address.Function}】无效")); break;
             }
             return read;
@@ -245,10 +245,10 @@ namespace WellaVia.ModbusTcpComs
         {
             // WriteOneRegister is only the default passed to parsing; just the parsed Address is
             // used, and the bytes go out through a multi-register preset.
-            PrirelinResult<ModbusAddress> addressContent = ModbusInfo.AnalysisAddress(address, _prirelinNodeModbusTcp.AddressStartWithZero, ModbusFunctionCode.WriteOneRegister);
+            PrirelinResult<ModbusAddress> addressContent = ModbusInfo.AnalysisAddress(address, _modbusTcpClient.AddressStartWithZero, ModbusFunctionCode.WriteOneRegister);
             if (!addressContent.IsSuccess) return PrirelinResult.CreateFailedResult<bool>(addressContent);
 
-            var write = _prirelinNodeModbusTcp.PreSetMultiByteArray(addressContent.Content.Address, values);
+            var write = _modbusTcpClient.PreSetMultiByteArray(addressContent.Content.Address, values);
             // The client reports a response that differs from the request (e.g. an exception
             // response) as Content false; that write failed.
             return write.IsSuccess && !write.Content ? PrirelinResult.CreateFailedResult("写入失败，设备的响应与请求不一致") : write;
@@ -257,20 +257,20 @@ namespace WellaVia.ModbusTcpComs
         /// <inheritdoc/>
         public PrirelinResult Write(string address, short value)
         {
-            PrirelinResult<ModbusAddress> addressContent = ModbusInfo.AnalysisAddress(address, _prirelinNodeModbusTcp.AddressStartWithZero, ModbusFunctionCode.WriteOneRegister);
+            PrirelinResult<ModbusAddress> addressContent = ModbusInfo.AnalysisAddress(address, _modbusTcpClient.AddressStartWithZero, ModbusFunctionCode.WriteOneRegister);
             if (!addressContent.IsSuccess) return PrirelinResult.CreateFailedResult<bool>(addressContent);
             // The single value is wrapped in a one-element array so it goes through the same
             // multi-register request as the array overload.
-            var write = _prirelinNodeModbusTcp.PreSetMultiReg((int)addressContent.Content.Address, new short[] { value });
+            var write = _modbusTcpClient.PreSetMultiReg((int)addressContent.Content.Address, new short[] { value });
             return write.IsSuccess && !write.Content ? PrirelinResult.CreateFailedResult("写入失败，设备的响应与请求不一致") : write;
         }
 
         /// <inheritdoc/>
         public PrirelinResult Write(string address, short[] values)
         {
-            PrirelinResult<ModbusAddress> addressContent = ModbusInfo.AnalysisAddress(address, _prirelinNodeModbusTcp.AddressStartWithZero, ModbusFunctionCode.WriteOneRegister);
+            PrirelinResult<ModbusAddress> addressContent = ModbusInfo.AnalysisAddress(address, _modbusTcpClient.AddressStartWithZero, ModbusFunctionCode.WriteOneRegister);
             if (!addressContent.IsSuccess) return PrirelinResult.CreateFailedResult<bool>(addressContent);
-            var write = _prirelinNodeModbusTcp.PreSetMultiReg((int)addressContent.Content.Address, values);
+            var write = _modbusTcpClient.PreSetMultiReg((int)addressContent.Content.Address, values);
             return write.IsSuccess && !write.Content ? PrirelinResult.CreateFailedResult("写入失败，设备的响应与请求不一致") : write;
         }
     }

@@ -40,19 +40,19 @@ namespace WellaVia.ModbusTcpComs
             PrirelinResult<byte[]> result = new PrirelinResult<byte[]>();
             try
             {
-                bool IsConnected = false;
+                bool isConnected = false;
                 if (tcpclient != null)
                 {
                     // 判定套接字的连接状态
                     bool isConnectState = tcpclient.Connected;
-                    bool isConnected1 = tcpclient.Poll(1, SelectMode.SelectRead);
-                    bool isConnected2 = tcpclient.Poll(1, SelectMode.SelectWrite);
+                    bool isReadable = tcpclient.Poll(1, SelectMode.SelectRead);
+                    bool isWritable = tcpclient.Poll(1, SelectMode.SelectWrite);
                     // 判定连接状态
-                    IsConnected = isConnectState && !(isConnected1 && isConnected2);
+                    isConnected = isConnectState && !(isReadable && isWritable);
                 }
 
                 // 未连接知乎，尝试进行重连
-                if (!IsConnected)
+                if (!isConnected)
                 {
                     _failedConnectionCount++;
                     // 尝试进行断网重连
@@ -702,10 +702,10 @@ namespace WellaVia.ModbusTcpComs
             if (reads.IsSuccess)
             {
                 byte[] SuccessBytes = reads.Content;
-                byte[] blances = MosBus.array.GetByteArray(0, 12);
-                blances[4] = 0x00;
-                blances[5] = 0x06;
-                result.Content = blances.ByteArrayEquals(SuccessBytes);
+                byte[] expected = MosBus.array.GetByteArray(0, 12);
+                expected[4] = 0x00;
+                expected[5] = 0x06;
+                result.Content = expected.ByteArrayEquals(SuccessBytes);
                 result.IsSuccess = true;
             }
             else
@@ -833,10 +833,10 @@ namespace WellaVia.ModbusTcpComs
             if (reads.IsSuccess)
             {
                 byte[] SuccessBytes = reads.Content;
-                byte[] blances = MosBus.array.GetByteArray(0, 12);
-                blances[4] = 0x00;
-                blances[5] = 0x06;
-                result.Content = blances.ByteArrayEquals(SuccessBytes);
+                byte[] expected = MosBus.array.GetByteArray(0, 12);
+                expected[4] = 0x00;
+                expected[5] = 0x06;
+                result.Content = expected.ByteArrayEquals(SuccessBytes);
                 result.IsSuccess = true;
                 return result;
             }
