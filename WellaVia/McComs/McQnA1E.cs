@@ -77,7 +77,6 @@ public class McQnA1E : ICommDevice
             var bytes = new List<byte>();
             var mcAddress = McHelper.McTransferAddress(startAddr, McPLCType);
 
-            var code = mcAddress.Area;
             var address = mcAddress.Address;
 
             if (string.IsNullOrEmpty(address))
@@ -90,7 +89,7 @@ public class McQnA1E : ICommDevice
             var addrs = address.Split(',');
 
             short mstart = Convert.ToInt16(addrs[0]);
-            byte[] start = new[] {Convert.ToByte(addrs[1]), Convert.ToByte(addrs[2])};
+            byte[] areaCode = new[] {Convert.ToByte(addrs[1]), Convert.ToByte(addrs[2])};
 
             bytes.Add((byte) (mstart % 256));
             bytes.Add((byte) (mstart / 256 % 256));
@@ -102,7 +101,7 @@ public class McQnA1E : ICommDevice
                 0x01, 0xFF, 0x0A, 0x00
             };
             command.AddRange(bytes);
-            command.AddRange(start.Reverse());
+            command.AddRange(areaCode.Reverse());
             command.AddRange(BitConverter.GetBytes(length));
 
             var commandResult = _commUnit.SendAndReceive(command, 1024);
@@ -113,9 +112,9 @@ public class McQnA1E : ICommDevice
                 return result;
             }
 
-            var res = commandResult.Datas.GetRange(1, 1);
-            var res2 = string.Join("", res.Select(s => s.ToString("X2")));
-            if (res2 != "00")
+            var endCodeBytes = commandResult.Datas.GetRange(1, 1);
+            var endCode = string.Join("", endCodeBytes.Select(s => s.ToString("X2")));
+            if (endCode != "00")
             {
                 result.IsSuccess = false;
                 result.Message = "【McQnA1E】未知异常";

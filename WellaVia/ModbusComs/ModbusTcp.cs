@@ -110,9 +110,9 @@ namespace WellaVia.ModbusComs
                 case (byte)PrirelinFunctionCode.CoilDIScrete:
                 case (byte)PrirelinFunctionCode.InputDIScrete:
                     {
-                        List<bool> blist = new List<bool>();
-                        blist.AddRange(value.Select((m) => { return (m & 0x01) == 0x01; }));
-                        result = this.WriteCoils(Options.SlaveId, startAddress, blist);
+                        List<bool> coils = new List<bool>();
+                        coils.AddRange(value.Select((m) => { return (m & 0x01) == 0x01; }));
+                        result = this.WriteCoils(Options.SlaveId, startAddress, coils);
                         break;
                     }
                 case (byte)PrirelinFunctionCode.OutputAnalog:

@@ -30,8 +30,7 @@ namespace WellaVia.McComs.McComsUtil
             {
                 throw new Exception("未获取到数据转换的IAddressTransfer接口，或者有多个转换接口");
             }
-            var classInstance = Activator.CreateInstance(allTypes.First());
-            var transfer = classInstance as IAddressTransfer;
+            var transfer = Activator.CreateInstance(allTypes.First()) as IAddressTransfer;
             if (transfer?.TransferAddress(address) is not McAddress result)
             {
                 throw new Exception("地址转换失败");
