@@ -749,11 +749,11 @@ public class McQnA1E : ICommDevice
 
                     if (bool.Parse(temp))
                     {
-                        command.Add((byte) 0x01);
+                        command.Add(0x01);
                     }
                     else
                     {
-                        command.Add((byte) 0x00);
+                        command.Add(0x00);
                     }
                 }
             }

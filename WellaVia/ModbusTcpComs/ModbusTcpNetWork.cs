@@ -261,7 +261,7 @@ namespace WellaVia.ModbusTcpComs
             if (!addressContent.IsSuccess) return PrirelinResult.CreateFailedResult<bool>(addressContent);
             // The single value is wrapped in a one-element array so it goes through the same
             // multi-register request as the array overload.
-            var write = _modbusTcpClient.PreSetMultiReg((int)addressContent.Content.Address, new short[] { value });
+            var write = _modbusTcpClient.PreSetMultiReg(addressContent.Content.Address, new short[] { value });
             return write.IsSuccess && !write.Content ? PrirelinResult.CreateFailedResult("写入失败，设备的响应与请求不一致") : write;
         }
 
@@ -270,7 +270,7 @@ namespace WellaVia.ModbusTcpComs
         {
             PrirelinResult<ModbusAddress> addressContent = ModbusInfo.AnalysisAddress(address, _modbusTcpClient.AddressStartWithZero, ModbusFunctionCode.WriteOneRegister);
             if (!addressContent.IsSuccess) return PrirelinResult.CreateFailedResult<bool>(addressContent);
-            var write = _modbusTcpClient.PreSetMultiReg((int)addressContent.Content.Address, values);
+            var write = _modbusTcpClient.PreSetMultiReg(addressContent.Content.Address, values);
             return write.IsSuccess && !write.Content ? PrirelinResult.CreateFailedResult("写入失败，设备的响应与请求不一致") : write;
         }
     }
