@@ -16,7 +16,7 @@ namespace WellaVia.McComs.McComsUtil
         /// <param name="mcPLCType"></param>
         /// <returns></returns>
         /// <exception cref="Exception"></exception>
-        public static McAddress McTranferAddress(string address,McPLCType mcPLCType = McPLCType.McPlc)
+        public static McAddress McTransferAddress(string address,McPLCType mcPLCType = McPLCType.McPlc)
         {
             var allTypes = Assembly.GetExecutingAssembly().GetTypes().Where(m =>
             {
@@ -30,8 +30,7 @@ namespace WellaVia.McComs.McComsUtil
             {
                 throw new Exception("未获取到数据转换的IAddressTransfer接口，或者有多个转换接口");
             }
-            var classInstance = Activator.CreateInstance(allTypes.First());
-            var transfer = classInstance as IAddressTransfer;
+            var transfer = Activator.CreateInstance(allTypes.First()) as IAddressTransfer;
             if (transfer?.TransferAddress(address) is not McAddress result)
             {
                 throw new Exception("地址转换失败");
