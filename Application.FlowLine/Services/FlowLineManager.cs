@@ -837,7 +837,7 @@ public class FlowLineManager
             type?.GetFields(BindingFlags.Static | BindingFlags.Public).FirstOrDefault(m =>
                 m.IsDefined(typeof(DescriptionAttribute), false) && m.GetCustomAttribute<DescriptionAttribute>()
                     .Description.Equals(deviceName));
-        return filed?.GetCustomAttribute<ProtocolTypeAttribute>()?.ProtoclType;
+        return filed?.GetCustomAttribute<ProtocolTypeAttribute>()?.ProtocolType;
     }
     /// <summary>
     /// 启动task任务

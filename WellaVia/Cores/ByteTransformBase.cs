@@ -50,7 +50,7 @@ namespace WellaVia.Cores
                 if (att == null || att.Length == 0) continue ;
                 if(att != null && att.Length > 0)
                 {
-                    var trans = Transs.FirstOrDefault(pre => pre.Key == att[0].DataType);
+                    var trans = Translators.FirstOrDefault(pre => pre.Key == att[0].DataType);
                     if (trans.Value == null)
                     {
                         result.IsSuccess = false;
@@ -70,14 +70,14 @@ namespace WellaVia.Cores
             return result;
         }
 
-        private Dictionary<Type, Func<byte[], int, object>> _trans = null;
-        public Dictionary<Type, Func<byte[], int, object>> Transs
+        private Dictionary<Type, Func<byte[], int, object>> _translators = null;
+        public Dictionary<Type, Func<byte[], int, object>> Translators
         {
             get
             {
-                if(_trans == null)
+                if(_translators == null)
                 {
-                    _trans = new Dictionary<Type, Func<byte[], int, object>>
+                    _translators = new Dictionary<Type, Func<byte[], int, object>>
                     {
                        {
                             typeof(bool), (buffer, _ )=>
@@ -117,7 +117,7 @@ namespace WellaVia.Cores
                     };
                     
                 }
-                return _trans;
+                return _translators;
             }
         }
         

@@ -24,7 +24,7 @@ namespace WellaVia.Cores
         /// <summary>
         /// 类型与数据类型的对应字典
         /// </summary>
-        public virtual Dictionary<Type, DataType> TypeDateDic { get; set; } = new Dictionary<Type, DataType>()
+        public virtual Dictionary<Type, DataType> TypeDataDic { get; set; } = new Dictionary<Type, DataType>()
         {
             [typeof(bool)]     = DataType.@bool,
             [typeof(byte)]     = DataType.@byte,
@@ -84,7 +84,7 @@ namespace WellaVia.Cores
                 return result;
             }
 
-            var dataType = TypeDateDic[type];
+            var dataType = TypeDataDic[type];
 
             return Read(address, dataType, length);
         }

@@ -18,7 +18,7 @@ namespace WellaVia.Cores
             }
             var type = typeof(CommServiceFactory).Assembly.GetTypes().FirstOrDefault(m =>
                 !m.IsAbstract && typeof(ICommService).IsAssignableFrom(m)
-                && m.GetCustomAttribute<ProtocolTypeAttribute>()?.ProtoclType == protocolType);
+                && m.GetCustomAttribute<ProtocolTypeAttribute>()?.ProtocolType == protocolType);
             if (type == null)
             {
                 return new PrirelinResult<ICommService>(false, $"协议类型【{protocolType}】没有对应的通讯服务");

@@ -28,9 +28,9 @@ namespace WellaVia.Nodes
             Value = value;
         }
 
-        public static PrirelinNodeClassRenderItem CreatNodeName(string? value) => new PrirelinNodeClassRenderItem("名称", value);
+        public static PrirelinNodeClassRenderItem CreateNodeName(string? value) => new PrirelinNodeClassRenderItem("名称", value);
 
-        public static PrirelinNodeClassRenderItem CreatNodeDescription(string? value) => new PrirelinNodeClassRenderItem("描述", value);
+        public static PrirelinNodeClassRenderItem CreateNodeDescription(string? value) => new PrirelinNodeClassRenderItem("描述", value);
     }
 
     /// <summary>

@@ -77,9 +77,9 @@ namespace WellaVia.Nodes
         {
             List<PrirelinNodeClassRenderItem> _items = new List<PrirelinNodeClassRenderItem>();
             //Name类型节点
-            _items.Add(PrirelinNodeClassRenderItem.CreatNodeName(Name));
+            _items.Add(PrirelinNodeClassRenderItem.CreateNodeName(Name));
             //Description类型节点
-            _items.Add(PrirelinNodeClassRenderItem.CreatNodeDescription(Description));
+            _items.Add(PrirelinNodeClassRenderItem.CreateNodeDescription(Description));
             return _items;
         }
         #endregion

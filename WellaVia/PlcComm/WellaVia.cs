@@ -260,7 +260,7 @@ namespace PlcComm
         /// 枚举当前支持的通信协议类型。
         /// <para>协议类型的键值对集合。键 Key 对应基础类型的实际数值；值 Value 为协议类型。</para>
         /// </summary>
-        public static SortedDictionary<int,ProtocolType> EnumProtocalType()
+        public static SortedDictionary<int,ProtocolType> EnumProtocolType()
         {
             var sdic = new SortedDictionary<int,ProtocolType>();
             foreach (var item in Enum.GetValues(TypeOfProtocolType))
@@ -271,7 +271,7 @@ namespace PlcComm
         /// <summary>
         /// 解析数值对应的通信协议类型。
         /// </summary>
-        public static ProtocolType ParseProtocalType(int value)
+        public static ProtocolType ParseProtocolType(int value)
         {
             try
             {
@@ -287,7 +287,7 @@ namespace PlcComm
         /// <summary>
         /// 解析字符串对应的通信协议类型。
         /// </summary>
-        public static ProtocolType ParseProtocalType(string value)
+        public static ProtocolType ParseProtocolType(string value)
         {
             if (string.IsNullOrEmpty(value))
                 throw new ArgumentNullException("未指定协议类型。");
@@ -414,7 +414,7 @@ namespace PlcComm
             if (port < 1 || port > UInt16.MaxValue)
                 throw new ArgumentOutOfRangeException(nameof(port));
 
-            var pt = ParseProtocalType(protocol);
+            var pt = ParseProtocolType(protocol);
             var option = CreateOption(ip, port, plcName);
             if (pt == ProtocolType.S7 && string.IsNullOrEmpty(plcName))
                 throw new ArgumentNullException(nameof(plcName));

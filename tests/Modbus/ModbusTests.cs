@@ -197,7 +197,7 @@ public class ModbusTests : IDisposable
     [Fact]
     public void ErrorPaths()
     {
-        Assert.Throws<ArgumentException>(() => Connection.ParseProtocalType("Nothing"));
+        Assert.Throws<ArgumentException>(() => Connection.ParseProtocolType("Nothing"));
 
         using var service = Connect(ProtocolType.ModbusTcp, Options());
         var outside = service.ReadInt32("465535");

@@ -58,11 +58,11 @@ namespace WellaVia.Utilities.Attributes
     [AttributeUsage( AttributeTargets.Class | AttributeTargets.Field, AllowMultiple = false )]
     public class ProtocolTypeAttribute : Attribute
     {
-        public ProtocolType ProtoclType { get; set; }
+        public ProtocolType ProtocolType { get; set; }
 
-        public ProtocolTypeAttribute( ProtocolType protoclType )
+        public ProtocolTypeAttribute( ProtocolType protocolType )
         {
-            ProtoclType = protoclType;
+            ProtocolType = protocolType;
         }
     }
 }

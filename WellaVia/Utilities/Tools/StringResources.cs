@@ -32,7 +32,7 @@ namespace WellaVia.Utilities.Tools
             }
             else
             {
-                StringResources.SeteLanguageEnglish();
+                StringResources.SetLanguageEnglish();
             }
         }
 
@@ -47,7 +47,7 @@ namespace WellaVia.Utilities.Tools
         /// <summary>
         /// 设置语言2：英文
         /// </summary>
-        public static void SeteLanguageEnglish()
+        public static void SetLanguageEnglish()
         {
             Language = new English();
         }
