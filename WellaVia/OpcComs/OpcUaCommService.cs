@@ -64,8 +64,7 @@ namespace WellaVia.OpcComs
             }
             _byteTransform.EndianType = EndianType.DCBA;
             var url = $"opc.tcp://{connectionOptions.Ip}:{connectionOptions.Port}";
-            var result = _opcUaService.AnonymousConnect(url, sessionName: connectionOptions.OptionName ?? connectionOptions.Ip, sessionTimeout: 10000);
-            return result;
+            return _opcUaService.AnonymousConnect(url, sessionName: connectionOptions.OptionName ?? connectionOptions.Ip, sessionTimeout: 10000);
             
         }
 
@@ -140,12 +139,12 @@ namespace WellaVia.OpcComs
         public override PrirelinResult<byte[]> Read(string address, ushort length)
         {
             //创建一个接收解析结果
-            PrirelinResult<byte[]> _readRrerult = new PrirelinResult<byte[]>();
+            PrirelinResult<byte[]> readResult = new PrirelinResult<byte[]>();
             if (_opcUaService == null || !_opcUaService.IsConnected)
             {
-                _readRrerult.IsSuccess = false;
-                _readRrerult.Message = $"OpcUa session is not connected";
-                return _readRrerult;
+                readResult.IsSuccess = false;
+                readResult.Message = $"OpcUa session is not connected";
+                return readResult;
             }
             var nodes = new List<RequestNode>();
             nodes.Add(new RequestNode()
@@ -162,15 +161,15 @@ namespace WellaVia.OpcComs
                 var node = nodes.FirstOrDefault();
                 if (node == null)
                 {
-                    _readRrerult.IsSuccess = false;
-                    _readRrerult.Message = $"{address}获取节点失败";
-                    return _readRrerult;
+                    readResult.IsSuccess = false;
+                    readResult.Message = $"{address}获取节点失败";
+                    return readResult;
                 }
                 if(node.ReadVarValue ==  null || string.IsNullOrEmpty(node.ReadVarValue.ToString()))                
                 {
-                    _readRrerult.IsSuccess = false;
-                    _readRrerult.Message = $"{address}读取节点数据为空";
-                    return _readRrerult;
+                    readResult.IsSuccess = false;
+                    readResult.Message = $"{address}读取节点数据为空";
+                    return readResult;
                 }
                 var readStrValue = node.ReadVarValue.ToString()!;
                 if(node.ReadVarType == null || string.IsNullOrEmpty(node.ReadVarType?.ToString()))
@@ -180,15 +179,15 @@ namespace WellaVia.OpcComs
                     return value;
                 }
 
-                Type? dataTyepAttr = node.ReadVarType?.GetType()?.GetField(node.ReadVarType?.ToString()!)?
+                Type? dataType = node.ReadVarType?.GetType()?.GetField(node.ReadVarType?.ToString()!)?
                     .GetCustomAttribute<PlcDataTypeAttribute>()?.DataType;
-                if (dataTyepAttr == null)
+                if (dataType == null)
                 {
                     value.IsSuccess = false;
                     value.Message = $"[{address}]未获取到读取的变量类型";
                     return value;
                 }
-                if(dataTyepAttr == typeof(string))
+                if(dataType == typeof(string))
                 {
                     value.IsSuccess = true;
                     value.Content = Encoding.UTF8.GetBytes(readStrValue);
@@ -199,7 +198,7 @@ namespace WellaVia.OpcComs
                 MethodInfo? getBytesMethod = bitConvertType.GetMethods(BindingFlags.Static | BindingFlags.Public)
                     .FirstOrDefault(mi => mi.Name.Equals("GetBytes") &&
                     mi.ReturnType == typeof(byte[]) && mi.GetParameters().Count() == 1
-                    && mi.GetParameters().FirstOrDefault()!.ParameterType == dataTyepAttr);
+                    && mi.GetParameters().FirstOrDefault()!.ParameterType == dataType);
                     
                 if (getBytesMethod == null)
                 {
@@ -209,7 +208,7 @@ namespace WellaVia.OpcComs
                 }
 
                 // 将字符串转换为目标类型
-                object? parsedValue = dataTyepAttr.GetMethod("Parse", new[] { typeof(string) })?.Invoke(null, new object[] { readStrValue });
+                object? parsedValue = dataType.GetMethod("Parse", new[] { typeof(string) })?.Invoke(null, new object[] { readStrValue });
                 if (parsedValue == null)
                 {
                     value.IsSuccess = false;
@@ -217,9 +216,9 @@ namespace WellaVia.OpcComs
                     return value;
                 }
                 // 转换为目标类型
-                object convertedValue = Convert.ChangeType(parsedValue, dataTyepAttr);
+                object convertedValue = Convert.ChangeType(parsedValue, dataType);
 
-                value.AddressDataType = dataTyepAttr;
+                value.AddressDataType = dataType;
                 value.Content = getBytesMethod.Invoke(bitConvertType,
                     new object?[] { convertedValue }) as byte[]
                     ;

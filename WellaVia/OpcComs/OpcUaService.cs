@@ -92,7 +92,7 @@ namespace WellaVia.OpcComs
             }
             return Result;
         }
-        public async Task<Opc.Ua.Client.Session> UserNameConnectAsync(string useName, string pwd, string discoveryUrl, string sessionName, uint sessionTimeout)
+        public async Task<Opc.Ua.Client.Session> UserNameConnectAsync(string userName, string pwd, string discoveryUrl, string sessionName, uint sessionTimeout)
         {
             DisConnect(); //先关闭之前的会话
             // Setup a certificate validator; untrusted certificates are rejected
@@ -123,7 +123,7 @@ namespace WellaVia.OpcComs
 
             // The user identity to use when creating the session
             // this is null or empty, a anonymous identity will be created in the Session constructor
-            Opc.Ua.IUserIdentity identity = new Opc.Ua.UserIdentity(userName: useName, password: pwd);
+            Opc.Ua.IUserIdentity identity = new Opc.Ua.UserIdentity(userName: userName, password: pwd);
            
             IList<string> preferredLocales = new List<string>();
             return _session = await Opc.Ua.Client.Session.Create(
@@ -137,7 +137,7 @@ namespace WellaVia.OpcComs
                             
         }
 
-        public async Task<Opc.Ua.Client.Session> CertificateConnectAsync(string useName, string pwd, string appName, string appHost, string discoveryUrl, string sessionName, uint sessionTimeout)
+        public async Task<Opc.Ua.Client.Session> CertificateConnectAsync(string userName, string pwd, string appName, string appHost, string discoveryUrl, string sessionName, uint sessionTimeout)
         {
             DisConnect(); //先关闭之前的会话
             // Setup a certificate validator
@@ -157,7 +157,7 @@ namespace WellaVia.OpcComs
             {
                 // Reject SHA1 signed certificates, which are deprecated as of 4/2014.
                 RejectSHA1SignedCertificates = true,
-                MinimumCertificateKeySize = (ushort)2048,
+                MinimumCertificateKeySize = 2048,
                 ApplicationCertificate = new Opc.Ua.CertificateIdentifier
                 {
                     StoreType = "X509Store",
@@ -173,7 +173,7 @@ namespace WellaVia.OpcComs
             {
                 ApplicationConfiguration = configuration
             };
-            await application.CheckApplicationInstanceCertificate(false, (ushort)2048);
+            await application.CheckApplicationInstanceCertificate(false, 2048);
             // create a session based on a URL and a security configuration
             var selectedEndpoint = Opc.Ua.Client.CoreClientUtils.SelectEndpoint(discoveryUrl, useSecurity: true);
             Opc.Ua.ConfiguredEndpoint endpoint = new Opc.Ua.ConfiguredEndpoint(null, selectedEndpoint, null);
@@ -181,7 +181,7 @@ namespace WellaVia.OpcComs
 
             // The user identity to use when creating the session
             // this is null or empty, a anonymous identity will be created in the Session constructor
-            Opc.Ua.IUserIdentity identity = new Opc.Ua.UserIdentity(userName: useName, password: pwd);
+            Opc.Ua.IUserIdentity identity = new Opc.Ua.UserIdentity(userName: userName, password: pwd);
 
             IList<string> preferredLocales = new List<string>();
             return _session = await Opc.Ua.Client.Session.Create(
@@ -496,16 +496,16 @@ namespace WellaVia.OpcComs
                     Result.Message = "OpcUs nodes is zero";
                     return Result;
                 }
-                Opc.Ua.WriteValueCollection _readScope = new Opc.Ua.WriteValueCollection(); // 打包的读取
+                Opc.Ua.WriteValueCollection writeScope = new Opc.Ua.WriteValueCollection(); // 打包的写入
                 foreach (RequestNode node in nodes)
                 {
                     node.ReadVarValue = string.Empty;
                     if (!string.IsNullOrEmpty(node.NodeAddress))
                     {
                         string address = node.NodeAddress.Trim();
-                        Opc.Ua.WriteValue w = new Opc.Ua.WriteValue() { NodeId = address, AttributeId = Opc.Ua.Attributes.Value };
-                        w.Value.Value = node.WriteVarValue!;
-                        _readScope.Add(w);
+                        Opc.Ua.WriteValue writeValue = new Opc.Ua.WriteValue() { NodeId = address, AttributeId = Opc.Ua.Attributes.Value };
+                        writeValue.Value.Value = node.WriteVarValue!;
+                        writeScope.Add(writeValue);
                     }
                 }
 
@@ -516,7 +516,7 @@ namespace WellaVia.OpcComs
                  
                 Opc.Ua.ResponseHeader response = _session.Write(
                     requestHeader, //节点的 请求头                                          
-                    _readScope,   //Array<new Opc.Ua.ReadValueId() { NodeId = nodeId, AttributeId = Opc.Ua.Attributes.Value }>
+                    writeScope,   //Array<new Opc.Ua.WriteValue() { NodeId = nodeId, AttributeId = Opc.Ua.Attributes.Value }>
                     out Opc.Ua.StatusCodeCollection results,
                     out Opc.Ua.DiagnosticInfoCollection diagnosticInfos);
 
@@ -529,7 +529,7 @@ namespace WellaVia.OpcComs
                     return Result;
                 }
                 Result.IsSuccess = true;
-                for (int i = 0; i < _readScope.Count; i++)
+                for (int i = 0; i < writeScope.Count; i++)
                 {
                     Result.IsSuccess &= Opc.Ua.StatusCode.IsGood(results[i]);
                 }
