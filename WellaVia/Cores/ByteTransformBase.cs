@@ -57,7 +57,7 @@ namespace WellaVia.Cores
                         result.Message = $"传入双字节数据不足4个字节，转换布尔量失败 Reality:{att[0].T.ToTypeName()}";
                         return result;
                     }
-                    var content = vs.Skip((int)att[0].Offset).Take(att[0].DataType.DataTypeLength()).ToArray();
+                    var content = vs.Skip(att[0].Offset).Take(att[0].DataType.DataTypeLength()).ToArray();
                     var operation = trans.Value.Invoke(content, 0);           
                     prop.SetValue(model, operation);
                 }

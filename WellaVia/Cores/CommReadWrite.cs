@@ -64,7 +64,7 @@ namespace WellaVia.Cores
             if (WordLength == 0)
             {
                 int result = (length * dataTypeLength + 1) / 2;
-                return (ushort)((result == 0) ? 1 : ((ushort)result));
+                return (ushort)((result == 0) ? 1 : result);
             }
             return (ushort)(WordLength * length * dataTypeLength);
         }
@@ -104,7 +104,7 @@ namespace WellaVia.Cores
                 return response;
             }
 
-            int count_ok = 0;
+            int okCount = 0;
             var failedNodes = new System.Text.StringBuilder();
 
             foreach (var node in nodes)
@@ -120,12 +120,12 @@ namespace WellaVia.Cores
                 if (string.IsNullOrEmpty(node.NodeAddress)) continue;
                 if (!node.PlcDataFormat.HasValue) continue;
 
-                var p1 = Read(node.NodeAddress, node.PlcDataFormat.Value, (ushort)node.Count);
-                node.OperationResult = p1.IsSuccess;
-                if (p1.IsSuccess && p1.Result != null)
+                var readResult = Read(node.NodeAddress, node.PlcDataFormat.Value, (ushort)node.Count);
+                node.OperationResult = readResult.IsSuccess;
+                if (readResult.IsSuccess && readResult.Result != null)
                 {
-                    node.ReadVarValue = p1.Result;
-                    ++count_ok;
+                    node.ReadVarValue = readResult.Result;
+                    ++okCount;
                 }
                 else
                 {
@@ -139,8 +139,8 @@ namespace WellaVia.Cores
                 inputCallback(nodes);
             }
 
-            response.IsSuccess = count_ok == nodes.Count;
-            response.Message = response.IsSuccess ? $"读取成功-> 总数量{nodes.Count}，实际成功数量{count_ok}" : $"读取失败: OK数量不一致-> 总数量{nodes.Count}，实际成功数量{count_ok}, 失败地址:{failedNodes.ToString()}";
+            response.IsSuccess = okCount == nodes.Count;
+            response.Message = response.IsSuccess ? $"读取成功-> 总数量{nodes.Count}，实际成功数量{okCount}" : $"读取失败: OK数量不一致-> 总数量{nodes.Count}，实际成功数量{okCount}, 失败地址:{failedNodes.ToString()}";
             return response;
         }
 
@@ -330,7 +330,7 @@ namespace WellaVia.Cores
             var read = ReadBool(address);
             if (read.IsSuccess)
             {
-                bool currVal = bool.Parse(read.Content.ToString());
+                bool currVal = read.Content;
                 read.Result = _boolDics.TryGetValue(address, out var val) && !val & currVal;
                 _boolDics.AddOrUpdate(address, currVal, (r1, r2) => currVal);
             }
@@ -358,7 +358,7 @@ namespace WellaVia.Cores
             var read = ReadBool(address);
             if (read.IsSuccess)
             {
-                bool currVal = bool.Parse(read.Content.ToString());
+                bool currVal = read.Content;
                 read.Result = _boolDics.TryGetValue(address, out var val) && val && !currVal;
                 _boolDics.AddOrUpdate(address, currVal, (r1, r2) => currVal);
             }
@@ -634,16 +634,15 @@ namespace WellaVia.Cores
             {
                 if (array[1].Substring(2, 1).ToLowerInvariant() != "b")
                 {
-                    char[] a = array[1].ToCharArray();
-                    a[2] = 'B';
-                    array[1] = new string(a);
+                    char[] chars = array[1].ToCharArray();
+                    chars[2] = 'B';
+                    array[1] = new string(chars);
                 }
                 address = $"{array[0]}.{array[1]}";
             }
             ushort readWordByte = GetWordLength(address, length, 1);
 
-            result = ByteTransformHelper.GetResultFromBytes(Read(address, readWordByte), m => _byteTransform.TransString(m, encoding));
-            return result;
+            return ByteTransformHelper.GetResultFromBytes(Read(address, readWordByte), m => _byteTransform.TransString(m, encoding));
         }
 
         /// <inheritdoc cref="ReadString(string, ushort)"/>

@@ -205,8 +205,8 @@ namespace PlcComm
             {
                 lock (this.ioLocker)
                 {
-                    var oobj = this.Read(address);
-                    if (!validation.Invoke(oobj))
+                    var readBack = this.Read(address);
+                    if (!validation.Invoke(readBack))
                         throw new ArgumentException($"在地址 {address} 写入后，读取验证未通过。");
                 }
             }

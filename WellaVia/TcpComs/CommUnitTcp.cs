@@ -118,7 +118,6 @@ public class CommUnitTcp: ICommUnit
                 }
                 catch(SocketException se)
                 {
-                    var t = se.ErrorCode;
                     result.IsSuccess = false;
                     result.Message   = se.Message;
                     return result;

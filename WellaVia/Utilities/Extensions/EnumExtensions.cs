@@ -34,8 +34,7 @@ public static class EnumExtensions
         }
         else
         {
-            IEnumerable<FieldInfo> fields1 = type.GetFields(BindingFlags.Static | BindingFlags.Public);
-            fields = fields1;
+            fields = type.GetFields(BindingFlags.Static | BindingFlags.Public);
         }
 
         foreach (var field in fields)
