@@ -836,7 +836,7 @@ public class FlowLineManager
             type?.GetFields(BindingFlags.Static | BindingFlags.Public).FirstOrDefault(m =>
                 m.IsDefined(typeof(DescriptionAttribute), false) && m.GetCustomAttribute<DescriptionAttribute>()
                     .Description.Equals(deviceName));
-        return field?.GetCustomAttribute<ProtocolTypeAttribute>()?.ProtoclType;
+        return field?.GetCustomAttribute<ProtocolTypeAttribute>()?.ProtocolType;
     }
     /// <summary>
     /// 启动task任务
